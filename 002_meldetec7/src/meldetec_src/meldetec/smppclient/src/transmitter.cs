@@ -1,0 +1,34 @@
+internal sealed class RequestDispatcher : ThreadWorker {
+	SmppSession _session;
+	
+	public RequestDispatcher (SmppSession session) : base (false) {
+		_session = session;
+	}
+
+	~RequestDispatcher () {
+	}
+
+	public override void Run () {
+		base.Run();
+
+		while ( true ) {
+			
+			if (IsStopped())
+				break;
+
+			if (IsStopped())
+				continue;
+
+			try {
+				ClientSocket client = new ClientSocket();
+				_session.OutgoingQueue.AcceptInto((SecureClientSocket)client);
+				client.WriteTimeout = _session.GetSocketTimeout();
+				RequestWorker r = new RequestWorker(_session, client);
+				r.Start();
+				_session.Workers.Add (r);
+			}
+			finally {
+			}
+		}
+	}
+}
