@@ -357,7 +357,7 @@ internal sealed class CimdPacket : PacketBase
                     vt = 0;
                     break;
                 }
-            case DataCoding.EightBit:
+            case DataCoding.Binary:
                 {
                     vt = 4;
                     break;
@@ -422,7 +422,7 @@ internal sealed class CimdPacket : PacketBase
         }
         else
         {
-            if (@do == DataCoding.EightBit)
+            if (@do == DataCoding.Binary)
             {
                 vv.WriteTextField(34, by);
             }
@@ -485,7 +485,7 @@ internal sealed class CimdPacket : PacketBase
                     }
                 case 34:
                     {
-                        by = DataCoding.EightBit;
+                        by = DataCoding.Binary;
                         vw = vv;
                         break;
                     }
@@ -558,7 +558,7 @@ internal sealed class CimdPacket : PacketBase
                     }
                 case 1:
                     {
-                        by = DataCoding.EightBit;
+                        by = DataCoding.Binary;
                         break;
                     }
                 case 2:
@@ -682,7 +682,7 @@ internal sealed class CimdPacket : PacketBase
                     @or = 0;
                     break;
                 }
-            case DataCoding.EightBit:
+            case DataCoding.Binary:
                 {
                     @or = 4;
                     break;
@@ -747,7 +747,7 @@ internal sealed class CimdPacket : PacketBase
         }
         else
         {
-            if (@do == DataCoding.EightBit)
+            if (@do == DataCoding.Binary)
             {
                 vt.WriteTextField(34, by);
             }
@@ -837,7 +837,7 @@ internal sealed class CimdPacket : PacketBase
                     }
                 case 34:
                     {
-                        by = DataCoding.EightBit;
+                        by = DataCoding.Binary;
                         vu = vt;
                         break;
                     }
@@ -886,7 +886,7 @@ internal sealed class CimdPacket : PacketBase
                     }
                 case 1:
                     {
-                        by = DataCoding.EightBit;
+                        by = DataCoding.Binary;
                         break;
                     }
                 case 2:

@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using System.ComponentModel;
-using meldetec.Defs;
+using meldetec;
 
 
 namespace meldetec.CIMD2
@@ -58,13 +58,13 @@ public class cimd2MessageReceivedEventArgs : System.EventArgs, ICimd2MessageRece
 	private string destination;
 	private string originator;
 	private string content;
-	private meldetec.Defs.EncodingEnum encoding;
+	private meldetec.EncodingEnum encoding;
 	private string userDataHeader;
 	private System.DateTime timeStamp;
 	private string extendedParameters; // ExtendedParameters
 
 
-	public cimd2MessageReceivedEventArgs(string aDestination, string aOriginator, string aContent, meldetec.Defs.EncodingEnum aEncoding, string aUserDataHeader, System.DateTime aTimeStamp, string aExtendedParameters) : base()
+	public cimd2MessageReceivedEventArgs(string aDestination, string aOriginator, string aContent, meldetec.EncodingEnum aEncoding, string aUserDataHeader, System.DateTime aTimeStamp, string aExtendedParameters) : base()
 	{
 		destination =  aDestination;
 		originator =  aOriginator;
@@ -87,7 +87,7 @@ public class cimd2MessageReceivedEventArgs : System.EventArgs, ICimd2MessageRece
 		get {
 		return this.content ; }}
 
-	public meldetec.Defs.EncodingEnum Encoding{
+	public meldetec.EncodingEnum Encoding{
 		get {
 		return this.encoding ; }}
 
@@ -252,11 +252,11 @@ public class SMSCclientCIMD2 : System.ComponentModel.Component, ISMSCclientCIMD2
 					try
 					{
 						System.ComponentModel.ISynchronizeInvoke asynchronousInvoker = (System.ComponentModel.ISynchronizeInvoke)d.Target;
-						asynchronousInvoker.BeginInvoke(d,new object[]{this,new cimd2MessageReceivedEventArgs(aDestination, aOriginator, aContent, (meldetec.Defs.EncodingEnum)aEncoding, aUserDataHeader, aTimeStamp, aExtendedParameters)});
+						asynchronousInvoker.BeginInvoke(d,new object[]{this,new cimd2MessageReceivedEventArgs(aDestination, aOriginator, aContent, (meldetec.EncodingEnum)aEncoding, aUserDataHeader, aTimeStamp, aExtendedParameters)});
 					}
 					catch
 					{
-						d.DynamicInvoke(new object[]{this,new cimd2MessageReceivedEventArgs(aDestination, aOriginator, aContent, (meldetec.Defs.EncodingEnum)aEncoding, aUserDataHeader, aTimeStamp, aExtendedParameters)});
+						d.DynamicInvoke(new object[]{this,new cimd2MessageReceivedEventArgs(aDestination, aOriginator, aContent, (meldetec.EncodingEnum)aEncoding, aUserDataHeader, aTimeStamp, aExtendedParameters)});
 					}
 				}
 			}
@@ -337,12 +337,12 @@ public class SMSCclientCIMD2 : System.ComponentModel.Component, ISMSCclientCIMD2
 		return client.cimd2InitializeSession(ConversionHelpers.EmptyIfNull(UserID),ConversionHelpers.EmptyIfNull(Password));
 	}
 
-	public int cimd2SubmitMessage(string Destination, string Originator, string Content, meldetec.Defs.EncodingEnum Encoding, string UserDataHeader, int Options, string ExtendedParameters, out System.DateTime TimeStamp)
+	public int cimd2SubmitMessage(string Destination, string Originator, string Content, meldetec.EncodingEnum Encoding, string UserDataHeader, int Options, string ExtendedParameters, out System.DateTime TimeStamp)
 	{
 		return client.cimd2SubmitMessage(ConversionHelpers.EmptyIfNull(Destination),ConversionHelpers.EmptyIfNull(Originator),ConversionHelpers.EmptyIfNull(Content),(DataCoding)Encoding,ConversionHelpers.EmptyIfNull(UserDataHeader),Options,ExtendedParameters,out TimeStamp);
 	}
 
-	public int cimd2SubmitMessageEx(string Destination, string Originator, string Content, meldetec.Defs.EncodingEnum Encoding, string UserDataHeader, int Options, string TariffClass, string ServiceDescription, string ExtendedParameters, out System.DateTime TimeStamp)
+	public int cimd2SubmitMessageEx(string Destination, string Originator, string Content, meldetec.EncodingEnum Encoding, string UserDataHeader, int Options, string TariffClass, string ServiceDescription, string ExtendedParameters, out System.DateTime TimeStamp)
 	{
 		return client.cimd2SubmitMessage(ConversionHelpers.EmptyIfNull(Destination),ConversionHelpers.EmptyIfNull(Originator),ConversionHelpers.EmptyIfNull(Content),(DataCoding)Encoding,ConversionHelpers.EmptyIfNull(UserDataHeader),Options,ConversionHelpers.EmptyIfNull(TariffClass),ConversionHelpers.EmptyIfNull(ServiceDescription),ConversionHelpers.EmptyIfNull(ExtendedParameters),out TimeStamp);
 	}

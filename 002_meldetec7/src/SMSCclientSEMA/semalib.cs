@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using System.ComponentModel;
-using meldetec.Defs;
+using meldetec;
 
 namespace meldetec.SEMA
 {
@@ -78,12 +78,12 @@ public class semaMessageReceivedEventArgs : System.EventArgs, ISemaMessageReceiv
 	private int oton;
 	private int onpi;
 	private string content;
-	private meldetec.Defs.EncodingEnum encoding;
+	private meldetec.EncodingEnum encoding;
 	private string userDataHeader;
 	private System.DateTime timeStamp;
 
 
-	public semaMessageReceivedEventArgs(string aDestination, int aDTON, int aDNPI, string aOriginator, int aOTON, int aONPI, string aContent, meldetec.Defs.EncodingEnum aEncoding, string aUserDataHeader, System.DateTime aTimeStamp) : base()
+	public semaMessageReceivedEventArgs(string aDestination, int aDTON, int aDNPI, string aOriginator, int aOTON, int aONPI, string aContent, meldetec.EncodingEnum aEncoding, string aUserDataHeader, System.DateTime aTimeStamp) : base()
 	{
 		destination =  aDestination;
 		dton =  aDTON;
@@ -125,7 +125,7 @@ public class semaMessageReceivedEventArgs : System.EventArgs, ISemaMessageReceiv
 		get {
 		return this.content ; }}
 
-	public meldetec.Defs.EncodingEnum Encoding{
+	public meldetec.EncodingEnum Encoding{
 		get {
 		return this.encoding ; }}
 
@@ -431,11 +431,11 @@ public class SMSCclientSEMA : System.ComponentModel.Component, ISMSCclientSEMA
 					try
 					{
 						System.ComponentModel.ISynchronizeInvoke asynchronousInvoker = (System.ComponentModel.ISynchronizeInvoke)d.Target;
-						asynchronousInvoker.BeginInvoke(d,new object[]{this,new semaMessageReceivedEventArgs(aDestination, aDTON, aDNPI, aOriginator, aOTON, aONPI, aContent, (meldetec.Defs.EncodingEnum)aEncoding, aUserDataHeader, aTimeStamp)});
+						asynchronousInvoker.BeginInvoke(d,new object[]{this,new semaMessageReceivedEventArgs(aDestination, aDTON, aDNPI, aOriginator, aOTON, aONPI, aContent, (meldetec.EncodingEnum)aEncoding, aUserDataHeader, aTimeStamp)});
 					}
 					catch
 					{
-						d.DynamicInvoke(new object[]{this,new semaMessageReceivedEventArgs(aDestination, aDTON, aDNPI, aOriginator, aOTON, aONPI, aContent, (meldetec.Defs.EncodingEnum)aEncoding, aUserDataHeader, aTimeStamp)});
+						d.DynamicInvoke(new object[]{this,new semaMessageReceivedEventArgs(aDestination, aDTON, aDNPI, aOriginator, aOTON, aONPI, aContent, (meldetec.EncodingEnum)aEncoding, aUserDataHeader, aTimeStamp)});
 					}
 				}
 			}
@@ -540,12 +540,12 @@ public class SMSCclientSEMA : System.ComponentModel.Component, ISMSCclientSEMA
 		return client.semaInitializeSession(ConversionHelpers.EmptyIfNull(Originator),TON,NPI);
 	}
 
-	public int semaSubmitMessage(string Destination, string Originator, int OTON, int ONPI, string Content, meldetec.Defs.EncodingEnum Encoding, string UserDataHeader, int Options, out string MessageID, out System.DateTime TimeStamp)
+	public int semaSubmitMessage(string Destination, string Originator, int OTON, int ONPI, string Content, meldetec.EncodingEnum Encoding, string UserDataHeader, int Options, out string MessageID, out System.DateTime TimeStamp)
 	{
 		return client.semaSubmitMessage(ConversionHelpers.EmptyIfNull(Destination),ConversionHelpers.EmptyIfNull(Originator),OTON,ONPI,ConversionHelpers.EmptyIfNull(Content),(DataCoding)Encoding,ConversionHelpers.EmptyIfNull(UserDataHeader),Options,out MessageID,out TimeStamp);
 	}
 
-	public int semaSubmitMessageAsync(string Destination, string Originator, int OTON, int ONPI, string Content, meldetec.Defs.EncodingEnum Encoding, string UserDataHeader, int Options, out uint OperationReference)
+	public int semaSubmitMessageAsync(string Destination, string Originator, int OTON, int ONPI, string Content, meldetec.EncodingEnum Encoding, string UserDataHeader, int Options, out uint OperationReference)
 	{
 		return client.semaSubmitMessageAsync(ConversionHelpers.EmptyIfNull(Destination),ConversionHelpers.EmptyIfNull(Originator),OTON,ONPI,ConversionHelpers.EmptyIfNull(Content),(DataCoding)Encoding,ConversionHelpers.EmptyIfNull(UserDataHeader),Options,out OperationReference);
 	}

@@ -1,6 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
-using meldetec.Defs;
+using meldetec;
 
 namespace meldetec.SMPP
 {
@@ -17,14 +17,14 @@ public class smppMessageReceivedEventArgs : System.EventArgs, ISmppMessageReceiv
 	private int oton;
 	private int onpi;
 	private string content;
-	private meldetec.Defs.EncodingEnum encoding;
+	private meldetec.EncodingEnum encoding;
 	private string userDataHeader;
 	private string serviceType;
 	private string extendedParameters;
 	private int commandStatus;
 
 
-	public smppMessageReceivedEventArgs(string aDestination, int aDTON, int aDNPI, string aOriginator, int aOTON, int aONPI, string aContent, meldetec.Defs.EncodingEnum aEncoding, string aUserDataHeader, string aServiceType, string aExtendedParameters, int aCommandStatus) : base()
+	public smppMessageReceivedEventArgs(string aDestination, int aDTON, int aDNPI, string aOriginator, int aOTON, int aONPI, string aContent, meldetec.EncodingEnum aEncoding, string aUserDataHeader, string aServiceType, string aExtendedParameters, int aCommandStatus) : base()
 	{
 		destination =  aDestination;
 		dton =  aDTON;
@@ -68,7 +68,7 @@ public class smppMessageReceivedEventArgs : System.EventArgs, ISmppMessageReceiv
 		get {
 		return this.content ; }}
 
-	public meldetec.Defs.EncodingEnum Encoding{
+	public meldetec.EncodingEnum Encoding{
 		get {
 		return this.encoding ; }}
 

@@ -203,7 +203,7 @@ namespace smsce.SMS
                 switch (FSplitMethod)
                 {
                     // triple header split method
-                    case SplitMethodEnum.smsTripleUDHeader:
+                    case SplitMethodEnum.smUDH:
                         MaxSize = 1;
                         if (FReference8Bit)
                         {
@@ -282,7 +282,7 @@ namespace smsce.SMS
  		                }
                         break;
                     // Double header method
-                    case SplitMethodEnum.smsDoubleUDHeader:
+                    case SplitMethodEnum.smSMPPsar:
                         
                         MessageID = FOwner.Get16BitMessageID();
                         MaxSize = 6;
@@ -341,7 +341,7 @@ namespace smsce.SMS
                             FParts.Add(new MessagePart(rUDH, content,octetstream));
                         }
                         break;
-                    case SplitMethodEnum.smsCimdLargeMessages:
+                    case SplitMethodEnum.smSMPPpayload:
 
                         switch (FEncoding)
                         {

@@ -124,14 +124,14 @@ internal sealed class SmppPdu : PacketBase
     protected internal int WriteTlvs(MessageBuilder builder, ref string tlvs, string reserved1, string reserved2)
     {
         int count = 0;
-        if (builder.ua("smpp.tlv.ussd_service_op"))
+        if (builder.HasKey("smpp.tlv.ussd_service_op"))
         {
-            tlvs = tlvs + ("050100" + "01") + builder.ih("smpp.tlv.ussd_service_op", "");
+            tlvs = tlvs + ("050100" + "01") + builder.GetValue("smpp.tlv.ussd_service_op", "");
             count++;
         }
-        if (builder.ua("smpp.tlv.its_session_info"))
+        if (builder.HasKey("smpp.tlv.its_session_info"))
         {
-            tlvs = tlvs + ("1383" + "0002") + builder.ih("smpp.tlv.its_session_info", "");
+            tlvs = tlvs + ("1383" + "0002") + builder.GetValue("smpp.tlv.its_session_info", "");
             count++;
         }
         return count;
@@ -417,9 +417,9 @@ internal sealed class SmppPdu : PacketBase
         WriteSingleByte((byte)interfaceVersion);
         WriteSingleByte((byte)addressTon);
         WriteSingleByte((byte)addressNpi);
-        if (builder.ua("smpp.address-range"))
+        if (builder.HasKey("smpp.address-range"))
         {
-            WriteCString(builder.ih("smpp.address-range", ""));
+            WriteCString(builder.GetValue("smpp.address-range", ""));
         }
         else
         {
@@ -552,9 +552,9 @@ internal sealed class SmppPdu : PacketBase
         MessageBuilder builder = new MessageBuilder(ConversionHelpers.EmptyIfNull(properties));
         ConversionHelpers.ResizeBuffer(ref Buffer, 0);
         WriteHeaderFields(length, commandId, status, sequenceNumber);
-        if (builder.ua("smpp.service-type"))
+        if (builder.HasKey("smpp.service-type"))
         {
-            serviceType = builder.ih("smpp.service-type", "");
+            serviceType = builder.GetValue("smpp.service-type", "");
         }
         WriteCString(serviceType);
         WriteSingleByte((byte)sourceTon);
@@ -578,15 +578,15 @@ internal sealed class SmppPdu : PacketBase
         {
             esmClass = 0x40;
         }
-        if (builder.ua("smpp.esm-class"))
+        if (builder.HasKey("smpp.esm-class"))
         {
-            esmClass = ConversionHelpers.ParseHexOrDefault(builder.ih("smpp.esm-class", ""), esmClass);
+            esmClass = ConversionHelpers.ParseHexOrDefault(builder.GetValue("smpp.esm-class", ""), esmClass);
         }
         WriteSingleByte((byte)esmClass);
         WriteSingleByte((byte)protocolId);
-        if (builder.ua("smpp.priority_flag"))
+        if (builder.HasKey("smpp.priority_flag"))
         {
-            WriteSingleByte((byte)ConversionHelpers.ParseHexOrDefault(builder.ih("smpp.priority_flag", ""), 0));
+            WriteSingleByte((byte)ConversionHelpers.ParseHexOrDefault(builder.GetValue("smpp.priority_flag", ""), 0));
         }
         else
         {
@@ -624,7 +624,7 @@ internal sealed class SmppPdu : PacketBase
         {
             WriteSingleByte((byte)0);
         }
-        if (builder.ua("smpp.replace_if_present") && builder.ih("smpp.replace_if_present", "") == "1")
+        if (builder.HasKey("smpp.replace_if_present") && builder.GetValue("smpp.replace_if_present", "") == "1")
         {
             WriteSingleByte((byte)1);
         }
@@ -681,9 +681,9 @@ internal sealed class SmppPdu : PacketBase
         {
             dataCoding = dataCoding | 0x0000c0;
         }
-        if (builder.ua(""))
+        if (builder.HasKey("smpp.dcs"))
         {
-            dataCoding = ConversionHelpers.ParseHexOrDefault(builder.ih("smpp.dcs", ""), dataCoding);
+            dataCoding = ConversionHelpers.ParseHexOrDefault(builder.GetValue("smpp.dcs", ""), dataCoding);
         }
         WriteSingleByte((byte)dataCoding);
         WriteSingleByte((byte)0);
@@ -725,7 +725,7 @@ internal sealed class SmppPdu : PacketBase
         payload = BinaryTextConverter.AppendSegment(header, payload, multipart, ref segment);
         WriteSingleByte((byte)((payload != null) ? payload.Length : 0));
         WriteBytes(payload);
-        WriteBytes(BinaryTextConverter.HexToBytes(builder.ih("smpp.tlvs", "")));
+        WriteBytes(BinaryTextConverter.HexToBytes(builder.GetValue("smpp.tlvs", "")));
         string tlvs = null;
         if (WriteTlvs(builder, ref tlvs, "", "") > 0)
         {
@@ -797,7 +797,7 @@ internal sealed class SmppPdu : PacketBase
         {
             WriteLengthPrefixed(0x424, BinaryTextConverter.HexToBytes(messagePayload));
         }
-        WriteBytes(BinaryTextConverter.HexToBytes(builder.ih("smpp.tlvs", "")));
+        WriteBytes(BinaryTextConverter.HexToBytes(builder.GetValue("smpp.tlvs", "")));
         string tlvs = null;
         if (WriteTlvs(builder, ref tlvs, "", "") > 0)
         {
@@ -823,9 +823,9 @@ internal sealed class SmppPdu : PacketBase
         MessageBuilder builder = new MessageBuilder(ConversionHelpers.EmptyIfNull(properties));
         ConversionHelpers.ResizeBuffer(ref Buffer, 0);
         WriteHeaderFields(length, commandId, status, sequenceNumber);
-        if (builder.ua("smpp.service-type"))
+        if (builder.HasKey("smpp.service-type"))
         {
-            serviceType = builder.ih("smpp.service-type", "");
+            serviceType = builder.GetValue("smpp.service-type", "");
         }
         WriteCString(serviceType);
         WriteSingleByte((byte)sourceTon);
@@ -883,9 +883,9 @@ internal sealed class SmppPdu : PacketBase
         {
             esmClass = 0x40;
         }
-        if (builder.ua("smpp.esm-class"))
+        if (builder.HasKey("smpp.esm-class"))
         {
-            esmClass = ConversionHelpers.ParseHexOrDefault(builder.ih("smpp.esm-class", ""), esmClass);
+            esmClass = ConversionHelpers.ParseHexOrDefault(builder.GetValue("smpp.esm-class", ""), esmClass);
         }
         WriteSingleByte((byte)esmClass);
         WriteSingleByte((byte)protocolId);
@@ -922,7 +922,7 @@ internal sealed class SmppPdu : PacketBase
         {
             WriteSingleByte((byte)0);
         }
-        if (builder.ua("smpp.replace_if_present") && builder.ih("smpp.replace_if_present", "") == "1")
+        if (builder.HasKey("smpp.replace_if_present") && builder.GetValue("smpp.replace_if_present", "") == "1")
         {
             WriteSingleByte((byte)1);
         }
@@ -979,9 +979,9 @@ internal sealed class SmppPdu : PacketBase
         {
             dataCoding = dataCoding | 0x0000c0;
         }
-        if (builder.ua(""))
+        if (builder.HasKey("smpp.dcs"))
         {
-            dataCoding = ConversionHelpers.ParseHexOrDefault(builder.ih("smpp.dcs", ""), dataCoding);
+            dataCoding = ConversionHelpers.ParseHexOrDefault(builder.GetValue("smpp.dcs", ""), dataCoding);
         }
         WriteSingleByte((byte)dataCoding);
         WriteSingleByte((byte)0);
@@ -1024,7 +1024,7 @@ internal sealed class SmppPdu : PacketBase
         payload = BinaryTextConverter.AppendSegment(header, payload, multipart, ref segment);
         WriteSingleByte((byte)((payload != null) ? payload.Length : 0));
         WriteBytes(payload);
-        WriteBytes(BinaryTextConverter.HexToBytes(builder.ih("smpp.tlvs", "")));
+        WriteBytes(BinaryTextConverter.HexToBytes(builder.GetValue("smpp.tlvs", "")));
         if (WriteTlvs(builder, ref tlvs, "", "") > 0)
         {
             WriteBytes(BinaryTextConverter.HexToBytes(tlvs));
@@ -1392,9 +1392,9 @@ internal sealed class SmppPdu : PacketBase
         {
             dataCoding = dataCoding | 0x000F3;
         }
-        if (builder.ua(""))
+        if (builder.HasKey("smpp.dcs"))
         {
-            dataCoding = ConversionHelpers.ParseHexOrDefault(builder.ih("smpp.dcs", ""), dataCoding);
+            dataCoding = ConversionHelpers.ParseHexOrDefault(builder.GetValue("smpp.dcs", ""), dataCoding);
         }
         WriteSingleByte((byte)dataCoding);
         WriteSingleByte((byte)0);
@@ -1436,7 +1436,7 @@ internal sealed class SmppPdu : PacketBase
         payload = BinaryTextConverter.AppendSegment(header, payload, multipart, ref segment);
         WriteSingleByte((byte)((payload != null) ? payload.Length : 0));
         WriteBytes(payload);
-        WriteBytes(BinaryTextConverter.HexToBytes(builder.ih("smpp.tlvs", "")));
+        WriteBytes(BinaryTextConverter.HexToBytes(builder.GetValue("smpp.tlvs", "")));
         builder = null;
         Buffer[0] = BitConverter.GetBytes(ConversionHelpers.SwapBytes32((uint)((Buffer != null) ? Buffer.Length : 0)))[0];
         Buffer[1] = BitConverter.GetBytes(ConversionHelpers.SwapBytes32((uint)((Buffer != null) ? Buffer.Length : 0)))[1];
@@ -1843,7 +1843,7 @@ internal sealed class SmppPdu : PacketBase
         ConversionHelpers.ResizeBuffer(ref payload, 1);
         payload[0] = (byte)(int)state;
         WriteLengthPrefixed(0x42f, payload);
-        WriteBytes(BinaryTextConverter.HexToBytes(builder.ih("smpp.tlvs", "")));
+        WriteBytes(BinaryTextConverter.HexToBytes(builder.GetValue("smpp.tlvs", "")));
         Buffer[0] = BitConverter.GetBytes(ConversionHelpers.SwapBytes32((uint)((Buffer != null) ? Buffer.Length : 0)))[0];
         Buffer[1] = BitConverter.GetBytes(ConversionHelpers.SwapBytes32((uint)((Buffer != null) ? Buffer.Length : 0)))[1];
         Buffer[2] = BitConverter.GetBytes(ConversionHelpers.SwapBytes32((uint)((Buffer != null) ? Buffer.Length : 0)))[2];

@@ -187,7 +187,7 @@ sealed class MessagePacket : PacketBase
         if (self.HasFlag(options, PacketFlags.ClassIndicator))
             y = (byte)(y | 16);
 
-        if (self.HasFlag(options, PacketFlags.Flash))
+        if (self.HasFlag(options, PacketFlags.Class0))
             y = (byte)(y | 240);
 
         if (self.HasFlag(options, PacketFlags.Class1))
