@@ -237,8 +237,8 @@ public class SMSCclientSMPP : Component, ISMSCclientSMPP
 	
 	public SMSCclientSMPP() : base()
 	{
-		FActiveX = new SmppClient();
-		FActiveX.OnTcpDisconnected(new IntegerEventHandler(EventDelegateMethod));
+		FActiveX = new SmppClient(this);
+		FActiveX.SetTcpDisconnectedCallback(new IntegerEventHandler(EventDelegateMethod));
 		FActiveX.AddDataReceived(new SessionAckHandler(EventDelegateMethod));
 		FActiveX.AddDeliveryReported(new ResponseHandler(EventDelegateMethod));
 		FActiveX.AddSubmitResponded(new SubmitMessageHandler(EventDelegateMethod));
@@ -406,7 +406,7 @@ public class SMSCclientSMPP : Component, ISMSCclientSMPP
 	
 	protected void SetKeepAliveInterval(int Value)
 	{
-		FActiveX.KeepAliveInterval(Value);
+		FActiveX.SetKeepAliveInterval(Value);
 	}
 	
 	protected int GetResponseTimeOut()
@@ -416,7 +416,7 @@ public class SMSCclientSMPP : Component, ISMSCclientSMPP
 	
 	protected void SetResponseTimeOut(int Value)
 	{
-		FActiveX.ResponseTimeOut(Value);
+		FActiveX.SetResponseTimeOut(Value);
 	}
 	
 	protected bool GetImmediateResponse()
@@ -426,7 +426,7 @@ public class SMSCclientSMPP : Component, ISMSCclientSMPP
 	
 	protected void SetImmediateResponse(bool Value)
 	{
-		FActiveX.ImmediateResponse(Value);
+		FActiveX.SetImmediateResponse(Value);
 	}
 	
 	protected int GetThrottleRate()
@@ -436,7 +436,7 @@ public class SMSCclientSMPP : Component, ISMSCclientSMPP
 	
 	protected void SetThrottleRate(int Value)
 	{
-		FActiveX.ThrottleRate(Value);
+		FActiveX.SetThrottleRate(Value);
 	}
 	
 	public int tcpConnect(string RemoteHost, int RemotePort, [DefaultParameterValueAttribute("")] string ExtendedParameters)

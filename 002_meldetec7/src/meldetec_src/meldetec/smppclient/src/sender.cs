@@ -3,8 +3,9 @@ internal sealed class KeepAliveWorker : ThreadWorker {
 	int _first_time;
 	int _second_time;
 
-	public KeepAliveWorker(SmppSession session) : base(false) {
+	public KeepAliveWorker(SmppSession session) : base(true) {
 		_session = session;
+		Start();
 	}
 
 	public override void Run() {

@@ -119,7 +119,7 @@ internal sealed class SmppClient : SmppSession {
 		bool result = false;
 		((SmppPdu)packet).ReadMessageFields (ref type, ref service_type, ref source, ref source_ton, ref source_npi, ref destination, ref dest_ton, ref dest_npi,
 		                                     ref text, ref coding, ref user_data_header, ref optional_parameters, ref message_id, ref esm_class, ref protocol_id, ref timestamp, _flags);
-		if (type == MessageType.ShortMessage) {
+		if (type == MessageType.Deliver) {
 			if (_submit_responded != null) {
 				if (SendTicks == 0) {
 					text = TextEncoder.Encode (SystemId, (ushort)38712, ResultCode.Success);
@@ -166,7 +166,7 @@ internal sealed class SmppClient : SmppSession {
 		bool result = false;
 		if (_query_responded != null) {
 			((SmppPdu)packet).ReadQuerySmResponse (ref message_id, ref final_date, ref message_state, ref error_code);
-			_query_responded (this, ((SmppPdu)packet).ReadHeader (ref status).SequenceNumber, message_id, final_date, message_state, error_code);
+			_query_responded (this, ((SmppPdu)packet).ReadHeader (ref status).Part3, message_id, final_date, message_state, error_code);
 			result = true;
 		}
 		return result;
@@ -177,7 +177,7 @@ internal sealed class SmppClient : SmppSession {
 		bool result = false;
 		if (_status_reported != null) {
 			((SmppPdu)packet).ReadStatusInto (ref command_status);
-			_status_reported (this, ((SmppPdu)packet).ReadHeader (ref status).SequenceNumber, command_status);
+			_status_reported (this, ((SmppPdu)packet).ReadHeader (ref status).Part3, command_status);
 			result = true;
 		}
 		return result;
@@ -193,7 +193,7 @@ internal sealed class SmppClient : SmppSession {
 		SmppPdu pdu = new SmppPdu (ActiveConnection);
 		pdu.WriteRawPdu ((uint)commandId, (uint)commandStatus, seqNum, body);
 		int result = SendAndWait (pdu);
-		seqNum = pdu.ReadHeader (ref status).SequenceNumber;
+		seqNum = pdu.ReadHeader (ref status).Part3;
 		return result;
 	}
 
@@ -326,7 +326,7 @@ internal sealed class SmppClient : SmppSession {
 			else
 				pdu.WriteSubmitSm (SequenceNumber (), destination, destTon, destNpi, sender, senderTon, senderNpi, text, coding, userDataHeader, options, schedule, expiry, serviceType, _flags, priority, parameters);
 			result = SendAndWait (pdu);
-			seqNum = pdu.ReadHeader (ref status).SequenceNumber;
+			seqNum = pdu.ReadHeader (ref status).Part3;
 		}
 		catch (ParseException) {
 			result = -5;
@@ -363,7 +363,7 @@ internal sealed class SmppClient : SmppSession {
 		SmppPdu pdu = new SmppPdu (ActiveConnection);
 		pdu.WriteQuerySm (SequenceNumber (), messageId);
 		int result = SendAndWait (pdu);
-		seqNum = pdu.ReadHeader (ref status).SequenceNumber;
+		seqNum = pdu.ReadHeader (ref status).Part3;
 		return result;
 	}
 
@@ -372,7 +372,7 @@ internal sealed class SmppClient : SmppSession {
 		SmppPdu pdu = new SmppPdu (ActiveConnection);
 		pdu.WriteCancelSm (SequenceNumber (), messageId);
 		int result = SendAndWait (pdu);
-		seqNum = pdu.ReadHeader (ref status).SequenceNumber;
+		seqNum = pdu.ReadHeader (ref status).Part3;
 		return result;
 	}
 

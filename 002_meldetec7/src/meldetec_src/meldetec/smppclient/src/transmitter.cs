@@ -1,8 +1,9 @@
 internal sealed class RequestDispatcher : ThreadWorker {
 	SmppSession _session;
 	
-	public RequestDispatcher (SmppSession session) : base (false) {
+	public RequestDispatcher (SmppSession session) : base (true) {
 		_session = session;
+		Start ();
 	}
 
 	~RequestDispatcher () {
