@@ -49,6 +49,11 @@ public sealed class Smsc : IDisposable
         throw new TimeoutException("the stand-in printed no line with " + string.Join(", ", parts));
     }
 
+    public int Count(params string[] parts)
+    {
+        lock (lines) return lines.Count(l => parts.All(l.Contains));
+    }
+
     public void Pause() => Signal("STOP");
 
     void Signal(string name) => Process.Start("kill", $"-{name} {process.Id}").WaitForExit();

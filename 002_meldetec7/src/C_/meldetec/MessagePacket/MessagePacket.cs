@@ -270,7 +270,7 @@ sealed class MessagePacket : PacketBase
     protected internal override void Relay(PacketBase request)
     {
         MessagePacket self = this;
-        int sequence = self.ReadHeader().Length, command = self.ReadHeader().Flags;
+        int sequence = ((MessagePacket)request).ReadHeader().Length, command = ((MessagePacket)request).ReadHeader().Flags;
 
         ConversionHelpers.ResizeBuffer(ref Buffer, 0);
         self.WriteHeader(sequence, 0, (byte)command, 1);
