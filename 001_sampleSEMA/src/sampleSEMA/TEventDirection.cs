@@ -1,0 +1,7 @@
+namespace EventLog {
+	internal enum TEventDirection
+	{
+		edOutgoing,
+		edIncoming
+	}
+}
