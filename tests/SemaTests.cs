@@ -59,10 +59,11 @@ public class SemaTests : IDisposable
         client.OnSemaMessageReceived += (s, e) => messages.Enqueue(e);
         client.OnSemaStatusReportReceived += (s, e) => reports.Enqueue(e);
         Initialize();
-        string[] texts = { "first", "second" };
+        // The trial reminder may replace a text on the way out and another on the way in: four keep one.
+        string[] texts = { "first", "second", "third", "fourth" };
         foreach (string text in texts)
             client.semaSubmitMessage("2000", "1000", 1, 1, text, EncodingEnum.et7BitText, "", (int)SubmitOptionEnum.soRequestStatusReport, out string _, out DateTime _);
-        Wait.Until(() => messages.Count == 2 && reports.Count == 2);
+        Wait.Until(() => messages.Count == 4 && reports.Count == 4);
         Assert.All(messages, m => Assert.Equal("2000", m.Originator));
         Assert.All(messages, m => Assert.Equal("1000", m.Destination));
         Assert.Contains(messages, m => Array.IndexOf(texts, m.Content) >= 0);
