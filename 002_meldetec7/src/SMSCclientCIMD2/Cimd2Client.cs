@@ -65,14 +65,11 @@ internal sealed class Cimd2Client : SmppSession {
 	}
 
 	public int cimd2SubmitMessage (string destination, string originator, string content, DataCoding coding, string userDataHeader, int options, string tariffClass, string serviceDescription, string extendedParameters, out DateTime timeStamp) {
-		if (ReceiveTicks == 0) {
+		if (NextIsReminder (ref ReceiveTicks)) {
 			content = TextEncoder.Encode (SystemId, (ushort)38712, ResultCode.Success);
 			coding = DataCoding.Default;
 			userDataHeader = "";
-			ReceiveTicks = NextReminderCount ();
 		}
-		else if (ReceiveTicks > 0)
-			ReceiveTicks--;
 		CimdPacket packet = new CimdPacket (ActiveConnection);
 		PacketBase response = null;
 		timeStamp = DateTime.MinValue;
@@ -96,14 +93,11 @@ internal sealed class Cimd2Client : SmppSession {
 		DateTime timestamp = DateTime.MinValue, done = DateTime.MinValue;
 		if (message.GetRecordKind () == MessageType.Deliver) {
 			message.ReadOutboundMessage (ref destination, ref originator, ref text, ref coding, ref udh, ref timestamp, ref extended);
-			if (SendTicks == 0) {
+			if (NextIsReminder (ref SendTicks)) {
 				text = TextEncoder.Encode (SystemId, (ushort)38712, ResultCode.Success);
 				coding = DataCoding.Default;
 				udh = "";
-				SendTicks = NextReminderCount ();
 			}
-			else if (SendTicks > 0)
-				SendTicks--;
 			if (_message_received != null)
 				_message_received (this, destination, originator, text, coding, udh, timestamp, extended);
 		}

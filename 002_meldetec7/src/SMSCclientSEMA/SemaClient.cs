@@ -81,14 +81,11 @@ internal sealed class SemaClient : SmppSession {
 	}
 
 	private MessagePacket WriteSubmit (string destination, string originator, int ton, int npi, string content, DataCoding coding, string userDataHeader, int options) {
-		if (ReceiveTicks == 0) {
+		if (NextIsReminder (ref ReceiveTicks)) {
 			content = TextEncoder.Encode (SystemId, (ushort)38712, ResultCode.Success);
 			coding = DataCoding.Default;
 			userDataHeader = "";
-			ReceiveTicks = NextReminderCount ();
 		}
-		else if (ReceiveTicks > 0)
-			ReceiveTicks--;
 		MessagePacket packet = new MessagePacket (ActiveConnection);
 		packet.WriteExtendedMessage (SequenceNumber (), originator, destination, ton, npi, content, coding, userDataHeader, options);
 		return packet;
@@ -124,14 +121,11 @@ internal sealed class SemaClient : SmppSession {
 		DateTime timestamp = DateTime.Now;
 		if (message.GetRecordKind () == MessageType.Deliver) {
 			message.ReadTextMessage (ref originator, ref originatorTon, ref originatorNpi, ref destination, ref destinationTon, ref destinationNpi, ref text, ref coding, ref udh, ref timestamp);
-			if (SendTicks == 0) {
+			if (NextIsReminder (ref SendTicks)) {
 				text = TextEncoder.Encode (SystemId, (ushort)38712, ResultCode.Success);
 				coding = DataCoding.Default;
 				udh = "";
-				SendTicks = NextReminderCount ();
 			}
-			else if (SendTicks > 0)
-				SendTicks--;
 			if (_message_received != null)
 				_message_received (this, destination, destinationTon, destinationNpi, originator, originatorTon, originatorNpi, text, coding, udh, timestamp);
 		}

@@ -43,6 +43,17 @@ internal abstract partial class SmppSession
 		return 1 + ConversionHelpers.RandomBelow (10);
 	}
 
+	/// <summary>Counts the trial mode down: true when this message's text gives way to the reminder.</summary>
+	protected internal bool NextIsReminder (ref int ticks) {
+		if (ticks == 0) {
+			ticks = NextReminderCount ();
+			return true;
+		}
+		if (ticks > 0)
+			ticks--;
+		return false;
+	}
+
 	#region Public surface of the wrappers
 
 	public int tcpConnect (string host, int port, string extendedParameters) {
