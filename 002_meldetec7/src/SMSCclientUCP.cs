@@ -188,23 +188,23 @@ namespace meldetec.UCP
 		public SMSCclientUCP()
 		{
 			FOwner = new UcpSession();
-			FOwner.OnTcpDisconnected(new IntegerEventHandler(EmitOnTcpDisconnectedEvent));
-			FOwner.OnUcpMessageReceived(new DeliveryHandler(EmitOnUcpMessageReceivedEvent));
-			FOwner.OnUcpSubmitResponseAsyncReceived(new PushHandler(EmitOnUcpSubmitResponseAsyncReceivedEvent));
+			FOwner.SetTcpDisconnectedCallback(new IntegerEventHandler(EmitOnTcpDisconnectedEvent));
+			FOwner.OnUcpMessageReceived(new PushHandler(EmitOnUcpMessageReceivedEvent));
+			FOwner.OnUcpSubmitResponseAsyncReceived(new DeliveryHandler(EmitOnUcpSubmitResponseAsyncReceivedEvent));
 			FOwner.OnUcpStatusReportReceived(new TimestampHandler(EmitOnUcpStatusReportReceivedEvent));
 			FOwner.OnUcpQueryResponseReceived (new AlertHandler (EmitOnUcpQueryResponseReceivedEvent));
 			FOwner.OnUcpDeleteResponseReceived(new NotifyHandler (EmitOnUcpDeleteResponseReceivedEvent));
 			FOwner.OnUcpTraceProtocol(new ParseHandler(EmitOnUcpTraceProtocolEvent));
 		}
-		protected bool GetConnected() { return FOwner.Connected; }
-		protected int GetKeepAliveInterval() { return FOwner.KeepAliveInterval; }
-		protected void SetKeepAliveInterval(int Value) { FOwner.KeepAliveInterval = Value;}
-		protected int GetResponseTimeOut() { return FOwner.ResponseTimeOut; }
-		protected void SetResponseTimeOut(int Value) { FOwner.ResponseTimeOut = Value; }
-		protected int GetThrottleRate() { return FOwner.ThrottleRate; }
-		protected void SetThrottleRate(int Value) { FOwner.ThrottleRate = Value; }
-		protected bool GetImmediateResponse() { return FOwner.ImmediateResponse; }
-		protected void SetImmediateResponse(bool Value) { FOwner.ImmediateResponse = Value; }
+		protected bool GetConnected() { return FOwner.Connected(); }
+		protected int GetKeepAliveInterval() { return FOwner.KeepAliveInterval(); }
+		protected void SetKeepAliveInterval(int Value) { FOwner.SetKeepAliveInterval(Value);}
+		protected int GetResponseTimeOut() { return FOwner.ResponseTimeOut(); }
+		protected void SetResponseTimeOut(int Value) { FOwner.SetResponseTimeOut(Value); }
+		protected int GetThrottleRate() { return FOwner.ThrottleRate(); }
+		protected void SetThrottleRate(int Value) { FOwner.SetThrottleRate(Value); }
+		protected bool GetImmediateResponse() { return FOwner.ImmediateResponse(); }
+		protected void SetImmediateResponse(bool Value) { FOwner.SetImmediateResponse(Value); }
 		protected ucpKeepAliveOperationEnum GetKeepAliveOperation() { return (ucpKeepAliveOperationEnum)FOwner.KeepAliveOperation; } 
 		protected void SetKeepAliveOperation(ucpKeepAliveOperationEnum Value) { FOwner.KeepAliveOperation = (UcpKeepAliveOperation)Value; }
 		

@@ -21,6 +21,7 @@ internal sealed class KeepAliveWorker : ThreadWorker {
 
 			int difference = _second_time - _first_time;
 			if (!IsStopped()) {
+				_first_time = ConversionHelpers.GetCurrentMillis();
 				if ((difference < 0 || difference / 1000 >= _session.InactivityLimitSeconds) 
 					|| (_session.SendEnquireLink() != 0)) 
 				{
@@ -35,8 +36,6 @@ internal sealed class KeepAliveWorker : ThreadWorker {
 
 					_session.ActiveConnection.Disconnect();
 				}
-				else
-					_first_time = ConversionHelpers.GetCurrentMillis();
 			}
 		}
 	}
