@@ -69,6 +69,21 @@ public class SmppTests : IDisposable
     }
 
     [Fact]
+    public void TrialModeRemindsWithinTwelveMessagesButNeverTwiceInARow()
+    {
+        Bind(smppBindModeEnum.bmTransmitter);
+        var kept = new bool[12];
+        for (int i = 0; i < kept.Length; i++)
+            Submit("2000", "text" + i, 0, out string _);
+        Wait.Until(() => smsc.Count("in submit_sm") == kept.Length);
+        for (int i = 0; i < kept.Length; i++)
+            kept[i] = smsc.Count("in submit_sm", "\"text" + i + "\"") == 1;
+        Assert.Contains(false, kept);
+        for (int i = 1; i < kept.Length; i++)
+            Assert.True(kept[i - 1] || kept[i]);
+    }
+
+    [Fact]
     public void AsyncSubmissionReportsItsSequenceNumber()
     {
         var responses = new ConcurrentQueue<smppSubmitResponseAsyncReceivedEventArgs>();

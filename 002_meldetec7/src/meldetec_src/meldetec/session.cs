@@ -138,7 +138,6 @@ internal abstract partial class SmppSession
 
 	protected internal int Close () {
 		State = SessionState.Closed;
-		IsBound = false;
 		StopKeepAlive ();
 		if (Transmitter != null)
 			Transmitter.Stop ();
