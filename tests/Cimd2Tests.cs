@@ -61,11 +61,14 @@ public class Cimd2Tests : IDisposable
         client.OnCimd2MessageReceived += (s, e) => messages.Enqueue(e);
         client.OnCimd2StatusReportReceived += (s, e) => reports.Enqueue(e);
         Login();
-        client.cimd2SubmitMessage("2000", "1000", "ping", EncodingEnum.et7BitText, "", (int)SubmitOptionEnum.soRequestStatusReport, "", out DateTime _);
-        Wait.Until(() => messages.Count == 1 && reports.Count == 1);
+        // The trial reminder may replace a text on the way out and another on the way in: four in a row keep one.
+        for (int i = 0; i < 4; i++)
+            client.cimd2SubmitMessage("2000", "1000", "a@b$c_d{e}", EncodingEnum.et7BitText, "", (int)SubmitOptionEnum.soRequestStatusReport, "", out DateTime _);
+        Wait.Until(() => messages.Count == 4 && reports.Count == 4);
         messages.TryPeek(out var message);
         Assert.Equal("1000", message.Destination);
         Assert.Equal("2000", message.Originator);
+        Assert.Contains(messages, m => m.Content == "a@b$c_d{e}");
         reports.TryPeek(out var report);
         Assert.Equal("2000", report.Destination);
         Assert.Equal(4, report.StatusCode);

@@ -59,14 +59,15 @@ public class SemaTests : IDisposable
         client.OnSemaMessageReceived += (s, e) => messages.Enqueue(e);
         client.OnSemaStatusReportReceived += (s, e) => reports.Enqueue(e);
         Initialize();
-        // The trial reminder may replace a text on the way out and another on the way in: four keep one.
-        string[] texts = { "first", "second", "third", "fourth" };
+        // The trial reminder may replace a text on the way out and another on the way in: four in a row keep one.
+        string[] texts = { "echo me", "echo me", "echo me", "echo me", "a@b$c_d{e}", "a@b$c_d{e}", "a@b$c_d{e}", "a@b$c_d{e}" };
         foreach (string text in texts)
             client.semaSubmitMessage("2000", "1000", 1, 1, text, EncodingEnum.et7BitText, "", (int)SubmitOptionEnum.soRequestStatusReport, out string _, out DateTime _);
-        Wait.Until(() => messages.Count == 4 && reports.Count == 4);
+        Wait.Until(() => messages.Count == 8 && reports.Count == 8);
         Assert.All(messages, m => Assert.Equal("2000", m.Originator));
         Assert.All(messages, m => Assert.Equal("1000", m.Destination));
-        Assert.Contains(messages, m => Array.IndexOf(texts, m.Content) >= 0);
+        Assert.Contains(messages, m => m.Content == "echo me");
+        Assert.Contains(messages, m => m.Content == "a@b$c_d{e}");
         Assert.All(reports, r => Assert.Equal("2000", r.Destination));
         smsc.WaitFor("in ack-4");
         smsc.WaitFor("in ack-9");

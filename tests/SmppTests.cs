@@ -119,8 +119,8 @@ public class SmppTests : IDisposable
         var answers = cancels.ToArray();
         Assert.Equal(0, answers.Single(a => a.SequenceNumber == cancelSequence).Status);
         Assert.Equal(0x11, answers.Single(a => a.SequenceNumber == unknownSequence).Status);
-        client.smppQueryMessage("nope", out uint _);
-        smsc.WaitFor("out query_sm_resp", "status=103");
+        Assert.Equal(0, client.smppQueryMessage("nope", out uint unknownQuery));
+        Wait.Until(() => queries.Any(q => q.SequenceNumber == unknownQuery));
     }
 
     [Fact]

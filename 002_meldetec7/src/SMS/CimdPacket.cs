@@ -169,31 +169,25 @@ internal sealed class CimdPacket : PacketBase
     protected internal string UnescapeGsm(string e)
     {
         int l, @as;
-        string by = e;
+        string by = "";
         int @do = (GsmEscapes != null ? GsmEscapes.Length : 0) - 1;
-        for (@as = 0; @as <= @do; @as++)
+        for (l = 0; l < e.Length; l++)
         {
-            @do++;
-            for (; true; )
+            for (@as = 0; @as <= @do; @as++)
             {
-                if (by.IndexOf(GsmEscapes[@as]) != -1)
+                if (string.CompareOrdinal(e, l, GsmEscapes[@as], 0, GsmEscapes[@as].Length) == 0)
                 {
-                    l = by.IndexOf(GsmEscapes[@as]);
-                    string @if = by;
-                    int @in = l;
-                    string @is = GsmEscapes[@as];
-                    int on = (@is != null) ? @is.Length : 0;
-                    by = @if.Remove(@in, on).ToString();
-                    by = by.Insert(l, new string(GsmCharset[@as], 1));
+                    break;
                 }
-                else
-                {
-                    @as++;
-                    if (@as == @do)
-                    {
-                        break;
-                    }
-                }
+            }
+            if (@as <= @do)
+            {
+                by += new string(GsmCharset[@as], 1);
+                l += GsmEscapes[@as].Length - 1;
+            }
+            else
+            {
+                by += new string(e[l], 1);
             }
         }
         return by;

@@ -123,7 +123,7 @@ internal static class ConversionHelpers
 
     internal static void TrimToLength(ref string lpString, int nNewLength)
     {
-        var sb = new System.Text.StringBuilder(lpString, nNewLength);
+        var sb = new System.Text.StringBuilder(lpString, 0, Math.Min(lpString.Length, nNewLength), nNewLength);
         lpString = sb.ToString();
     }
 

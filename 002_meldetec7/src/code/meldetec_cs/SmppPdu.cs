@@ -1874,6 +1874,8 @@ internal sealed class SmppPdu : PacketBase
         finalDate = DateTime.MinValue;
         int position = 0;
         Offset = (int)ReadHeader(ref position).Part2;
+        if (Offset != 0)
+            return;
         messageId = ReadCString(ref position);
         string dateText = ReadCString(ref position);
         bool relative = false;

@@ -327,7 +327,7 @@ sealed class MessagePacket : PacketBase
         switch (coding)
         {
             case DataCoding.Default:
-                text = BinaryTextConverter.BytesToChars(ag1);
+                text = Gsm7Encoding.DecodeGsmString(BinaryTextConverter.BytesToChars(ag1), 16, GsmOptions.Standard);
                 break;
             case DataCoding.Binary:
                 text = BinaryTextConverter.BytesToBinary(ag1);

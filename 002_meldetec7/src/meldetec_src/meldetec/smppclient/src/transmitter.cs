@@ -22,7 +22,8 @@ internal sealed class RequestDispatcher : ThreadWorker {
 
 			try {
 				ClientSocket client = new ClientSocket();
-				_session.OutgoingQueue.AcceptInto((SecureClientSocket)client);
+				if (!_session.OutgoingQueue.AcceptInto((SecureClientSocket)client))
+					continue;
 				client.WriteTimeout = _session.GetSocketTimeout();
 				RequestWorker r = new RequestWorker(_session, client);
 				r.Start();
