@@ -399,7 +399,12 @@ internal class SocketBase
 
     protected internal void CompleteWrite(IAsyncResult e)
     {
-        this.Stream.EndWrite(e);
+        try
+        {
+            this.Stream.EndWrite(e);
+        }
+        catch (IOException)
+        { }
     }
 
     protected bool ValidateCertificate(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors)
