@@ -49,6 +49,9 @@ public class Cimd2Tests : IDisposable
         client.cimd2SubmitMessage("2000", "1000", "\u0416", EncodingEnum.etUCS2Text, "", 0, "", out DateTime _);
         client.cimd2SubmitMessage("2000", "1000", "\u0416", EncodingEnum.etUCS2Text, "", 0, "", out DateTime _);
         smsc.WaitFor("in 03:", "030:8", "034:0416");
+        client.cimd2SubmitMessage("2000", "1000", "ol\u00e1", EncodingEnum.etISO88591, "", 0, "", out DateTime _);
+        client.cimd2SubmitMessage("2000", "1000", "ol\u00e1", EncodingEnum.etISO88591, "", 0, "", out DateTime _);
+        smsc.WaitFor("in 03:", "030:3", "034:6F6CE1");
         Assert.Equal(300, client.cimd2SubmitMessage("", "1000", "x", EncodingEnum.et7BitText, "", 0, "", out DateTime none));
         Assert.Equal(DateTime.MinValue, none);
     }

@@ -35,6 +35,10 @@ public class EncoderTests
         var payload = encoder.EncodeMultipartMessage(SplitMethodEnum.smSMPPpayload, LongText, "", EncodingEnum.et7BitText, "");
         Assert.Single(payload.Parts);
         Assert.StartsWith("smpp.tlvs=0424", payload.Parts[0].ExtendedParameters);
+        string longer = LongText + LongText + LongText;
+        var withUdh = encoder.EncodeMultipartMessage(SplitMethodEnum.smSMPPsar, longer, "0605040B8423F0", EncodingEnum.et7BitText, "");
+        Assert.Equal(longer, Joined(withUdh.Parts));
+        Assert.All(withUdh.Parts, p => Assert.Equal("0605040B8423F0", p.UDH));
     }
 
     [Fact]
@@ -85,5 +89,12 @@ public class EncoderTests
         var longSi = encoder.EncodeServiceIndicationMessage("http://example.com/" + new string('a', 150), new string('T', 100), "1");
         Assert.True(longSi.Parts.Length > 1);
         Assert.All(longSi.Parts, p => Assert.Contains("0b8423f0", p.UDH));
+        Assert.Equal("http://www.example.com/a", encoder.EncodeServiceIndicationMessage("http://www.example.com/a", "Hello", "1").HREF);
+        Assert.Contains("0b03" + Hex("example.com/a") + "00", encoder.EncodeServiceIndicationMessage("example.com/a", "Hello", "1").Parts[0].Content);
+        // 233 characters of link and title make a body of exactly two 128-octet parts.
+        var twoParts = encoder.EncodeServiceIndicationMessage("http://example.com/" + new string('a', 121), new string('T', 100), "1");
+        Assert.Equal(2, twoParts.Parts.Length);
     }
+
+    static string Hex(string text) => string.Concat(text.Select(c => ((int)c).ToString("x2")));
 }

@@ -49,6 +49,9 @@ public class SemaTests : IDisposable
         Assert.NotEqual(id, response.MessageID);
         Assert.Equal(3, client.semaSubmitMessage("", "1000", 1, 1, "x", EncodingEnum.et7BitText, "", 0, out string none, out DateTime _));
         Assert.Equal("", none);
+        for (int i = 0; i < 2; i++)
+            client.semaSubmitMessage("2000", "1000", 1, 1, "ol\u00e1", EncodingEnum.etISO88591, "", 0, out string _, out DateTime _);
+        smsc.WaitFor("in submit", "dcs=3", "data=6f6ce1");
     }
 
     [Fact]
@@ -68,6 +71,11 @@ public class SemaTests : IDisposable
         Assert.All(messages, m => Assert.Equal("1000", m.Destination));
         Assert.Contains(messages, m => m.Content == "echo me");
         Assert.Contains(messages, m => m.Content == "a@b$c_d{e}");
+        // Seven-bit text after a user data header: its last character survives the packing.
+        for (int i = 0; i < 4; i++)
+            client.semaSubmitMessage("2000", "1000", 1, 1, "abcdefgh", EncodingEnum.et7BitText, "050003010201", 0, out string _, out DateTime _);
+        Wait.Until(() => messages.Count == 12);
+        Assert.Contains(messages, m => m.Content == "abcdefgh" && m.UserDataHeader == "050003010201");
         Assert.All(reports, r => Assert.Equal("2000", r.Destination));
         smsc.WaitFor("in ack-4");
         smsc.WaitFor("in ack-9");

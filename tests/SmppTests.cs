@@ -140,6 +140,11 @@ public class SmppTests : IDisposable
         reports.TryPeek(out var report);
         Assert.Equal(id, report.MessageID);
         smsc.WaitFor("in deliver_sm_resp", "status=0");
+        // The trial reminder may replace a text on the way out and another on the way in: four in a row keep one.
+        for (int i = 0; i < 4; i++)
+            client.smppSubmitMessage("2000", 1, 1, "1000", 1, 1, "ol\u00e1", EncodingEnum.etISO88591, "", 0, out string _);
+        Wait.Until(() => messages.Count == 5);
+        Assert.Contains(messages, m => m.Content == "ol\u00e1");
     }
 
     [Fact]

@@ -37,6 +37,12 @@ internal sealed class CimdPacket : PacketBase
         CimdPacket @as = this;
         return(e == "" ? System.DateTime.MinValue : new System.DateTime(2000 + @as.ReadTwoDigits(1, e), @as.ReadTwoDigits(3, e), @as.ReadTwoDigits(5, e), @as.ReadTwoDigits(7, e), @as.ReadTwoDigits(9, e), @as.ReadTwoDigits(11, e), ((int)0)));
     }
+    protected internal System.DateTime ParseRelativePeriod(string e)
+    {
+        int l = ConversionHelpers.ParseIntOrDefault(e, 0);
+        System.DateTime @as = new System.DateTime(2000, 1, 1);
+        return l <= 143 ? @as.AddMinutes((l + 1) * 5) : l <= 167 ? @as.AddMinutes(720 + (l - 143) * 30) : l <= 196 ? @as.AddDays(l - 166) : @as.AddDays((l - 192) * 7);
+    }
     protected internal string FormatTimestamp(System.DateTime e)
     {
         string l = "";
@@ -432,6 +438,10 @@ internal sealed class CimdPacket : PacketBase
                     {
                         vv.WriteTextField(34, by);
                     }
+                    else
+                    {
+                        vv.WriteTextField(34, BinaryTextConverter.BytesToBinary(BinaryTextConverter.GetCp1252Bytes(by)));
+                    }
                 }
             }
         }
@@ -485,7 +495,7 @@ internal sealed class CimdPacket : PacketBase
                     }
                 case 50:
                     {
-                        @is = vz.ParseTimestamp(vv);
+                        @is = vz.ParseRelativePeriod(vv);
                         vz.AddFlag(ref @if, PacketFlags.ValidityRelative);
                         break;
                     }
@@ -497,7 +507,7 @@ internal sealed class CimdPacket : PacketBase
                     }
                 case 53:
                     {
-                        @in = vz.ParseTimestamp(vv);
+                        @in = vz.ParseRelativePeriod(vv);
                         vz.AddFlag(ref @if, PacketFlags.DeliveryTimeRelative);
                         break;
                     }
@@ -579,15 +589,15 @@ internal sealed class CimdPacket : PacketBase
         {
             vz.AddFlag(ref @if, PacketFlags.ClassPresent);
         }
-        if ((vx & 240) == 240)
+        if ((vx & 243) == 240)
         {
             vz.AddFlag(ref @if, PacketFlags.Class0);
         }
-        if ((vx & 241) == 241)
+        if ((vx & 243) == 241)
         {
             vz.AddFlag(ref @if, PacketFlags.Class1);
         }
-        if ((vx & 242) == 242)
+        if ((vx & 243) == 242)
         {
             vz.AddFlag(ref @if, PacketFlags.Class2);
         }
@@ -635,7 +645,7 @@ internal sealed class CimdPacket : PacketBase
                     }
                 case 900:
                     {
-                        Offset = ConversionHelpers.ParseIntOrDefault(@is, 0);
+                        @as = (uint)ConversionHelpers.ParseIntOrDefault(@is, 0);
                         break;
                     }
                 case 901:
@@ -756,6 +766,10 @@ internal sealed class CimdPacket : PacketBase
                     if (@do == DataCoding.BinaryClass1)
                     {
                         vt.WriteTextField(34, by);
+                    }
+                    else
+                    {
+                        vt.WriteTextField(34, BinaryTextConverter.BytesToBinary(BinaryTextConverter.GetCp1252Bytes(by)));
                     }
                 }
             }

@@ -319,7 +319,6 @@ namespace smsce.SMS
                             s = GetUDL(i, FUDH);
                             rUDH = s;
                             MaxSize = rUDH.Length / 2;
-                            PartSize = PartSize - MaxSize;
                             octetstream = "smpp.tlvs=" + GetUDHFrameMethod2(MessageID, NoOfParts, i + 1);
                             content = ConversionHelpers.Substring(FContent, SplitIndex, PartSize);
                             SplitIndex = SplitIndex + PartSize;

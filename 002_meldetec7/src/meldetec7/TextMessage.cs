@@ -55,34 +55,39 @@ namespace smsce
                 }
                 if (FHREF != null && FHREF.Length > 0)
                 {
-                    if (FHREF.StartsWith("http://www."))
+                    string href = FHREF;
+                    if (href.StartsWith("http://www."))
                     {
                         sb.Append("0d");
-                        FHREF = FHREF.Substring(11);
+                        href = href.Substring(11);
                     }
-                    else if (FHREF.StartsWith("https://www."))
+                    else if (href.StartsWith("https://www."))
                     {
                         sb.Append("0f");
-                        FHREF = FHREF.Substring(12);
+                        href = href.Substring(12);
                     }
-                    else if (FHREF.StartsWith("http://"))
+                    else if (href.StartsWith("http://"))
                     {
                         sb.Append("0c");
-                        FHREF = FHREF.Substring(7);
+                        href = href.Substring(7);
                     }
-                    else if (FHREF.StartsWith("https://"))
+                    else if (href.StartsWith("https://"))
                     {
                         sb.Append("0e");
-                        FHREF = FHREF.Substring(8);
+                        href = href.Substring(8);
+                    }
+                    else
+                    {
+                        sb.Append("0b");
                     }
                     sb.Append("03");
                     try
                     {
-                        sb.Append(HexDump(System.Text.Encoding.UTF8.GetBytes(FHREF)));
+                        sb.Append(HexDump(System.Text.Encoding.UTF8.GetBytes(href)));
                     }
                     catch
                     {
-                        sb.Append(HexDump(System.Text.Encoding.ASCII.GetBytes(FHREF)));
+                        sb.Append(HexDump(System.Text.Encoding.ASCII.GetBytes(href)));
                     }
                     sb.Append("00");
                     sb.Append("08");
@@ -116,7 +121,7 @@ namespace smsce
                 if (sb.Length > 266)
                 {
                     int max = sb.Length;
-                    for (int i = 0; i <= max; i = i + 256)
+                    for (int i = 0; i < max; i = i + 256)
                     {
                         if (i + 256 < sb.Length)
                         {

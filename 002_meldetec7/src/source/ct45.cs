@@ -23,7 +23,10 @@ internal sealed class ConnectionPool
     public void Clear()
     {
         this.ExpireAll();
-        this.Conns.Clear();
+        lock (this.csLock)
+        {
+            this.Conns.Clear();
+        }
     }
 
     public void AddEntry(int id)
@@ -59,7 +62,15 @@ internal sealed class ConnectionPool
 
     public OperationResult TakeEntry(int id, int msec, ref Connection rConn)
     {
-        OperationResult lResult = this.Conns[id].Wait(msec);
+        Connection lConn;
+        lock (this.csLock)
+        {
+            if (!this.Conns.TryGetValue(id, out lConn))
+            {
+                return OperationResult.SessionDestroyed;
+            }
+        }
+        OperationResult lResult = lConn.Wait(msec);
         lock (this.csLock)
         {
             if (this.Conns.ContainsKey(id))
@@ -889,10 +900,10 @@ internal class SecureServerSocket : SocketBase
         base.CloseSocket();
     }
 
-    public bool AcceptClient()
+    public bool AcceptClient(out SecureClientSocket p)
     {
         SecureServerSocket l = this;
-        SecureClientSocket p = new SecureClientSocket();
+        p = new SecureClientSocket();
         bool result;
         try
         {

@@ -185,11 +185,11 @@ internal sealed class SmppPdu : PacketBase
         int quarters;
         if (zone.IsDaylightSavingTime(date))
         {
-            quarters = (zone.GetUtcOffset(date).Hours + zone.GetDaylightChanges(date.Year).Delta.Hours) * 4;
+            quarters = (int)zone.GetUtcOffset(date).TotalMinutes / 15;
         }
         else
         {
-            quarters = zone.GetUtcOffset(date).Hours * 4;
+            quarters = (int)zone.GetUtcOffset(date).TotalMinutes / 15;
         }
         if (quarters >= 0)
         {
@@ -1151,7 +1151,7 @@ internal sealed class SmppPdu : PacketBase
         }
         dcs = ReadSingleByte(ref position);
         customDcs = false;
-        if ((dcs & 2) == 2)
+        if ((dcs & 2) == 2 && dcs != 3 && dcs != 6 && dcs != 7)
         {
             coding = DataCoding.Binary;
             if ((dcs & 2) != dcs)
@@ -1159,7 +1159,7 @@ internal sealed class SmppPdu : PacketBase
                 customDcs = true;
             }
         }
-        else if ((dcs & 4) == 4)
+        else if ((dcs & 4) == 4 && dcs != 6 && dcs != 7)
         {
             coding = DataCoding.Binary;
             if ((dcs & 4) != dcs)
@@ -1175,7 +1175,7 @@ internal sealed class SmppPdu : PacketBase
                 customDcs = true;
             }
         }
-        else if ((dcs & 3) == 3)
+        else if ((dcs & 3) == 3 && dcs != 7)
         {
             coding = DataCoding.Latin1;
             if ((dcs & 3) != dcs)
@@ -1511,7 +1511,7 @@ internal sealed class SmppPdu : PacketBase
         }
         dcs = ReadSingleByte(ref position);
         bool customDcs = false;
-        if ((dcs & 2) == 2)
+        if ((dcs & 2) == 2 && dcs != 3 && dcs != 6 && dcs != 7)
         {
             coding = DataCoding.Binary;
             if ((dcs & 2) != dcs)
@@ -1519,7 +1519,7 @@ internal sealed class SmppPdu : PacketBase
                 customDcs = true;
             }
         }
-        else if ((dcs & 4) == 4)
+        else if ((dcs & 4) == 4 && dcs != 6 && dcs != 7)
         {
             coding = DataCoding.Binary;
             if ((dcs & 4) != dcs)
@@ -1535,7 +1535,7 @@ internal sealed class SmppPdu : PacketBase
                 customDcs = true;
             }
         }
-        else if ((dcs & 3) == 3)
+        else if ((dcs & 3) == 3 && dcs != 7)
         {
             coding = DataCoding.Latin1;
             if ((dcs & 3) != dcs)

@@ -242,6 +242,15 @@ sealed class MessagePacket : PacketBase
                 body = BinaryTextConverter.AppendSegment(udhBytes, body, false, ref septets);
                 octets = septets;
                 break;
+
+            case DataCoding.Latin1:
+            case DataCoding.Cyrillic:
+            case DataCoding.Hebrew:
+
+                body = BinaryTextConverter.GetCp1252Bytes(text);
+                body = BinaryTextConverter.AppendSegment(udhBytes, body, false, ref septets);
+                octets = septets;
+                break;
         }
 
         self.WriteSingleByte((byte)(septets));

@@ -1345,7 +1345,7 @@ internal static class Gsm7Encoding
 	{
 		length = ((text != null) ? text.Length : 0);
 		byte[]? packed = null;
-		ConversionHelpers.ResizeBuffer(ref packed, GetPackedLength(text));
+		ConversionHelpers.ResizeBuffer(ref packed, GetPackedLength(text, shift));
 		int byteIndex = 0;
 		int position = 1;
 		int bitShift = shift;
@@ -1469,10 +1469,10 @@ internal static class Gsm7Encoding
 		return result;
 	}
 
-	private static int GetPackedLength(string? text)
+	private static int GetPackedLength(string? text, int shift)
 	{
-		int count = (text?.Length ?? 0) * 7 / 8;
-		if ((text?.Length ?? 0) * 7 % 8 != 0)
+		int count = ((text?.Length ?? 0) * 7 + shift) / 8;
+		if (((text?.Length ?? 0) * 7 + shift) % 8 != 0)
 		{
 			count++;
 		}

@@ -2,7 +2,7 @@ using System.Threading;
 
 internal class ThreadWorker {
 	private Thread _thread;
-	private bool _stop;
+	private volatile bool _stop;
 
 	public ThreadWorker (bool start) {
 		_thread = new Thread (new ThreadStart (Execute));
