@@ -1,7 +1,7 @@
 internal sealed class KeepAliveWorker : ThreadWorker {
 	SmppSession _session;
-	int _first_time;
-	int _second_time;
+	int _sent_time;
+	int _answered_time;
 
 	public KeepAliveWorker(SmppSession session) : base(true) {
 		_session = session;
@@ -15,22 +15,22 @@ internal sealed class KeepAliveWorker : ThreadWorker {
 			if (IsStopped())
 				break;
 
-			_session.RequestQueue.Reset();
-			if (_session.RequestQueue.Wait(_session.PollIntervalSeconds * 1000) == OperationResult.Signaled)
+			_session.RequestSignal.Reset();
+			if (_session.RequestSignal.Wait(_session.PollIntervalSeconds * 1000) == OperationResult.Signaled)
 				continue;
 
-			int difference = _second_time - _first_time;
+			int difference = _answered_time - _sent_time;
 			if (!IsStopped()) {
-				_first_time = ConversionHelpers.GetCurrentMillis();
-				if ((difference < 0 || difference / 1000 >= _session.InactivityLimitSeconds) 
+				_sent_time = ConversionHelpers.GetCurrentMillis();
+				if ((difference < 0 || difference / 1000 >= _session.ResponseTimeoutSeconds) 
 					|| (_session.SendEnquireLink() != 0)) 
 				{
 					SmppSession session = _session;
 					_session.RaiseError(-1);
 
-					if (session.Transmitter != null) {
-						session.Transmitter.Stop();
-						session.Transmitter.Join();
+					if (session.Reader != null) {
+						session.Reader.Stop();
+						session.Reader.Join();
 					}
 					Stop();
 
@@ -40,7 +40,7 @@ internal sealed class KeepAliveWorker : ThreadWorker {
 		}
 	}
 
-	public void MarkRequestSent () {
-		_second_time = ConversionHelpers.GetCurrentMillis();
+	public void MarkAnswered () {
+		_answered_time = ConversionHelpers.GetCurrentMillis();
 	}
 }

@@ -22,7 +22,7 @@ internal sealed class RequestDispatcher : ThreadWorker {
 
 			try {
 				ClientSocket client = new ClientSocket();
-				if (!_session.OutgoingQueue.AcceptInto((SecureClientSocket)client))
+				if (!_session.InboundListener.AcceptInto((SecureClientSocket)client))
 					continue;
 				client.WriteTimeout = _session.GetSocketTimeout();
 				RequestWorker r = new RequestWorker(_session, client);

@@ -1,16 +1,16 @@
 internal sealed class RequestWorker : ThreadWorker {
 	internal SmppSession Session;
-	internal ClientSocket Request;
+	internal ClientSocket Socket;
 	internal bool IsPersistent;
 
-	public RequestWorker(SmppSession session, ClientSocket request = null) : base(true) {
+	public RequestWorker(SmppSession session, ClientSocket socket = null) : base(true) {
 		Session = session;
-		if (request == null) {
-			Request = Session.ActiveConnection;
+		if (socket == null) {
+			Socket = Session.ActiveConnection;
 			IsPersistent = false;
 		}
 		else {
-			Request = request;
+			Socket = socket;
 			IsPersistent = true;
 		}
 	}
@@ -24,13 +24,13 @@ internal sealed class RequestWorker : ThreadWorker {
 			if (IsStopped())
 				break;
 
-			PacketBase pdu = Session.CreatePdu (Request);
-			if (pdu.Receive(Request))
+			PacketBase pdu = Session.CreatePdu (Socket);
+			if (pdu.Receive(Socket))
 				Session.HandlePdu(pdu);
 			else {
 				if (!IsStopped()) {
 					if (IsPersistent) {
-						Request = null;
+						Socket = null;
 						Stop();
 						Session.Workers.Remove (this);
 						Session.WorkerFinished (this);
@@ -39,15 +39,15 @@ internal sealed class RequestWorker : ThreadWorker {
 						if (Session.KeepAlive != null)
 							Session.KeepAlive.Stop();
 						Stop();
-						Session.RequestQueue.Signal();
-						Session.ResponseQueue.Signal();
+						Session.RequestSignal.Signal();
+						Session.ResponseSignal.Signal();
 						Session.PendingRequests.ExpireAll();
-						Request.Disconnect();
+						Socket.Disconnect();
 					}
 				}
 
 				if (!IsPersistent)
-					Session.RaiseError (Request.GetLastError());
+					Session.RaiseError (Socket.GetLastError());
 			}
 		}
 	}

@@ -150,9 +150,9 @@ internal sealed class SmppClient : SmppSession {
 		SmppPdu pdu;
 		bool result = false;
 		pdu = (SmppPdu)packet;
-		pdu.ResetIndex ();
+		pdu.ReadResponse ();
 		if (_delivery_reported != null) {
-			_delivery_reported (this, pdu.GetSequenceNumber (), pdu.Offset, pdu.MessageId);
+			_delivery_reported (this, pdu.GetSequenceNumber (), pdu.Status, pdu.MessageId);
 			result = true;
 		}
 		return result;
@@ -166,7 +166,7 @@ internal sealed class SmppClient : SmppSession {
 		bool result = false;
 		if (_query_responded != null) {
 			((SmppPdu)packet).ReadQuerySmResponse (ref message_id, ref final_date, ref message_state, ref error_code);
-			_query_responded (this, ((SmppPdu)packet).ReadHeader (ref status).Part3, message_id, final_date, message_state, error_code);
+			_query_responded (this, ((SmppPdu)packet).ReadHeader (ref status).SequenceNumber, message_id, final_date, message_state, error_code);
 			result = true;
 		}
 		return result;
@@ -177,7 +177,7 @@ internal sealed class SmppClient : SmppSession {
 		bool result = false;
 		if (_status_reported != null) {
 			((SmppPdu)packet).ReadStatusInto (ref command_status);
-			_status_reported (this, ((SmppPdu)packet).ReadHeader (ref status).Part3, command_status);
+			_status_reported (this, ((SmppPdu)packet).ReadHeader (ref status).SequenceNumber, command_status);
 			result = true;
 		}
 		return result;
@@ -193,14 +193,14 @@ internal sealed class SmppClient : SmppSession {
 		SmppPdu pdu = new SmppPdu (ActiveConnection);
 		pdu.WriteRawPdu ((uint)commandId, (uint)commandStatus, seqNum, body);
 		int result = SendAndWait (pdu);
-		seqNum = pdu.ReadHeader (ref status).Part3;
+		seqNum = pdu.ReadHeader (ref status).SequenceNumber;
 		return result;
 	}
 
 	protected internal int SubmitShortMessage (string systemId, string password, int ton, int npi, string addressRange) {
 		int result = Open ();
 		if (State == SessionState.Connected) {
-			result = Bind (systemId, password, ton, npi, addressRange, BindKind.Transmitter, 3, "");
+			result = Bind (systemId, password, ton, npi, addressRange, BindKind.Reader, 3, "");
 			if (result == 0)
 				State = SessionState.Bound;
 		}
@@ -326,7 +326,7 @@ internal sealed class SmppClient : SmppSession {
 			else
 				pdu.WriteSubmitSm (SequenceNumber (), destination, destTon, destNpi, sender, senderTon, senderNpi, text, coding, userDataHeader, options, schedule, expiry, serviceType, _flags, priority, parameters);
 			result = SendAndWait (pdu);
-			seqNum = pdu.ReadHeader (ref status).Part3;
+			seqNum = pdu.ReadHeader (ref status).SequenceNumber;
 		}
 		catch (ParseException) {
 			result = -5;
@@ -363,7 +363,7 @@ internal sealed class SmppClient : SmppSession {
 		SmppPdu pdu = new SmppPdu (ActiveConnection);
 		pdu.WriteQuerySm (SequenceNumber (), messageId);
 		int result = SendAndWait (pdu);
-		seqNum = pdu.ReadHeader (ref status).Part3;
+		seqNum = pdu.ReadHeader (ref status).SequenceNumber;
 		return result;
 	}
 
@@ -372,7 +372,7 @@ internal sealed class SmppClient : SmppSession {
 		SmppPdu pdu = new SmppPdu (ActiveConnection);
 		pdu.WriteCancelSm (SequenceNumber (), messageId);
 		int result = SendAndWait (pdu);
-		seqNum = pdu.ReadHeader (ref status).Part3;
+		seqNum = pdu.ReadHeader (ref status).SequenceNumber;
 		return result;
 	}
 

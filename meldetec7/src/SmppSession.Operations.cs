@@ -31,12 +31,12 @@ internal abstract partial class SmppSession
 
 	/// <summary>The number that pairs a response with its request.</summary>
 	protected internal virtual uint GetSequence (PacketBase packet) {
-		return (uint)packet.GetPayloadLength ();
+		return (uint)packet.GetSequence ();
 	}
 
-	/// <summary>Reads the status of a bind or unbind response into its Offset.</summary>
+	/// <summary>Reads the status of a bind or unbind response into its Status.</summary>
 	protected internal virtual void ReadSessionStatus (PacketBase response) {
-		response.ResetMarker ();
+		response.ReadSessionResponse ();
 	}
 
 	protected internal int NextReminderCount () {
@@ -91,11 +91,11 @@ internal abstract partial class SmppSession
 	}
 
 	public int ResponseTimeOut () {
-		return InactivityLimitSeconds;
+		return ResponseTimeoutSeconds;
 	}
 
 	public void SetResponseTimeOut (int value) {
-		InactivityLimitSeconds = value;
+		ResponseTimeoutSeconds = value;
 	}
 
 	public bool ImmediateResponse () {
@@ -115,7 +115,7 @@ internal abstract partial class SmppSession
 	}
 
 	public void SetTcpDisconnectedCallback (IntegerEventHandler handler) {
-		Configuration = handler;
+		DisconnectedCallback = handler;
 	}
 
 	#endregion
@@ -125,9 +125,9 @@ internal abstract partial class SmppSession
 			return -1;
 		if (!ActiveConnection.IsConnected () && !ActiveConnection.TryConnect ())
 			return ActiveConnection.GetLastError () != 0 ? ActiveConnection.GetLastError () : -1;
-		if (Transmitter == null || Transmitter.IsStopped ()) {
-			Transmitter = new RequestWorker (this);
-			Transmitter.Start ();
+		if (Reader == null || Reader.IsStopped ()) {
+			Reader = new RequestWorker (this);
+			Reader.Start ();
 		}
 		if ((KeepAlive == null || KeepAlive.IsStopped ()) && PollIntervalSeconds > 0)
 			KeepAlive = new KeepAliveWorker (this);
@@ -139,8 +139,8 @@ internal abstract partial class SmppSession
 	protected internal int Close () {
 		State = SessionState.Closed;
 		StopKeepAlive ();
-		if (Transmitter != null)
-			Transmitter.Stop ();
+		if (Reader != null)
+			Reader.Stop ();
 		if (ActiveConnection != null)
 			ActiveConnection.Disconnect ();
 		PendingRequests.ExpireAll ();
@@ -150,7 +150,7 @@ internal abstract partial class SmppSession
 	private void StopKeepAlive () {
 		if (KeepAlive != null) {
 			KeepAlive.Stop ();
-			RequestQueue.Signal ();
+			RequestSignal.Signal ();
 		}
 	}
 
@@ -158,17 +158,17 @@ internal abstract partial class SmppSession
 		if (State == SessionState.Closed)
 			return;
 		State = SessionState.Closed;
-		if (Configuration != null)
-			Configuration (this, code);
+		if (DisconnectedCallback != null)
+			DisconnectedCallback (this, code);
 	}
 
 	protected internal void WorkerFinished (RequestWorker worker) {
-		if (worker.Request != null)
-			worker.Request.Disconnect ();
+		if (worker.Socket != null)
+			worker.Socket.Disconnect ();
 	}
 
 	protected internal int GetSocketTimeout () {
-		return InactivityLimitSeconds;
+		return ResponseTimeoutSeconds;
 	}
 
 	protected internal void Shutdown () {
@@ -176,9 +176,9 @@ internal abstract partial class SmppSession
 			Dispatcher.Stop ();
 			Dispatcher = null;
 		}
-		if (OutgoingQueue != null) {
-			OutgoingQueue.CloseSocket ();
-			OutgoingQueue = null;
+		if (InboundListener != null) {
+			InboundListener.CloseSocket ();
+			InboundListener = null;
 		}
 	}
 
@@ -199,7 +199,7 @@ internal abstract partial class SmppSession
 			}
 			result = socket.SendBytes (packet.Buffer, packet.Buffer.Length, SocketFlags.None);
 		}
-		RequestQueue.Signal ();
+		RequestSignal.Signal ();
 		return result;
 	}
 
@@ -224,7 +224,7 @@ internal abstract partial class SmppSession
 		}
 		int result = Send (packet);
 		Connection entry = null;
-		OperationResult waited = PendingRequests.TakeEntry ((int)sequence, InactivityLimitSeconds * 1000, ref entry);
+		OperationResult waited = PendingRequests.TakeEntry ((int)sequence, ResponseTimeoutSeconds * 1000, ref entry);
 		lock (_waiting)
 			_waiting.Remove (sequence);
 		if (result != 0)
@@ -237,8 +237,8 @@ internal abstract partial class SmppSession
 		if (session)
 			ReadSessionStatus (response);
 		else
-			response.ResetIndex ();
-		return response.Offset;
+			response.ReadResponse ();
+		return response.Status;
 	}
 
 	protected internal int SubmitAndWait (PacketBase packet, ref PacketBase response) {
@@ -282,7 +282,7 @@ internal abstract partial class SmppSession
 		ApplyFilter (FilterAction.Incoming, packet);
 		MessageType kind = packet.GetRecordKind ();
 		if (KeepAlive != null && (kind == MessageType.EnquireLinkResponse || kind == MessageType.KeepAliveResponse))
-			KeepAlive.MarkRequestSent ();
+			KeepAlive.MarkAnswered ();
 		if (IsResponse (kind)) {
 			uint sequence = GetSequence (packet);
 			bool waited;

@@ -8,17 +8,17 @@ using System.Collections;
 [ToolboxItem(false), DesignTimeVisible(false)]
 internal abstract partial class SmppSession : Component
 {
-	protected internal RequestWorker Transmitter;
+	protected internal RequestWorker Reader;
 	protected internal KeepAliveWorker KeepAlive;
-	protected internal Connection ResponseQueue;
-	protected internal Connection RequestQueue;
+	protected internal Connection ResponseSignal;
+	protected internal Connection RequestSignal;
 	protected internal ConnectionPool PendingRequests;
-	protected internal ServerSocket OutgoingQueue;
+	protected internal ServerSocket InboundListener;
 	protected internal RequestDispatcher Dispatcher;
 	protected internal ArrayList Workers;
-	protected internal IntegerEventHandler Configuration;
+	protected internal IntegerEventHandler DisconnectedCallback;
 	protected internal int PollIntervalSeconds;
-	protected internal int InactivityLimitSeconds;
+	protected internal int ResponseTimeoutSeconds;
 	protected internal bool IsBound;
 	protected internal int RetryCount;
 	protected internal ClientSocket ActiveConnection;
@@ -38,17 +38,17 @@ internal abstract partial class SmppSession : Component
 
 	protected internal SmppSession (Component c) {
 		ActiveConnection = null;
-		OutgoingQueue = null;
+		InboundListener = null;
 		Dispatcher = null;
 		Workers = new ArrayList ();
 
-		ResponseQueue = new Connection (null, true, false, null);
-		RequestQueue = new Connection (null, true, false, null);
+		ResponseSignal = new Connection (null, true, false, null);
+		RequestSignal = new Connection (null, true, false, null);
 		PendingRequests = new ConnectionPool ();
-		ResponseQueue.Signal ();
-		RequestQueue.Signal ();
+		ResponseSignal.Signal ();
+		RequestSignal.Signal ();
 		PollIntervalSeconds = 10;
-		InactivityLimitSeconds = 10;
+		ResponseTimeoutSeconds = 10;
 		IsBound = false;
 		PendingCount = 0;
 		State = SessionState.Closed;
@@ -72,23 +72,23 @@ internal abstract partial class SmppSession : Component
 		for (int index = Workers.Count - 1; index >= 0; index--) {
 			RequestWorker worker = (RequestWorker)Workers[index];
 			Workers.Remove (worker);
-			if (worker.Request.IsConnected ()) {
+			if (worker.Socket.IsConnected ()) {
 				worker.Stop ();
-				((SecureClientSocket)worker.Request).CloseSocket ();
+				((SecureClientSocket)worker.Socket).CloseSocket ();
 				worker.Join ();
 			}
 		}
-		if (Transmitter != null) {
-			Transmitter.Stop ();
+		if (Reader != null) {
+			Reader.Stop ();
 			((SecureClientSocket)ActiveConnection).CloseSocket ();
-			Transmitter.Join ();
-			Transmitter.Release ();
-			Transmitter = null;
+			Reader.Join ();
+			Reader.Release ();
+			Reader = null;
 		}
 		if (KeepAlive != null) {
 			KeepAlive.Stop ();
-			RequestQueue.Signal ();
-			ResponseQueue.Signal ();
+			RequestSignal.Signal ();
+			ResponseSignal.Signal ();
 			KeepAlive.Join ();
 			KeepAlive.Release ();
 			KeepAlive = null;
@@ -96,8 +96,8 @@ internal abstract partial class SmppSession : Component
 		PendingRequests.ExpireAll ();
 		ActiveConnection = null;
 		Workers = null;
-		ResponseQueue = null;
-		RequestQueue = null;
+		ResponseSignal = null;
+		RequestSignal = null;
 		PendingRequests = null;
 	}
 }

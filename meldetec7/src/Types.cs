@@ -68,7 +68,7 @@ internal enum MessageType
 
 internal enum MessageClass { Request, Response }
 
-internal enum BindKind { Transceiver = 0, Transmitter = 1, Receiver = 2 }
+internal enum BindKind { Transceiver = 0, Reader = 1, Receiver = 2 }
 
 internal enum SessionState { Closed, Connected, Bound, Unbound }
 
@@ -114,7 +114,7 @@ internal sealed class MessageBuilder
             int index = line.IndexOf('=');
             if (index < 0)
                 throw new ParseException("Bad ExtendedParameters syntax: " + line);
-            ub(line.Substring(0, index).Trim(), line.Substring(index + 1));
+            SetValue(line.Substring(0, index).Trim(), line.Substring(index + 1));
         }
     }
 
@@ -134,7 +134,7 @@ internal sealed class MessageBuilder
         return index >= 0 ? entries[index].Value : defaultValue;
     }
 
-    public void ub(string key, string value)
+    public void SetValue(string key, string value)
     {
         int index = IndexOf(key);
         if (index >= 0)
@@ -143,14 +143,14 @@ internal sealed class MessageBuilder
             entries.Add(new KeyValuePair<string, string>(key, value));
     }
 
-    public void ii(string key)
+    public void Remove(string key)
     {
         int index = IndexOf(key);
         if (index >= 0)
             entries.RemoveAt(index);
     }
 
-    public string tz()
+    public string Serialize()
     {
         var result = new StringBuilder();
         foreach (var entry in entries)

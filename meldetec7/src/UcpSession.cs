@@ -80,12 +80,12 @@ internal sealed class UcpSession : SmppSession {
 
 	public int ucpInitializeInbound (string localHost, int localPort) {
 		Shutdown ();
-		OutgoingQueue = new ServerSocket ();
-		OutgoingQueue.AssignLocalHost (localHost);
-		OutgoingQueue.AssignLocalPort (localPort.ToString ());
-		OutgoingQueue.AssignOpenState (true);
-		if (!OutgoingQueue.IsListening ()) {
-			int error = OutgoingQueue.GetLastError ();
+		InboundListener = new ServerSocket ();
+		InboundListener.AssignLocalHost (localHost);
+		InboundListener.AssignLocalPort (localPort.ToString ());
+		InboundListener.AssignOpenState (true);
+		if (!InboundListener.IsListening ()) {
+			int error = InboundListener.GetLastError ();
 			Shutdown ();
 			return error != 0 ? error : -1;
 		}
@@ -176,25 +176,25 @@ internal sealed class UcpSession : SmppSession {
 
 	protected internal override bool RaiseDeliveryReport (PacketBase packet) {
 		UcpPacket response = (UcpPacket)packet;
-		response.ResetIndex ();
+		response.ReadResponse ();
 		if (_submit_responded != null)
-			_submit_responded (this, response.GetTransaction (), response.Offset, response.Text, response.Timestamp);
+			_submit_responded (this, response.GetTransaction (), response.Status, response.Text, response.Timestamp);
 		return true;
 	}
 
 	protected internal override bool RaiseQueryResponse (PacketBase packet) {
 		UcpPacket response = (UcpPacket)packet;
-		response.ResetIndex ();
+		response.ReadResponse ();
 		if (_query_responded != null)
-			_query_responded (this, response.GetTransaction (), response.Offset, response.Text);
+			_query_responded (this, response.GetTransaction (), response.Status, response.Text);
 		return true;
 	}
 
 	protected internal override bool RaiseStatusReport (PacketBase packet) {
 		UcpPacket response = (UcpPacket)packet;
-		response.ResetIndex ();
+		response.ReadResponse ();
 		if (_delete_responded != null)
-			_delete_responded (this, response.GetTransaction (), response.Offset, response.Text);
+			_delete_responded (this, response.GetTransaction (), response.Status, response.Text);
 		return true;
 	}
 

@@ -952,10 +952,10 @@ internal sealed class CimdPacket : PacketBase
             }
         }
     }
-    protected internal override void ResetMarker()
+    protected internal override void ReadSessionResponse()
     {
         CimdPacket @do = this;
-        Offset = 0;
+        Status = 0;
         int e = default(int), l = default(int), @as = default(int);
         @do.ReadHeader(ref e, ref l, ref @as);
         string by = default(string);
@@ -963,13 +963,13 @@ internal sealed class CimdPacket : PacketBase
         {
             if (l != 900)
                 continue;
-            Offset = ConversionHelpers.ParseIntOrDefault(by, 0);
+            Status = ConversionHelpers.ParseIntOrDefault(by, 0);
         }
     }
-    protected internal override void ResetIndex()
+    protected internal override void ReadResponse()
     {
         CimdPacket @do = this;
-        Offset = 0;
+        Status = 0;
         int e = default(int), l = default(int), @as = default(int);
         @do.ReadHeader(ref e, ref l, ref @as);
         string by = default(string);
@@ -984,7 +984,7 @@ internal sealed class CimdPacket : PacketBase
                     }
                 case 900:
                     {
-                        Offset = ConversionHelpers.ParseIntOrDefault(by, 0);
+                        Status = ConversionHelpers.ParseIntOrDefault(by, 0);
                         break;
                     }
             }
@@ -992,7 +992,7 @@ internal sealed class CimdPacket : PacketBase
     }
     protected internal override void ResetState()
     {
-        Offset = 0;
+        Status = 0;
     }
     private ushort ReadTwoDigits(int e, string l)
     {

@@ -2,7 +2,7 @@ using System;
 
 sealed class MessagePacket : PacketBase
 {
-    protected internal string Text;
+    protected internal string MessageId;
 
     protected internal DateTime Timestamp;
 
@@ -10,16 +10,14 @@ sealed class MessagePacket : PacketBase
     {
     }
 
-    protected internal DateTime ParseDate(string s)
+    protected internal DateTime ParseDate(string text)
     {
-        MessagePacket self = this;
-
         try
         {
-            if (s != "")
-                return new DateTime(2000 + self.ReadDatePart(1, s), self.ReadDatePart(3, s),
-                            self.ReadDatePart(5, s), self.ReadDatePart(7, s), self.ReadDatePart(9, s),
-                            self.ReadDatePart(11, s), 0);
+            if (text != "")
+                return new DateTime(2000 + ReadDatePart(1, text), ReadDatePart(3, text),
+                            ReadDatePart(5, text), ReadDatePart(7, text), ReadDatePart(9, text),
+                            ReadDatePart(11, text), 0);
             else
                 return DateTime.MinValue;
         }
@@ -31,13 +29,11 @@ sealed class MessagePacket : PacketBase
 
     protected internal void WriteHeader(int sequence, byte kind, byte command, ushort parameter)
     {
-        MessagePacket self = this;
-
-        self.WriteUInt32((uint)sequence);
-        self.WriteSingleByte(kind);
-        self.WriteSingleByte(command);
-        self.WriteUInt16((ushort)0);
-        self.WriteUInt16(parameter);
+        WriteUInt32((uint)sequence);
+        WriteSingleByte(kind);
+        WriteSingleByte(command);
+        WriteUInt16((ushort)0);
+        WriteUInt16(parameter);
     }
 
     protected internal override int GetHeaderLength()
@@ -47,15 +43,12 @@ sealed class MessagePacket : PacketBase
 
     protected internal override int GetTotalLength()
     {
-        MessagePacket self = this;
-        return GetHeaderLength() + self.ReadHeader().BodySize;
+        return GetHeaderLength() + ReadHeader().BodySize;
     }
 
-    protected internal override MessageClass GetStatusCode()
+    protected internal override MessageClass GetMessageClass()
     {
-        MessagePacket self = this;
-
-        if (self.ReadHeader().Kind == 1)
+        if (ReadHeader().Kind == 1)
             return MessageClass.Response;
         else
             return MessageClass.Request;
@@ -63,11 +56,9 @@ sealed class MessagePacket : PacketBase
 
     protected internal override MessageType GetRecordKind()
     {
-        MessagePacket self = this;
-
-        if (GetStatusCode() == MessageClass.Response)
+        if (GetMessageClass() == MessageClass.Response)
         {
-            switch (self.ReadHeader().Flags)
+            switch (ReadHeader().Command)
             {
                 case 0:
 
@@ -83,7 +74,7 @@ sealed class MessagePacket : PacketBase
         }
         else
         {
-            switch (self.ReadHeader().Flags)
+            switch (ReadHeader().Command)
             {
                 case 4:
 
@@ -99,41 +90,37 @@ sealed class MessagePacket : PacketBase
         }
     }
 
-    protected internal uint GetDeclaredLength()
+    protected internal uint GetSequenceNumber()
     {
-        MessagePacket self = this;
-        return (uint)self.ReadHeader().Length;
+        return (uint)ReadHeader().Sequence;
     }
 
-    protected internal override int GetPayloadLength()
+    protected internal override int GetSequence()
     {
-        MessagePacket self = this;
-        return (int)self.GetDeclaredLength();
+        return (int)GetSequenceNumber();
     }
 
     protected internal PacketHeader ReadHeader()
     {
-        MessagePacket self = this;
         int offset = 0;
 
         PacketHeader header = default(PacketHeader);
 
-        header.Length = (int)self.ReadUInt32(ref offset);
-        header.Kind = self.ReadSingleByte(ref offset);
-        header.Flags = self.ReadSingleByte(ref offset);
-        self.ReadUInt16(ref offset);
-        header.BodySize = self.ReadUInt16(ref offset);
+        header.Sequence = (int)ReadUInt32(ref offset);
+        header.Kind = ReadSingleByte(ref offset);
+        header.Command = ReadSingleByte(ref offset);
+        ReadUInt16(ref offset);
+        header.BodySize = ReadUInt16(ref offset);
         return header;
     }
 
     protected internal void WriteTextEntry(string name, string pwd)
     {
-        MessagePacket self = this;
         ConversionHelpers.ResizeBuffer(ref Buffer, 0);
-        self.WriteHeader(1, 0, 13, 0);
-        self.WriteSingleByte((byte)(name == null ? 0 : name.Length));
-        self.WriteAscii(name);
-        self.WriteAscii(pwd);
+        WriteHeader(1, 0, 13, 0);
+        WriteSingleByte((byte)(name == null ? 0 : name.Length));
+        WriteAscii(name);
+        WriteAscii(pwd);
         Buffer[8] = BitConverter.GetBytes((Buffer.GetUpperBound(0) + 1) - 10)[0];
         Buffer[9] = BitConverter.GetBytes((Buffer.GetUpperBound(0) + 1) - 10)[1];
     }
@@ -144,78 +131,77 @@ sealed class MessagePacket : PacketBase
         byte[] udhBytes, body = null;
         int septets = 0;
         int octets = 0;
-        byte y = 0;
-        MessagePacket self = this;
+        byte dcs = 0;
         ConversionHelpers.ResizeBuffer(ref Buffer, 0);
-        self.WriteHeader((int)sequence, 0, 0, 0);
-        self.WriteSingleByte((byte)(sender == null ? 0 : sender.Length));
-        self.WriteAscii(sender);
-        self.WriteSingleByte((byte)2);
-        self.WriteUInt32((uint)0);
-        self.WriteSingleByte((byte)1);
-        self.WriteSingleByte((byte)((destination == null ? 0 : destination.Length) + 2));
-        self.WriteAscii(ConversionHelpers.ToHexText(ton + 8, 1));
-        self.WriteAscii(ConversionHelpers.ToHexText(npi, 1));
-        self.WriteAscii(destination);
-        self.WriteSingleByte(0);
+        WriteHeader((int)sequence, 0, 0, 0);
+        WriteSingleByte((byte)(sender == null ? 0 : sender.Length));
+        WriteAscii(sender);
+        WriteSingleByte((byte)2);
+        WriteUInt32((uint)0);
+        WriteSingleByte((byte)1);
+        WriteSingleByte((byte)((destination == null ? 0 : destination.Length) + 2));
+        WriteAscii(ConversionHelpers.ToHexText(ton + 8, 1));
+        WriteAscii(ConversionHelpers.ToHexText(npi, 1));
+        WriteAscii(destination);
+        WriteSingleByte(0);
 
         switch (coding)
         {
             case DataCoding.Default:
-                y = ((byte)0);
+                dcs = ((byte)0);
                 break;
             case DataCoding.Binary:
-                y = ((byte)4);
+                dcs = ((byte)4);
                 break;
             case DataCoding.Unicode:
-                y = ((byte)8);
+                dcs = ((byte)8);
                 break;
             case DataCoding.Latin1:
-                y = ((byte)3);
+                dcs = ((byte)3);
                 break;
             case DataCoding.Cyrillic:
-                y = ((byte)6);
+                dcs = ((byte)6);
                 break;
             case DataCoding.Hebrew:
-                y = ((byte)7);
+                dcs = ((byte)7);
                 break;
             case DataCoding.BinaryClass1:
-                y = ((byte)245);
+                dcs = ((byte)245);
                 break;
         }
 
-        if (self.HasFlag(options, PacketFlags.ClassIndicator))
-            y = (byte)(y | 16);
+        if (HasFlag(options, PacketFlags.ClassIndicator))
+            dcs = (byte)(dcs | 16);
 
-        if (self.HasFlag(options, PacketFlags.Class0))
-            y = (byte)(y | 240);
+        if (HasFlag(options, PacketFlags.Class0))
+            dcs = (byte)(dcs | 240);
 
-        if (self.HasFlag(options, PacketFlags.Class1))
-            y = (byte)(y | 241);
+        if (HasFlag(options, PacketFlags.Class1))
+            dcs = (byte)(dcs | 241);
 
-        if (self.HasFlag(options, PacketFlags.Class2))
-            y = (byte)(y | 242);
+        if (HasFlag(options, PacketFlags.Class2))
+            dcs = (byte)(dcs | 242);
 
-        if (self.HasFlag(options, PacketFlags.Class3))
-            y = (byte)(y | 243);
+        if (HasFlag(options, PacketFlags.Class3))
+            dcs = (byte)(dcs | 243);
 
-        self.WriteSingleByte(y);
+        WriteSingleByte(dcs);
 
-        if (self.HasFlag(options, PacketFlags.ValidityPeriod))
+        if (HasFlag(options, PacketFlags.ValidityPeriod))
         {
-            self.WriteSingleByte((byte)(63));
+            WriteSingleByte((byte)(63));
         }
         else
         {
-            self.WriteSingleByte((byte)(0));
+            WriteSingleByte((byte)(0));
         }
 
-        self.WriteSingleByte((byte)(0));
+        WriteSingleByte((byte)(0));
 
         if (udh != "")
-            self.WriteSingleByte((byte)(2));
+            WriteSingleByte((byte)(2));
         else
-            self.WriteSingleByte((byte)(0));
+            WriteSingleByte((byte)(0));
 
         udhBytes = BinaryTextConverter.HexToBytes(udh);
 
@@ -253,59 +239,56 @@ sealed class MessagePacket : PacketBase
                 break;
         }
 
-        self.WriteSingleByte((byte)(septets));
-        self.WriteSingleByte((byte)(octets));
-        self.WriteBytes(body);
-        self.WriteUInt16((ushort)0);
+        WriteSingleByte((byte)(septets));
+        WriteSingleByte((byte)(octets));
+        WriteBytes(body);
+        WriteUInt16((ushort)0);
         Buffer[8] = BitConverter.GetBytes((Buffer.GetUpperBound(0) + 1) - 10)[0];
         Buffer[9] = BitConverter.GetBytes((Buffer.GetUpperBound(0) + 1) - 10)[1];
     }
 
     protected internal void WriteNumericEntry(string destination, int ton, int npi)
     {
-        MessagePacket self = this;
         ConversionHelpers.ResizeBuffer(ref Buffer, 0);
-        self.WriteHeader(1, 0, 11, 0);
-        self.WriteSingleByte((byte)((destination == null ? 0 : destination.Length) + 2));
-        self.WriteAscii(ConversionHelpers.ToHexText(ton + 8, 1));
-        self.WriteAscii(ConversionHelpers.ToHexText(npi, 1));
-        self.WriteAscii(destination);
-        self.WriteSingleByte(1);
-        self.WriteSingleByte(0);
+        WriteHeader(1, 0, 11, 0);
+        WriteSingleByte((byte)((destination == null ? 0 : destination.Length) + 2));
+        WriteAscii(ConversionHelpers.ToHexText(ton + 8, 1));
+        WriteAscii(ConversionHelpers.ToHexText(npi, 1));
+        WriteAscii(destination);
+        WriteSingleByte(1);
+        WriteSingleByte(0);
         Buffer[8] = BitConverter.GetBytes((Buffer.GetUpperBound(0) + 1) - 10)[0];
         Buffer[9] = BitConverter.GetBytes((Buffer.GetUpperBound(0) + 1) - 10)[1];
     }
 
     protected internal override void Relay(PacketBase request)
     {
-        MessagePacket self = this;
-        int sequence = ((MessagePacket)request).ReadHeader().Length, command = ((MessagePacket)request).ReadHeader().Flags;
+        int sequence = ((MessagePacket)request).ReadHeader().Sequence, command = ((MessagePacket)request).ReadHeader().Command;
 
         ConversionHelpers.ResizeBuffer(ref Buffer, 0);
-        self.WriteHeader(sequence, 0, (byte)command, 1);
-        self.WriteSingleByte(0);
+        WriteHeader(sequence, 0, (byte)command, 1);
+        WriteSingleByte(0);
     }
 
     protected internal void ReadTextMessage(ref string source, ref int sourceTon, ref int sourceNpi,
         ref string destination, ref int destinationTon, ref int destinationNpi, ref string text,
         ref DataCoding coding, ref string udh, ref DateTime timestamp)
     {
-        byte ak, ag;
-        int m = 10;
+        byte value, octets;
+        int position = 10;
 
-        MessagePacket self = this;
-        ak = self.ReadSingleByte(ref m);
-        sourceTon = ConversionHelpers.ParseIntOrDefault(self.ReadString(ref m, 1), 0) - 8;
-        sourceNpi = ConversionHelpers.ParseIntOrDefault(self.ReadString(ref m, 1), 0);
-        source = self.ReadString(ref m, ak - 2);
-        m = m + 4;
-        ak = self.ReadSingleByte(ref m);
-        destinationTon = ConversionHelpers.ParseIntOrDefault(self.ReadString(ref m, 1), 0) - 8;
-        destinationNpi = ConversionHelpers.ParseIntOrDefault(self.ReadString(ref m, 1), 0);
-        destination = self.ReadString(ref m, ak - 2);
-        ak = self.ReadSingleByte(ref m);
+        value = ReadSingleByte(ref position);
+        sourceTon = ConversionHelpers.ParseIntOrDefault(ReadString(ref position, 1), 0) - 8;
+        sourceNpi = ConversionHelpers.ParseIntOrDefault(ReadString(ref position, 1), 0);
+        source = ReadString(ref position, value - 2);
+        position = position + 4;
+        value = ReadSingleByte(ref position);
+        destinationTon = ConversionHelpers.ParseIntOrDefault(ReadString(ref position, 1), 0) - 8;
+        destinationNpi = ConversionHelpers.ParseIntOrDefault(ReadString(ref position, 1), 0);
+        destination = ReadString(ref position, value - 2);
+        value = ReadSingleByte(ref position);
 
-        switch ((ak >> 2) & 3)
+        switch ((value >> 2) & 3)
         {
             case 0:
                 coding = DataCoding.Default;
@@ -321,28 +304,28 @@ sealed class MessagePacket : PacketBase
                 break;
         }
 
-        m = m + 1;
-        ak = self.ReadSingleByte(ref m);
+        position = position + 1;
+        value = ReadSingleByte(ref position);
 
-        var hasUdh = ((ak & 2) > 0) == true;
+        var hasUdh = ((value & 2) > 0) == true;
 
-        ak = self.ReadSingleByte(ref m);
-        ag = self.ReadSingleByte(ref m);
-        byte[] ag1 = self.ReadBytes(ref m, ag);
-        byte[] ag2 = null;
-        BinaryTextConverter.SplitSegment(ag1, (coding == DataCoding.Default), hasUdh, ak, ref ag2, ref ag1);
-        udh = BinaryTextConverter.BytesToBinary(ag2);
+        value = ReadSingleByte(ref position);
+        octets = ReadSingleByte(ref position);
+        byte[] body = ReadBytes(ref position, octets);
+        byte[] header = null;
+        BinaryTextConverter.SplitSegment(body, (coding == DataCoding.Default), hasUdh, value, ref header, ref body);
+        udh = BinaryTextConverter.BytesToBinary(header);
 
         switch (coding)
         {
             case DataCoding.Default:
-                text = Gsm7Encoding.DecodeGsmString(BinaryTextConverter.BytesToChars(ag1), 16, GsmOptions.Standard);
+                text = Gsm7Encoding.DecodeGsmString(BinaryTextConverter.BytesToChars(body), 16, GsmOptions.Standard);
                 break;
             case DataCoding.Binary:
-                text = BinaryTextConverter.BytesToBinary(ag1);
+                text = BinaryTextConverter.BytesToBinary(body);
                 break;
             case DataCoding.Unicode:
-                text = BinaryTextConverter.Utf16BytesToText(ag1);
+                text = BinaryTextConverter.Utf16BytesToText(body);
                 break;
         }
     }
@@ -351,59 +334,56 @@ sealed class MessagePacket : PacketBase
         ref int ton, ref int npi, ref string source, ref int sourceTon, ref int sourceNpi,
         ref int status, ref int reason, ref DateTime doneTime)
     {
-        byte ak;
-        int m = 10;
+        byte value;
+        int position = 10;
 
-        MessagePacket self = this;
-        ak = self.ReadSingleByte(ref m);
-        ton = ConversionHelpers.ParseIntOrDefault(self.ReadString(ref m, 1), 0) - 8;
-        npi = ConversionHelpers.ParseIntOrDefault(self.ReadString(ref m, 1), 0);
-        address = self.ReadString(ref m, ak - 2);
-        m = m + 1;
-        m = m + 4;
-        messageId = ConversionHelpers.ToText((int)self.ReadUInt32(ref m));
-        submitTime = self.ParseDate(self.ReadString(ref m, 14));
-        status = self.ReadSingleByte(ref m);
-        doneTime = self.ParseDate(self.ReadString(ref m, 14));
+        value = ReadSingleByte(ref position);
+        ton = ConversionHelpers.ParseIntOrDefault(ReadString(ref position, 1), 0) - 8;
+        npi = ConversionHelpers.ParseIntOrDefault(ReadString(ref position, 1), 0);
+        address = ReadString(ref position, value - 2);
+        position = position + 1;
+        position = position + 4;
+        messageId = ConversionHelpers.ToText((int)ReadUInt32(ref position));
+        submitTime = ParseDate(ReadString(ref position, 14));
+        status = ReadSingleByte(ref position);
+        doneTime = ParseDate(ReadString(ref position, 14));
 
         if ((status == 1) | (status == 6))
-            reason = self.ReadSingleByte(ref m);
+            reason = ReadSingleByte(ref position);
         else
             reason = -1;
 
-        ak = self.ReadSingleByte(ref m);
-        sourceTon = ConversionHelpers.ParseIntOrDefault(self.ReadString(ref m, 1), 0) - 8;
-        sourceNpi = ConversionHelpers.ParseIntOrDefault(self.ReadString(ref m, 1), 0);
-        source = self.ReadString(ref m, ak - 2);
+        value = ReadSingleByte(ref position);
+        sourceTon = ConversionHelpers.ParseIntOrDefault(ReadString(ref position, 1), 0) - 8;
+        sourceNpi = ConversionHelpers.ParseIntOrDefault(ReadString(ref position, 1), 0);
+        source = ReadString(ref position, value - 2);
     }
 
-    protected internal override void ResetLength()
+    protected internal override void ReadInitializeResponse()
     {
-        MessagePacket self = this;
-        int m = 10;
-        Offset = self.ReadSingleByte(ref m);
+        int position = 10;
+        Status = ReadSingleByte(ref position);
     }
 
-    protected internal override void ResetIndex()
+    protected internal override void ReadResponse()
     {
-        MessagePacket self = this;
-        int m = 10;
-        Offset = self.ReadSingleByte(ref m);
+        int position = 10;
+        Status = ReadSingleByte(ref position);
 
-        if (Offset == 0)
+        if (Status == 0)
         {
-            Text = ConversionHelpers.ToText((int)self.ReadUInt32(ref m));
-            Timestamp = self.ParseDate(self.ReadString(ref m, 14));
+            MessageId = ConversionHelpers.ToText((int)ReadUInt32(ref position));
+            Timestamp = ParseDate(ReadString(ref position, 14));
         }
         else
         {
-            Text = "";
+            MessageId = "";
             Timestamp = DateTime.MinValue;
         }
     }
 
-    private ushort ReadDatePart(int position, string s)
+    private ushort ReadDatePart(int position, string text)
     {
-        return (ushort)ConversionHelpers.ParseIntOrDefault(ConversionHelpers.Substring(s, position - 1, 2), 0);
+        return (ushort)ConversionHelpers.ParseIntOrDefault(ConversionHelpers.Substring(text, position - 1, 2), 0);
     }
 }

@@ -10,7 +10,7 @@ internal class PacketBase
 {
     protected internal ClientSocket Link;
     protected internal byte[] Buffer;
-    protected internal int Offset;
+    protected internal int Status;
     protected internal PacketBase(ClientSocket e)
     {
         Link = e;
@@ -181,7 +181,7 @@ internal class PacketBase
     {
         return 0;
     }
-    protected internal virtual MessageClass GetStatusCode()
+    protected internal virtual MessageClass GetMessageClass()
     {
         return default(MessageClass);
     }
@@ -189,7 +189,7 @@ internal class PacketBase
     {
         return default(MessageType);
     }
-    protected internal virtual int GetPayloadLength()
+    protected internal virtual int GetSequence()
     {
         return -1;
     }
@@ -239,7 +239,7 @@ internal class PacketBase
     }
     protected internal virtual void ResetOffset()
     {
-        Offset = 0;
+        Status = 0;
     }
     protected internal virtual void OnStart()
     {
@@ -247,33 +247,33 @@ internal class PacketBase
     protected internal virtual void OnFinish()
     {
     }
-    protected internal virtual void ResetLength()
+    protected internal virtual void ReadInitializeResponse()
     {
-        Offset = 0;
+        Status = 0;
     }
     protected internal virtual void ResetState()
     {
-        Offset = 0;
+        Status = 0;
     }
-    protected internal virtual void ResetIndex()
+    protected internal virtual void ReadResponse()
     {
-        Offset = 0;
+        Status = 0;
     }
-    protected internal virtual void ResetMarker()
+    protected internal virtual void ReadSessionResponse()
     {
-        Offset = 0;
+        Status = 0;
     }
     protected internal virtual void ResetPadding()
     {
-        Offset = 0;
+        Status = 0;
     }
     protected internal virtual void ResetCounter()
     {
-        Offset = 0;
+        Status = 0;
     }
     protected internal virtual void ResetCursor()
     {
-        Offset = 0;
+        Status = 0;
     }
     private bool ReceiveExact(ref byte[] e, int l, ClientSocket @as)
     {

@@ -1,8 +1,8 @@
 struct PacketHeader
 {
-    internal int Length;
+    internal int Sequence;
     internal byte Kind;
-    internal byte Flags;
+    internal byte Command;
     internal int Marker;
     internal int BodySize;
 }

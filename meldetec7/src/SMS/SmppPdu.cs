@@ -109,11 +109,11 @@ internal sealed class SmppPdu : PacketBase
             switch (tag)
             {
                 case 1281:
-                    builder.ub("smpp.tlv.ussd_service_op", BinaryTextConverter.BytesToBinary(value));
+                    builder.SetValue("smpp.tlv.ussd_service_op", BinaryTextConverter.BytesToBinary(value));
                     count++;
                     break;
                 case 4995:
-                    builder.ub("smpp.tlv.its_session_info", BinaryTextConverter.BytesToBinary(value));
+                    builder.SetValue("smpp.tlv.its_session_info", BinaryTextConverter.BytesToBinary(value));
                     count++;
                     break;
             }
@@ -229,10 +229,10 @@ internal sealed class SmppPdu : PacketBase
 
     protected internal void WriteHeader(UIntBlock header)
     {
-        WriteUInt32(header.Part0);
-        WriteUInt32(header.Part1);
-        WriteUInt32(header.Part2);
-        WriteUInt32(header.Part3);
+        WriteUInt32(header.CommandLength);
+        WriteUInt32(header.CommandId);
+        WriteUInt32(header.CommandStatus);
+        WriteUInt32(header.SequenceNumber);
     }
 
     protected internal void WriteHeaderFields(uint length, uint commandId, uint status, uint sequence)
@@ -279,10 +279,10 @@ internal sealed class SmppPdu : PacketBase
     {
         position = 0;
         UIntBlock header;
-        header.Part0 = ReadUInt32(ref position);
-        header.Part1 = ReadUInt32(ref position);
-        header.Part2 = ReadUInt32(ref position);
-        header.Part3 = ReadUInt32(ref position);
+        header.CommandLength = ReadUInt32(ref position);
+        header.CommandId = ReadUInt32(ref position);
+        header.CommandStatus = ReadUInt32(ref position);
+        header.SequenceNumber = ReadUInt32(ref position);
         return header;
     }
 
@@ -317,13 +317,13 @@ internal sealed class SmppPdu : PacketBase
     protected internal override int GetTotalLength()
     {
         int position = 0;
-        return (int)ReadHeader(ref position).Part0;
+        return (int)ReadHeader(ref position).CommandLength;
     }
 
     protected internal override MessageType GetRecordKind()
     {
         int position = 0;
-        switch (ReadHeader(ref position).Part1)
+        switch (ReadHeader(ref position).CommandId)
         {
             case 1:
             case 2:
@@ -367,22 +367,22 @@ internal sealed class SmppPdu : PacketBase
     protected internal uint GetSequenceNumber()
     {
         int position = 0;
-        return ReadHeader(ref position).Part3;
+        return ReadHeader(ref position).SequenceNumber;
     }
 
     protected internal int GetCommandId()
     {
         int position = 0;
-        return (int)ReadHeader(ref position).Part1;
+        return (int)ReadHeader(ref position).CommandId;
     }
 
     protected internal int GetCommandStatus()
     {
         int position = 0;
-        return (int)ReadHeader(ref position).Part2;
+        return (int)ReadHeader(ref position).CommandStatus;
     }
 
-    protected internal override int GetPayloadLength()
+    protected internal override int GetSequence()
     {
         return (int)GetSequenceNumber();
     }
@@ -397,7 +397,7 @@ internal sealed class SmppPdu : PacketBase
             case BindKind.Transceiver:
                 commandId = 9U;
                 break;
-            case BindKind.Transmitter:
+            case BindKind.Reader:
                 commandId = 2U;
                 break;
             case BindKind.Receiver:
@@ -435,22 +435,22 @@ internal sealed class SmppPdu : PacketBase
     {
         int position = 0;
         MessageBuilder builder = new MessageBuilder("");
-        switch (ReadHeader(ref position).Part1)
+        switch (ReadHeader(ref position).CommandId)
         {
             case 1:
                 kind = BindKind.Receiver;
                 break;
             case 2:
-                kind = BindKind.Transmitter;
+                kind = BindKind.Reader;
                 break;
             case 9:
                 kind = BindKind.Transceiver;
                 break;
             default:
-                kind = BindKind.Transmitter;
+                kind = BindKind.Reader;
                 break;
         }
-        Offset = (int)ReadHeader(ref position).Part2;
+        Status = (int)ReadHeader(ref position).CommandStatus;
         systemId = ReadCString(ref position);
         password = ReadCString(ref position);
         systemType = ReadCString(ref position);
@@ -460,9 +460,9 @@ internal sealed class SmppPdu : PacketBase
         string addressRange = ReadCString(ref position);
         if (addressRange != "")
         {
-            builder.ub("smpp.address-range", addressRange);
+            builder.SetValue("smpp.address-range", addressRange);
         }
-        properties = builder.tz();
+        properties = builder.Serialize();
         builder = null;
     }
 
@@ -475,7 +475,7 @@ internal sealed class SmppPdu : PacketBase
             case BindKind.Transceiver:
                 commandId = 0x80000009;
                 break;
-            case BindKind.Transmitter:
+            case BindKind.Reader:
                 commandId = 0x80000002;
                 break;
             case BindKind.Receiver:
@@ -496,10 +496,10 @@ internal sealed class SmppPdu : PacketBase
         Buffer[3] = BitConverter.GetBytes(ConversionHelpers.SwapBytes32((uint)((Buffer != null) ? Buffer.Length : 0)))[3];
     }
 
-    protected internal override void ResetMarker()
+    protected internal override void ReadSessionResponse()
     {
         int position = 0;
-        Offset = (int)ReadHeader(ref position).Part2;
+        Status = (int)ReadHeader(ref position).CommandStatus;
     }
 
     protected internal void WriteUnbind(uint sequence)
@@ -515,7 +515,7 @@ internal sealed class SmppPdu : PacketBase
     protected internal void ReadStatus()
     {
         int position = 0;
-        Offset = (int)ReadHeader(ref position).Part2;
+        Status = (int)ReadHeader(ref position).CommandStatus;
     }
 
     protected internal void WriteUnbindResponse(uint sequence, uint status)
@@ -535,7 +535,7 @@ internal sealed class SmppPdu : PacketBase
     protected internal override void ResetPadding()
     {
         int position = 0;
-        Offset = (int)ReadHeader(ref position).Part2;
+        Status = (int)ReadHeader(ref position).CommandStatus;
     }
 
     protected internal void WriteSubmitSm(uint sequence, string destination, int destinationTon, int destinationNpi, string source, int sourceTon, int sourceNpi, string text, DataCoding coding, string udh, int flags, DateTime scheduledDate, DateTime validityDate, string serviceType, int options, int protocolId, string properties)
@@ -1052,7 +1052,7 @@ internal sealed class SmppPdu : PacketBase
         MessageBuilder builder = new MessageBuilder("");
         validityDate = DateTime.Now;
         scheduledDate = DateTime.Now;
-        isMulti = ReadHeader(ref position).Part1 == 33;
+        isMulti = ReadHeader(ref position).CommandId == 33;
         ReadCString(ref position);
         sourceTon = ReadSingleByte(ref position);
         sourceNpi = ReadSingleByte(ref position);
@@ -1108,12 +1108,12 @@ internal sealed class SmppPdu : PacketBase
         value = ReadSingleByte(ref position);
         if (value != 0)
         {
-            builder.ub("smpp.protocol_id", ConversionHelpers.ToHexText(value, 2));
+            builder.SetValue("smpp.protocol_id", ConversionHelpers.ToHexText(value, 2));
         }
         value = ReadSingleByte(ref position);
         if (value != 0)
         {
-            builder.ub("smpp.priority_flag", ConversionHelpers.ToHexText(value, 2));
+            builder.SetValue("smpp.priority_flag", ConversionHelpers.ToHexText(value, 2));
         }
         scheduleText = ReadCString(ref position);
         if (scheduleText != "")
@@ -1147,7 +1147,7 @@ internal sealed class SmppPdu : PacketBase
         }
         if (ReadSingleByte(ref position) != 0)
         {
-            builder.ub("smpp.replace_if_present", "1");
+            builder.SetValue("smpp.replace_if_present", "1");
         }
         dcs = ReadSingleByte(ref position);
         customDcs = false;
@@ -1205,7 +1205,7 @@ internal sealed class SmppPdu : PacketBase
         }
         if (customDcs)
         {
-            builder.ub("smpp.dcs", ConversionHelpers.ToHexText(dcs, 2));
+            builder.SetValue("smpp.dcs", ConversionHelpers.ToHexText(dcs, 2));
         }
         if ((dcs & 240) == 16)
         {
@@ -1233,7 +1233,7 @@ internal sealed class SmppPdu : PacketBase
         tlvs = ReadBytes(ref position, ((Buffer != null) ? Buffer.Length : 0) - position);
         if (((tlvs != null) ? tlvs.Length : 0) > 0)
         {
-            builder.ub("smpp.tlvs", BinaryTextConverter.BytesToBinary(tlvs));
+            builder.SetValue("smpp.tlvs", BinaryTextConverter.BytesToBinary(tlvs));
         }
         ReadTlvs(tlvs, builder, "", "");
         BinaryTextConverter.SplitSegment(payload, false, hasUdh, value, ref header, ref payload);
@@ -1272,7 +1272,7 @@ internal sealed class SmppPdu : PacketBase
         {
             text = BinaryTextConverter.BytesToChars(payload);
         }
-        properties = builder.tz();
+        properties = builder.Serialize();
         builder = null;
     }
 
@@ -1298,10 +1298,10 @@ internal sealed class SmppPdu : PacketBase
         Buffer[3] = BitConverter.GetBytes(ConversionHelpers.SwapBytes32((uint)((Buffer != null) ? Buffer.Length : 0)))[3];
     }
 
-    protected internal override void ResetIndex()
+    protected internal override void ReadResponse()
     {
         int position = 0;
-        Offset = (int)ReadHeader(ref position).Part2;
+        Status = (int)ReadHeader(ref position).CommandStatus;
         MessageId = ReadCString(ref position);
     }
 
@@ -1460,12 +1460,12 @@ internal sealed class SmppPdu : PacketBase
         state = 0;
         error = -1;
         doneDate = DateTime.MinValue;
-        bool isDataSm = ReadHeader(ref position).Part1 == 259;
-        bool isMulti = ReadHeader(ref position).Part1 == 33;
+        bool isDataSm = ReadHeader(ref position).CommandId == 259;
+        bool isMulti = ReadHeader(ref position).CommandId == 33;
         serviceType = ReadCString(ref position);
         if (serviceType != "")
         {
-            builder.ub("smpp.service-type", serviceType);
+            builder.SetValue("smpp.service-type", serviceType);
         }
         sourceTon = ReadSingleByte(ref position);
         sourceNpi = ReadSingleByte(ref position);
@@ -1479,7 +1479,7 @@ internal sealed class SmppPdu : PacketBase
         esmClass = ReadSingleByte(ref position);
         if (esmClass != 0)
         {
-            builder.ub("smpp.esm-class", ConversionHelpers.ToText(esmClass));
+            builder.SetValue("smpp.esm-class", ConversionHelpers.ToText(esmClass));
         }
         if ((esmClass & 4) != 0 || (esmClass & 0x20) != 0)
         {
@@ -1565,7 +1565,7 @@ internal sealed class SmppPdu : PacketBase
         }
         if (customDcs)
         {
-            builder.ub("smpp.dcs", ConversionHelpers.ToHexText(dcs, 2));
+            builder.SetValue("smpp.dcs", ConversionHelpers.ToHexText(dcs, 2));
         }
         if (!isDataSm)
         {
@@ -1573,7 +1573,7 @@ internal sealed class SmppPdu : PacketBase
             length = ReadSingleByte(ref position);
             if (length > ((Buffer != null) ? Buffer.Length : 0) - position)
             {
-                builder.ub("smpp.content-malformed", "1");
+                builder.SetValue("smpp.content-malformed", "1");
                 length = ((Buffer != null) ? Buffer.Length : 0) - position;
             }
             payload = ReadBytes(ref position, length);
@@ -1581,7 +1581,7 @@ internal sealed class SmppPdu : PacketBase
         tlvs = ReadBytes(ref position, ((Buffer != null) ? Buffer.Length : 0) - position);
         if (((tlvs != null) ? tlvs.Length : 0) > 0)
         {
-            builder.ub("smpp.tlvs", BinaryTextConverter.BytesToBinary(tlvs));
+            builder.SetValue("smpp.tlvs", BinaryTextConverter.BytesToBinary(tlvs));
         }
         ReadTlvs(tlvs, builder, "", "");
         position = 0;
@@ -1612,8 +1612,8 @@ internal sealed class SmppPdu : PacketBase
         }
         catch
         {
-            builder.ub("smpp.content-malformed", "1");
-            builder.ii("smpp.tlvs");
+            builder.SetValue("smpp.content-malformed", "1");
+            builder.Remove("smpp.tlvs");
             payload = new byte[0];
             header = new byte[0];
         }
@@ -1757,7 +1757,7 @@ internal sealed class SmppPdu : PacketBase
             destinationNpi = sourceNpi;
             sourceNpi = swapNumber;
         }
-        properties = builder.tz();
+        properties = builder.Serialize();
         builder = null;
     }
 
@@ -1873,8 +1873,8 @@ internal sealed class SmppPdu : PacketBase
         error = -1;
         finalDate = DateTime.MinValue;
         int position = 0;
-        Offset = (int)ReadHeader(ref position).Part2;
-        if (Offset != 0)
+        Status = (int)ReadHeader(ref position).CommandStatus;
+        if (Status != 0)
             return;
         messageId = ReadCString(ref position);
         string dateText = ReadCString(ref position);
@@ -1913,7 +1913,7 @@ internal sealed class SmppPdu : PacketBase
     protected internal void ReadStatusInto(ref int status)
     {
         int position = 0;
-        status = (int)ReadHeader(ref position).Part2;
+        status = (int)ReadHeader(ref position).CommandStatus;
     }
 
     protected internal void WriteEnquireLink(uint sequence)
@@ -1928,7 +1928,7 @@ internal sealed class SmppPdu : PacketBase
 
     protected internal override void ResetState()
     {
-        Offset = 0;
+        Status = 0;
     }
 
     protected internal void WriteRawPdu(uint commandId, uint status, uint sequence, string body)
@@ -1952,9 +1952,9 @@ internal sealed class SmppPdu : PacketBase
     {
         int position = 0;
         uint length = 0;
-        uint commandId = 0x80000000 | ((SmppPdu)request).ReadHeader(ref position).Part1;
+        uint commandId = 0x80000000 | ((SmppPdu)request).ReadHeader(ref position).CommandId;
         uint commandStatus = (uint)status;
-        uint sequence = ((SmppPdu)request).ReadHeader(ref position).Part3;
+        uint sequence = ((SmppPdu)request).ReadHeader(ref position).SequenceNumber;
         MessageType type = ((SmppPdu)request).GetRecordKind();
         bool withMessageId = false;
         if (type == MessageType.Deliver || type == MessageType.DeliveryReport)

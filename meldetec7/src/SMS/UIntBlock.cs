@@ -1,7 +1,7 @@
 struct UIntBlock
 {
-    internal uint Part0;
-    internal uint Part1;
-    internal uint Part2;
-    internal uint Part3;
+    internal uint CommandLength;
+    internal uint CommandId;
+    internal uint CommandStatus;
+    internal uint SequenceNumber;
 }

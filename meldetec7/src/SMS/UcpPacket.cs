@@ -84,7 +84,7 @@ internal sealed class UcpPacket : PacketBase
         return (uint)transaction;
     }
 
-    protected internal override int GetPayloadLength()
+    protected internal override int GetSequence()
     {
         return (int)GetTransaction();
     }
@@ -238,23 +238,18 @@ internal sealed class UcpPacket : PacketBase
         WriteFrame(transaction, 'R', operation, "A//" + message + "/");
     }
 
-    // A response is "A/.../SM/" or "N/EC/SM/"; Offset takes 0 or the error code, Text the system message.
-    private void ReadResponse()
+    // A response is "A/.../SM/" or "N/EC/SM/"; Status takes 0 or the error code, Text the system message.
+    protected internal override void ReadResponse()
     {
         string[] fields = ReadFields();
         bool ack = fields.Length > 0 && fields[0] == "A";
-        Offset = ack ? 0 : (fields.Length > 1 ? ConversionHelpers.ParseIntOrDefault(fields[1], -1) : -1);
+        Status = ack ? 0 : (fields.Length > 1 ? ConversionHelpers.ParseIntOrDefault(fields[1], -1) : -1);
         Text = fields.Length > 2 ? fields[2] : "";
         int colon = Text.IndexOf(':');
         Timestamp = ack && colon >= 0 ? ParseTime(Text.Substring(colon + 1)) : DateTime.MinValue;
     }
 
-    protected internal override void ResetIndex()
-    {
-        ReadResponse();
-    }
-
-    protected internal override void ResetMarker()
+    protected internal override void ReadSessionResponse()
     {
         ReadResponse();
     }

@@ -35,7 +35,7 @@ internal sealed class SemaClient : SmppSession {
 	}
 
 	protected internal override void ReadSessionStatus (PacketBase response) {
-		response.ResetLength ();
+		response.ReadInitializeResponse ();
 	}
 
 	/// <summary>MessagePacket has no keep-alive of its own: the idle session repeats its initialisation.</summary>
@@ -48,7 +48,7 @@ internal sealed class SemaClient : SmppSession {
 	protected internal override bool RaiseQueryResponse (PacketBase packet) {
 		KeepAliveWorker keepAlive = KeepAlive;
 		if (keepAlive != null)
-			keepAlive.MarkRequestSent ();
+			keepAlive.MarkAnswered ();
 		return true;
 	}
 
@@ -94,22 +94,22 @@ internal sealed class SemaClient : SmppSession {
 	public int semaSubmitMessage (string destination, string originator, int ton, int npi, string content, DataCoding coding, string userDataHeader, int options, out string messageId, out DateTime timeStamp) {
 		PacketBase response = null;
 		int result = SubmitAndWait (WriteSubmit (destination, originator, ton, npi, content, coding, userDataHeader, options), ref response);
-		messageId = result == 0 ? ((MessagePacket)response).Text : "";
+		messageId = result == 0 ? ((MessagePacket)response).MessageId : "";
 		timeStamp = result == 0 ? ((MessagePacket)response).Timestamp : DateTime.MinValue;
 		return result;
 	}
 
 	public int semaSubmitMessageAsync (string destination, string originator, int ton, int npi, string content, DataCoding coding, string userDataHeader, int options, out uint operationReference) {
 		MessagePacket packet = WriteSubmit (destination, originator, ton, npi, content, coding, userDataHeader, options);
-		operationReference = packet.GetDeclaredLength ();
+		operationReference = packet.GetSequenceNumber ();
 		return SendRequest (packet);
 	}
 
 	protected internal override bool RaiseDeliveryReport (PacketBase packet) {
 		MessagePacket response = (MessagePacket)packet;
-		response.ResetIndex ();
+		response.ReadResponse ();
 		if (_submit_responded != null)
-			_submit_responded (this, response.GetDeclaredLength (), response.Offset, response.Text, response.Timestamp);
+			_submit_responded (this, response.GetSequenceNumber (), response.Status, response.MessageId, response.Timestamp);
 		return true;
 	}
 
