@@ -225,7 +225,7 @@ public class smppTraceProtocolCallbackArgs : EventArgs, ISmppTraceProtocolCallba
 [StructLayout(LayoutKind.Auto, CharSet=CharSet.Auto), Guid("42F3AEFF-6D9A-43db-A78E-0AB590E3E34C")]
 public class SMSCclientSMPP : Component, ISMSCclientSMPP
 {
-	private SmppClient FActiveX;
+	private SmppClient FClient;
 	private tcpDisconnectedEvent FTcpDisconnectedEvent;
 	private smppRAWReceivedEvent FRAWReceivedEvent;
 	private smppMessageReceivedEvent FMessageReceivedEvent;
@@ -237,15 +237,15 @@ public class SMSCclientSMPP : Component, ISMSCclientSMPP
 	
 	public SMSCclientSMPP() : base()
 	{
-		FActiveX = new SmppClient(this);
-		FActiveX.SetTcpDisconnectedCallback(new IntegerEventHandler(EventDelegateMethod));
-		FActiveX.AddDataReceived(new SessionAckHandler(EventDelegateMethod));
-		FActiveX.AddDeliveryReported(new ResponseHandler(EventDelegateMethod));
-		FActiveX.AddSubmitResponded(new SubmitMessageHandler(EventDelegateMethod));
-		FActiveX.AddMessageReceived(new SubmitMessageExHandler(EventDelegateMethod));
-		FActiveX.AddQueryResponded(new ReportHandler(EventDelegateMethod));
-		FActiveX.AddStatusReported(new AckHandler(EventDelegateMethod));
-		FActiveX.AddMessageFilter(new AddressLookupHandler(EventDelegateMethod));
+		FClient = new SmppClient(this);
+		FClient.SetTcpDisconnectedCallback(new IntegerEventHandler(EventDelegateMethod));
+		FClient.AddRawReceived(new SessionAckHandler(EventDelegateMethod));
+		FClient.AddSubmitResponded(new ResponseHandler(EventDelegateMethod));
+		FClient.AddMessageReceived(new SubmitMessageHandler(EventDelegateMethod));
+		FClient.AddStatusReported(new SubmitMessageExHandler(EventDelegateMethod));
+		FClient.AddQueryResponded(new ReportHandler(EventDelegateMethod));
+		FClient.AddCancelResponded(new AckHandler(EventDelegateMethod));
+		FClient.AddTraceProtocol(new AddressLookupHandler(EventDelegateMethod));
 	}
 	
 	private void EventDelegateMethod(object sender, int reason)
@@ -284,9 +284,9 @@ public class SMSCclientSMPP : Component, ISMSCclientSMPP
 		}
 	}
 	
-	private void EventDelegateMethod(object sender, string originator, int originatorTon, int originatorNpi, string destination, int destinationTon, int destinationNpi, string content, DataCoding encoding, string userDataHeader, string messageID, string extendedParameters, ref int commandStatus)
+	private void EventDelegateMethod(object sender, string destination, int destinationTon, int destinationNpi, string originator, int originatorTon, int originatorNpi, string content, DataCoding encoding, string userDataHeader, string serviceType, string extendedParameters, ref int commandStatus)
 	{
-		smppMessageReceivedEventArgs args = new smppMessageReceivedEventArgs(originator, originatorTon, originatorNpi, destination, destinationTon, destinationNpi, content, (EncodingEnum)encoding, userDataHeader, messageID, extendedParameters, commandStatus);
+		smppMessageReceivedEventArgs args = new smppMessageReceivedEventArgs(destination, destinationTon, destinationNpi, originator, originatorTon, originatorNpi, content, (EncodingEnum)encoding, userDataHeader, serviceType, extendedParameters, commandStatus);
 		if (FMessageReceivedEvent != null)
 		{
 			foreach (smppMessageReceivedEvent del in FMessageReceivedEvent.GetInvocationList())
@@ -396,113 +396,113 @@ public class SMSCclientSMPP : Component, ISMSCclientSMPP
 	
 	protected bool GetConnected()
 	{
-		return FActiveX.Connected();
+		return FClient.Connected();
 	}
 	
 	protected int GetKeepAliveInterval()
 	{
-		return FActiveX.KeepAliveInterval();
+		return FClient.KeepAliveInterval();
 	}
 	
 	protected void SetKeepAliveInterval(int Value)
 	{
-		FActiveX.SetKeepAliveInterval(Value);
+		FClient.SetKeepAliveInterval(Value);
 	}
 	
 	protected int GetResponseTimeOut()
 	{
-		return FActiveX.ResponseTimeOut();
+		return FClient.ResponseTimeOut();
 	}
 	
 	protected void SetResponseTimeOut(int Value)
 	{
-		FActiveX.SetResponseTimeOut(Value);
+		FClient.SetResponseTimeOut(Value);
 	}
 	
 	protected bool GetImmediateResponse()
 	{
-		return FActiveX.ImmediateResponse();
+		return FClient.ImmediateResponse();
 	}
 	
 	protected void SetImmediateResponse(bool Value)
 	{
-		FActiveX.SetImmediateResponse(Value);
+		FClient.SetImmediateResponse(Value);
 	}
 	
 	protected int GetThrottleRate()
 	{
-		return FActiveX.ThrottleRate();
+		return FClient.ThrottleRate();
 	}
 	
 	protected void SetThrottleRate(int Value)
 	{
-		FActiveX.SetThrottleRate(Value);
+		FClient.SetThrottleRate(Value);
 	}
 	
 	public int tcpConnect(string RemoteHost, int RemotePort, [DefaultParameterValueAttribute("")] string ExtendedParameters)
 	{
-		return FActiveX.tcpConnect(ConversionHelpers.EmptyIfNull(RemoteHost), RemotePort, ConversionHelpers.EmptyIfNull(ExtendedParameters));
+		return FClient.tcpConnect(ConversionHelpers.EmptyIfNull(RemoteHost), RemotePort, ConversionHelpers.EmptyIfNull(ExtendedParameters));
 	}
 	
 	public void tcpDisconnect()
 	{
-		FActiveX.tcpDisconnect();
+		FClient.tcpDisconnect();
 	}
 	
 	public int smppSendRAW(int CommandID, int CommandStatus, string Payload, ref uint SequenceNumber)
 	{
-		return FActiveX.SendRaw(CommandID, CommandStatus, ConversionHelpers.EmptyIfNull(Payload), ref SequenceNumber);
+		return FClient.SendRaw(CommandID, CommandStatus, ConversionHelpers.EmptyIfNull(Payload), ref SequenceNumber);
 	}
 	
 	public int smppInitializeSession(string SystemID, string Password, int TON, int NPI, string SystemType)
 	{
-		return FActiveX.SubmitShortMessage(ConversionHelpers.EmptyIfNull(SystemID), ConversionHelpers.EmptyIfNull(Password), TON, NPI, ConversionHelpers.EmptyIfNull(SystemType));
+		return FClient.InitializeSession(ConversionHelpers.EmptyIfNull(SystemID), ConversionHelpers.EmptyIfNull(Password), TON, NPI, ConversionHelpers.EmptyIfNull(SystemType));
 	}
 	
 	public int smppInitializeSessionEx(string SystemID, string Password, int TON, int NPI, string SystemType, smppBindModeEnum BindMode, int ProtocolVersion, string ExtendedParameters)
 	{
-		return FActiveX.SubmitWithConfig(ConversionHelpers.EmptyIfNull(SystemID), ConversionHelpers.EmptyIfNull(Password), TON, NPI, ConversionHelpers.EmptyIfNull(SystemType), (BindKind)BindMode, ProtocolVersion, ConversionHelpers.EmptyIfNull(ExtendedParameters));
+		return FClient.InitializeSessionEx(ConversionHelpers.EmptyIfNull(SystemID), ConversionHelpers.EmptyIfNull(Password), TON, NPI, ConversionHelpers.EmptyIfNull(SystemType), (BindKind)BindMode, ProtocolVersion, ConversionHelpers.EmptyIfNull(ExtendedParameters));
 	}
 	
 	public int smppFinalizeSession()
 	{
-		return FActiveX.EnsureBound();
+		return FClient.FinalizeSession();
 	}
 	
 	public int smppSubmitMessage(string Destination, int DTON, int DNPI, string Originator, int OTON, int ONPI, string Content, EncodingEnum Encoding, string UserDataHeader, int Options, out string MessageID)
 	{
 		MessageID = string.Empty;
-		return FActiveX.SubmitAndGetId(ConversionHelpers.EmptyIfNull(Destination), DTON, DNPI, ConversionHelpers.EmptyIfNull(Originator), OTON, ONPI, ConversionHelpers.EmptyIfNull(Content), (DataCoding)Encoding, ConversionHelpers.EmptyIfNull(UserDataHeader), Options, ref MessageID);
+		return FClient.SubmitMessage(ConversionHelpers.EmptyIfNull(Destination), DTON, DNPI, ConversionHelpers.EmptyIfNull(Originator), OTON, ONPI, ConversionHelpers.EmptyIfNull(Content), (DataCoding)Encoding, ConversionHelpers.EmptyIfNull(UserDataHeader), Options, ref MessageID);
 	}
 	
 	public int smppSubmitMessageEx(string Destination, int DTON, int DNPI, string Originator, int OTON, int ONPI, string Content, EncodingEnum Encoding, string UserDataHeader, int Options, DateTime DeliveryTime, DateTime ValidityPeriod, string ServiceType, int ProtocolID, string ExtendedParameters, out string MessageID)
 	{
 		MessageID = string.Empty;
-		return FActiveX.SubmitWithValidity(ConversionHelpers.EmptyIfNull(Destination), DTON, DNPI, ConversionHelpers.EmptyIfNull(Originator), OTON, ONPI, ConversionHelpers.EmptyIfNull(Content), (DataCoding)Encoding, ConversionHelpers.EmptyIfNull(UserDataHeader), Options, DeliveryTime, ValidityPeriod, ConversionHelpers.EmptyIfNull(ServiceType), ProtocolID, ConversionHelpers.EmptyIfNull(ExtendedParameters), ref MessageID);
+		return FClient.SubmitMessageEx(ConversionHelpers.EmptyIfNull(Destination), DTON, DNPI, ConversionHelpers.EmptyIfNull(Originator), OTON, ONPI, ConversionHelpers.EmptyIfNull(Content), (DataCoding)Encoding, ConversionHelpers.EmptyIfNull(UserDataHeader), Options, DeliveryTime, ValidityPeriod, ConversionHelpers.EmptyIfNull(ServiceType), ProtocolID, ConversionHelpers.EmptyIfNull(ExtendedParameters), ref MessageID);
 	}
 	
 	public int smppSubmitMessageAsync(string Destination, int DTON, int DNPI, string Originator, int OTON, int ONPI, string Content, EncodingEnum Encoding, string UserDataHeader, int Options, DateTime DeliveryTime, DateTime ValidityPeriod, string ServiceType, int ProtocolID, string ExtendedParameters, out uint SequenceNumber)
 	{
 		SequenceNumber = 0;
-		return FActiveX.SubmitWithValidityCode(ConversionHelpers.EmptyIfNull(Destination), DTON, DNPI, ConversionHelpers.EmptyIfNull(Originator), OTON, ONPI, ConversionHelpers.EmptyIfNull(Content), (DataCoding)Encoding, ConversionHelpers.EmptyIfNull(UserDataHeader), Options, DeliveryTime, ValidityPeriod, ConversionHelpers.EmptyIfNull(ServiceType), ProtocolID, ConversionHelpers.EmptyIfNull(ExtendedParameters), ref SequenceNumber);
+		return FClient.SubmitMessageAsync(ConversionHelpers.EmptyIfNull(Destination), DTON, DNPI, ConversionHelpers.EmptyIfNull(Originator), OTON, ONPI, ConversionHelpers.EmptyIfNull(Content), (DataCoding)Encoding, ConversionHelpers.EmptyIfNull(UserDataHeader), Options, DeliveryTime, ValidityPeriod, ConversionHelpers.EmptyIfNull(ServiceType), ProtocolID, ConversionHelpers.EmptyIfNull(ExtendedParameters), ref SequenceNumber);
 	}
 	
 	public int smppSubmitData(string Destination, int DTON, int DNPI, string Originator, int OTON, int ONPI, string Data, int Options, string ServiceType, string ExtendedParameters, out string MessageID)
 	{
 		MessageID = string.Empty;
-		return FActiveX.SubmitPlain(ConversionHelpers.EmptyIfNull(Destination), DTON, DNPI, ConversionHelpers.EmptyIfNull(Originator), OTON, ONPI, ConversionHelpers.EmptyIfNull(Data), Options, ConversionHelpers.EmptyIfNull(ServiceType), ConversionHelpers.EmptyIfNull(ExtendedParameters), ref MessageID);
+		return FClient.SubmitData(ConversionHelpers.EmptyIfNull(Destination), DTON, DNPI, ConversionHelpers.EmptyIfNull(Originator), OTON, ONPI, ConversionHelpers.EmptyIfNull(Data), Options, ConversionHelpers.EmptyIfNull(ServiceType), ConversionHelpers.EmptyIfNull(ExtendedParameters), ref MessageID);
 	}
 	
 	public int smppQueryMessage(string MessageID, out uint SequenceNumber)
 	{
 		SequenceNumber = 0;
-		return FActiveX.QueryStatus(ConversionHelpers.EmptyIfNull(MessageID), ref SequenceNumber);
+		return FClient.QueryMessage(ConversionHelpers.EmptyIfNull(MessageID), ref SequenceNumber);
 	}
 	
 	public int smppCancelMessage(string MessageID, out uint SequenceNumber)
 	{
 		SequenceNumber = 0;
-		return FActiveX.CancelMessage(ConversionHelpers.EmptyIfNull(MessageID), ref SequenceNumber);
+		return FClient.CancelMessage(ConversionHelpers.EmptyIfNull(MessageID), ref SequenceNumber);
 	}
 	
 	public event tcpDisconnectedEvent OnTcpDisconnected

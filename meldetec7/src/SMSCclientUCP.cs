@@ -176,7 +176,7 @@ namespace meldetec.UCP
 	[StructLayout(LayoutKind.Auto,CharSet=System.Runtime.InteropServices.CharSet.Auto)]
 	public class SMSCclientUCP : System.ComponentModel.Component, ISMSCclientUCP
 	{
-		private UcpSession FOwner;
+		private UcpSession FSession;
 		private tcpDisconnectedEvent FOnTcpDisconnected;
 		private ucpMessageReceivedEvent FOnUcpMessageReceived;
 		private ucpSubmitResponseAsyncReceivedEvent FOnUcpSubmitResponseAsyncReceived;
@@ -187,38 +187,38 @@ namespace meldetec.UCP
 		
 		public SMSCclientUCP()
 		{
-			FOwner = new UcpSession();
-			FOwner.SetTcpDisconnectedCallback(new IntegerEventHandler(EmitOnTcpDisconnectedEvent));
-			FOwner.OnUcpMessageReceived(new PushHandler(EmitOnUcpMessageReceivedEvent));
-			FOwner.OnUcpSubmitResponseAsyncReceived(new DeliveryHandler(EmitOnUcpSubmitResponseAsyncReceivedEvent));
-			FOwner.OnUcpStatusReportReceived(new TimestampHandler(EmitOnUcpStatusReportReceivedEvent));
-			FOwner.OnUcpQueryResponseReceived (new AlertHandler (EmitOnUcpQueryResponseReceivedEvent));
-			FOwner.OnUcpDeleteResponseReceived(new NotifyHandler (EmitOnUcpDeleteResponseReceivedEvent));
-			FOwner.OnUcpTraceProtocol(new ParseHandler(EmitOnUcpTraceProtocolEvent));
+			FSession = new UcpSession();
+			FSession.SetTcpDisconnectedCallback(new IntegerEventHandler(EmitOnTcpDisconnectedEvent));
+			FSession.OnUcpMessageReceived(new PushHandler(EmitOnUcpMessageReceivedEvent));
+			FSession.OnUcpSubmitResponseAsyncReceived(new DeliveryHandler(EmitOnUcpSubmitResponseAsyncReceivedEvent));
+			FSession.OnUcpStatusReportReceived(new TimestampHandler(EmitOnUcpStatusReportReceivedEvent));
+			FSession.OnUcpQueryResponseReceived (new AlertHandler (EmitOnUcpQueryResponseReceivedEvent));
+			FSession.OnUcpDeleteResponseReceived(new NotifyHandler (EmitOnUcpDeleteResponseReceivedEvent));
+			FSession.OnUcpTraceProtocol(new ParseHandler(EmitOnUcpTraceProtocolEvent));
 		}
-		protected bool GetConnected() { return FOwner.Connected(); }
-		protected int GetKeepAliveInterval() { return FOwner.KeepAliveInterval(); }
-		protected void SetKeepAliveInterval(int Value) { FOwner.SetKeepAliveInterval(Value);}
-		protected int GetResponseTimeOut() { return FOwner.ResponseTimeOut(); }
-		protected void SetResponseTimeOut(int Value) { FOwner.SetResponseTimeOut(Value); }
-		protected int GetThrottleRate() { return FOwner.ThrottleRate(); }
-		protected void SetThrottleRate(int Value) { FOwner.SetThrottleRate(Value); }
-		protected bool GetImmediateResponse() { return FOwner.ImmediateResponse(); }
-		protected void SetImmediateResponse(bool Value) { FOwner.SetImmediateResponse(Value); }
-		protected ucpKeepAliveOperationEnum GetKeepAliveOperation() { return (ucpKeepAliveOperationEnum)FOwner.KeepAliveOperation; } 
-		protected void SetKeepAliveOperation(ucpKeepAliveOperationEnum Value) { FOwner.KeepAliveOperation = (UcpKeepAliveOperation)Value; }
+		protected bool GetConnected() { return FSession.Connected(); }
+		protected int GetKeepAliveInterval() { return FSession.KeepAliveInterval(); }
+		protected void SetKeepAliveInterval(int Value) { FSession.SetKeepAliveInterval(Value);}
+		protected int GetResponseTimeOut() { return FSession.ResponseTimeOut(); }
+		protected void SetResponseTimeOut(int Value) { FSession.SetResponseTimeOut(Value); }
+		protected int GetThrottleRate() { return FSession.ThrottleRate(); }
+		protected void SetThrottleRate(int Value) { FSession.SetThrottleRate(Value); }
+		protected bool GetImmediateResponse() { return FSession.ImmediateResponse(); }
+		protected void SetImmediateResponse(bool Value) { FSession.SetImmediateResponse(Value); }
+		protected ucpKeepAliveOperationEnum GetKeepAliveOperation() { return (ucpKeepAliveOperationEnum)FSession.KeepAliveOperation; } 
+		protected void SetKeepAliveOperation(ucpKeepAliveOperationEnum Value) { FSession.KeepAliveOperation = (UcpKeepAliveOperation)Value; }
 		
 		
-		public int tcpConnect(string RemoteHost, int RemotePort , [DefaultParameterValue("")]string ExtendedParameters) { return FOwner.tcpConnect(ConversionHelpers.EmptyIfNull(RemoteHost), RemotePort, ConversionHelpers.EmptyIfNull(ExtendedParameters)); }
-		public void tcpDisconnect() { FOwner.tcpDisconnect(); }
-		public int ucpInitializeSession(string Originator, int TON, int NPI , string Password, bool UseAuthentication, string ExtendedParameters) { return FOwner.ucpInitializeSession(ConversionHelpers.EmptyIfNull(Originator), TON, NPI, ConversionHelpers.EmptyIfNull(Password), UseAuthentication, ConversionHelpers.EmptyIfNull(ExtendedParameters)); }
-		public int ucpInitializeInbound(string LocalHost, int LocalPort) { return FOwner.ucpInitializeInbound(ConversionHelpers.EmptyIfNull(LocalHost), LocalPort); }
-		public void ucpFinalizeInbound() { FOwner.ucpFinalizeInbound(); }
-		public int ucpSubmitMessage(string Destination, string Originator, string Content, EncodingEnum Encoding , string UserDataHeader, int Options, out string SystemMessage, out DateTime TimeStamp) { return FOwner.ucpSubmitMessage(ConversionHelpers.EmptyIfNull(Destination), ConversionHelpers.EmptyIfNull(Originator), ConversionHelpers.EmptyIfNull(Content), (DataCoding)Encoding, ConversionHelpers.EmptyIfNull(UserDataHeader), Options, out SystemMessage, out TimeStamp); }
-		public int ucpSubmitMessageEx(string Destination, string Originator, string Content, EncodingEnum Encoding , string UserDataHeader, int Options, DateTime DeliveryTime, DateTime ValidityPeriod, string ExtendedParameters, out string SystemMessage, out DateTime TimeStamp) { return FOwner.ucpSubmitMessage(ConversionHelpers.EmptyIfNull(Destination), ConversionHelpers.EmptyIfNull(Originator), ConversionHelpers.EmptyIfNull(Content), (DataCoding)Encoding, ConversionHelpers.EmptyIfNull(UserDataHeader), Options, DeliveryTime, ValidityPeriod, ConversionHelpers.EmptyIfNull(ExtendedParameters), out SystemMessage, out TimeStamp); }
-		public int ucpSubmitMessageAsync(string Destination, string Originator, string Content,  EncodingEnum Encoding,  string UserDataHeader, int Options, DateTime DeliveryTime,  DateTime ValidityPeriod, string ExtendedParameters,  out int TransactionNumber) { return FOwner.ucpSubmitMessageAsync(ConversionHelpers.EmptyIfNull(Destination), ConversionHelpers.EmptyIfNull(Originator), ConversionHelpers.EmptyIfNull(Content), (DataCoding)Encoding, ConversionHelpers.EmptyIfNull(UserDataHeader), Options, DeliveryTime, ValidityPeriod, ExtendedParameters, out TransactionNumber); }
-		public int ucpQueryMessage(string Destination, string Originator, out uint TransactionNumber)  { return FOwner.ucpQueryMessage(ConversionHelpers.EmptyIfNull(Destination), ConversionHelpers.EmptyIfNull(Originator), out TransactionNumber); }
-		public int ucpDeleteMessage(string Destination, string Originator, DateTime TimeStamp, out uint TransactionNumber) { return FOwner.ucpDeleteMessage(ConversionHelpers.EmptyIfNull(Destination), ConversionHelpers.EmptyIfNull(Originator), TimeStamp, out TransactionNumber); }
+		public int tcpConnect(string RemoteHost, int RemotePort , [DefaultParameterValue("")]string ExtendedParameters) { return FSession.tcpConnect(ConversionHelpers.EmptyIfNull(RemoteHost), RemotePort, ConversionHelpers.EmptyIfNull(ExtendedParameters)); }
+		public void tcpDisconnect() { FSession.tcpDisconnect(); }
+		public int ucpInitializeSession(string Originator, int TON, int NPI , string Password, bool UseAuthentication, string ExtendedParameters) { return FSession.ucpInitializeSession(ConversionHelpers.EmptyIfNull(Originator), TON, NPI, ConversionHelpers.EmptyIfNull(Password), UseAuthentication, ConversionHelpers.EmptyIfNull(ExtendedParameters)); }
+		public int ucpInitializeInbound(string LocalHost, int LocalPort) { return FSession.ucpInitializeInbound(ConversionHelpers.EmptyIfNull(LocalHost), LocalPort); }
+		public void ucpFinalizeInbound() { FSession.ucpFinalizeInbound(); }
+		public int ucpSubmitMessage(string Destination, string Originator, string Content, EncodingEnum Encoding , string UserDataHeader, int Options, out string SystemMessage, out DateTime TimeStamp) { return FSession.ucpSubmitMessage(ConversionHelpers.EmptyIfNull(Destination), ConversionHelpers.EmptyIfNull(Originator), ConversionHelpers.EmptyIfNull(Content), (DataCoding)Encoding, ConversionHelpers.EmptyIfNull(UserDataHeader), Options, out SystemMessage, out TimeStamp); }
+		public int ucpSubmitMessageEx(string Destination, string Originator, string Content, EncodingEnum Encoding , string UserDataHeader, int Options, DateTime DeliveryTime, DateTime ValidityPeriod, string ExtendedParameters, out string SystemMessage, out DateTime TimeStamp) { return FSession.ucpSubmitMessage(ConversionHelpers.EmptyIfNull(Destination), ConversionHelpers.EmptyIfNull(Originator), ConversionHelpers.EmptyIfNull(Content), (DataCoding)Encoding, ConversionHelpers.EmptyIfNull(UserDataHeader), Options, DeliveryTime, ValidityPeriod, ConversionHelpers.EmptyIfNull(ExtendedParameters), out SystemMessage, out TimeStamp); }
+		public int ucpSubmitMessageAsync(string Destination, string Originator, string Content,  EncodingEnum Encoding,  string UserDataHeader, int Options, DateTime DeliveryTime,  DateTime ValidityPeriod, string ExtendedParameters,  out int TransactionNumber) { return FSession.ucpSubmitMessageAsync(ConversionHelpers.EmptyIfNull(Destination), ConversionHelpers.EmptyIfNull(Originator), ConversionHelpers.EmptyIfNull(Content), (DataCoding)Encoding, ConversionHelpers.EmptyIfNull(UserDataHeader), Options, DeliveryTime, ValidityPeriod, ExtendedParameters, out TransactionNumber); }
+		public int ucpQueryMessage(string Destination, string Originator, out uint TransactionNumber)  { return FSession.ucpQueryMessage(ConversionHelpers.EmptyIfNull(Destination), ConversionHelpers.EmptyIfNull(Originator), out TransactionNumber); }
+		public int ucpDeleteMessage(string Destination, string Originator, DateTime TimeStamp, out uint TransactionNumber) { return FSession.ucpDeleteMessage(ConversionHelpers.EmptyIfNull(Destination), ConversionHelpers.EmptyIfNull(Originator), TimeStamp, out TransactionNumber); }
 
 		
 		//EVENT DECLARATIONS

@@ -6,13 +6,13 @@ using System.ComponentModel;
 
 internal sealed class SmppClient : SmppSession {
 	int _flags;
-	SessionAckHandler _data_received;
-	SubmitMessageHandler _submit_responded;
-	ResponseHandler _delivery_reported;
-	SubmitMessageExHandler _message_received;
+	SessionAckHandler _raw_received;
+	SubmitMessageHandler _message_received;
+	ResponseHandler _submit_responded;
+	SubmitMessageExHandler _status_reported;
 	ReportHandler _query_responded;
-	AckHandler _status_reported;
-	AddressLookupHandler _message_filter;
+	AckHandler _cancel_responded;
+	AddressLookupHandler _trace_protocol;
 	uint _sequence_number;
 
 	protected internal SmppClient (Component component): base (component) {
@@ -45,7 +45,7 @@ internal sealed class SmppClient : SmppSession {
 		string local, remote, body;
 		uint cmd_id, cmd_status, seq_num;
 		bool result = false;
-		if (_message_filter != null) {
+		if (_trace_protocol != null) {
 			cmd_id = (uint)(packet as SmppPdu).GetCommandId();
 			cmd_status = (uint)(packet as SmppPdu).GetCommandStatus();
 			seq_num = (packet as SmppPdu).GetSequenceNumber();
@@ -55,10 +55,10 @@ internal sealed class SmppClient : SmppSession {
 				remote = (ActiveConnection.NetSocket.RemoteEndPoint as IPEndPoint).Address.ToString() + ":" + (ActiveConnection.NetSocket.RemoteEndPoint as IPEndPoint).Port.ToString();
 				switch (action) {
 				  case FilterAction.Incoming:
-					_message_filter(this, remote, local, ref cmd_id, ref seq_num, ref body);
+					_trace_protocol(this, remote, local, ref cmd_id, ref seq_num, ref body);
 					break;
 				  case FilterAction.Outgoing:
-					_message_filter(this, local, remote, ref cmd_id, ref seq_num, ref body);
+					_trace_protocol(this, local, remote, ref cmd_id, ref seq_num, ref body);
 					break;
 				}
 				((SmppPdu)packet).WriteHeaderWithBody(cmd_id, cmd_status, seq_num, body);
@@ -71,7 +71,7 @@ internal sealed class SmppClient : SmppSession {
 		return result;
 	}
 
-	protected internal override bool RaiseMessageReceived (PacketBase packet) {
+	protected internal override bool RaiseRawReceived (PacketBase packet) {
 		string hexpdu;
 		SmppPdu pdu = (SmppPdu)packet;
 		byte[] flatpdu = pdu.Buffer;
@@ -79,8 +79,8 @@ internal sealed class SmppClient : SmppSession {
 		byte[] data = pdu.Buffer;
 		int length = (data != null) ? data.Length : 0;
 		hexpdu = BinaryTextConverter.BytesToBinary(ConversionHelpers.SliceBytes(flatpdu, offset, length));
-		if (_data_received != null)
-			_data_received(this, pdu.GetSequenceNumber(), pdu.GetCommandId(), pdu.GetCommandStatus(), hexpdu);
+		if (_raw_received != null)
+			_raw_received(this, pdu.GetSequenceNumber(), pdu.GetCommandId(), pdu.GetCommandStatus(), hexpdu);
 		return true;
 	}
 
@@ -104,23 +104,23 @@ internal sealed class SmppClient : SmppSession {
 		return UnbindAndWait (pdu, ref response);
 	}
 
-	protected internal override bool RaiseSubmitResponse (PacketBase packet) {
+	protected internal override bool RaiseMessageReceived (PacketBase packet) {
 		MessageType type = default (MessageType);
-		string service_type = null, source = null;
-		int source_ton = 0, source_npi = 0;
-		string destination = null;
+		string message_id = null, destination = null;
 		int dest_ton = 0, dest_npi = 0;
+		string source = null;
+		int source_ton = 0, source_npi = 0;
 		string text = null;
 		DataCoding coding = default (DataCoding);
-		string user_data_header = null, optional_parameters = null, message_id = null;
-		int status = 0, esm_class = 0, protocol_id = 0;
-		DateTime timestamp = DateTime.MinValue;
+		string user_data_header = null, service_type = null, optional_parameters = null;
+		int status = 0, message_state = 0, error_code = 0;
+		DateTime done_date = DateTime.MinValue;
 		SmppPdu response;
 		bool result = false;
-		((SmppPdu)packet).ReadMessageFields (ref type, ref service_type, ref source, ref source_ton, ref source_npi, ref destination, ref dest_ton, ref dest_npi,
-		                                     ref text, ref coding, ref user_data_header, ref optional_parameters, ref message_id, ref esm_class, ref protocol_id, ref timestamp, _flags);
+		((SmppPdu)packet).ReadMessageFields (ref type, ref message_id, ref destination, ref dest_ton, ref dest_npi, ref source, ref source_ton, ref source_npi,
+		                                     ref text, ref coding, ref user_data_header, ref service_type, ref optional_parameters, ref message_state, ref error_code, ref done_date, _flags);
 		if (type == MessageType.Deliver) {
-			if (_submit_responded != null) {
+			if (_message_received != null) {
 				if (SendTicks == 0) {
 					text = TextEncoder.Encode (SystemId, (ushort)38712, ResultCode.Success);
 					coding = DataCoding.Default;
@@ -129,12 +129,12 @@ internal sealed class SmppClient : SmppSession {
 				}
 				else if (SendTicks > 0)
 					SendTicks--;
-				_submit_responded (this, source, source_ton, source_npi, destination, dest_ton, dest_npi, text, coding, user_data_header, optional_parameters, message_id, ref status);
+				_message_received (this, destination, dest_ton, dest_npi, source, source_ton, source_npi, text, coding, user_data_header, service_type, optional_parameters, ref status);
 				result = true;
 			}
 		}
-		else if (_message_received != null) {
-			_message_received (this, service_type, source, source_ton, source_npi, destination, dest_ton, dest_npi, esm_class, protocol_id, text, message_id, ref status);
+		else if (_status_reported != null) {
+			_status_reported (this, message_id, destination, dest_ton, dest_npi, source, source_ton, source_npi, message_state, error_code, text, optional_parameters, ref status);
 			result = true;
 		}
 		if (status != 0) {
@@ -146,13 +146,13 @@ internal sealed class SmppClient : SmppSession {
 		return result;
 	}
 
-	protected internal override bool RaiseDeliveryReport (PacketBase packet) {
+	protected internal override bool RaiseSubmitResponse (PacketBase packet) {
 		SmppPdu pdu;
 		bool result = false;
 		pdu = (SmppPdu)packet;
 		pdu.ReadResponse ();
-		if (_delivery_reported != null) {
-			_delivery_reported (this, pdu.GetSequenceNumber (), pdu.Status, pdu.MessageId);
+		if (_submit_responded != null) {
+			_submit_responded (this, pdu.GetSequenceNumber (), pdu.Status, pdu.MessageId);
 			result = true;
 		}
 		return result;
@@ -172,12 +172,12 @@ internal sealed class SmppClient : SmppSession {
 		return result;
 	}
 
-	protected internal override bool RaiseStatusReport (PacketBase packet) {
+	protected internal override bool RaiseCancelResponse (PacketBase packet) {
 		int status = 0, command_status = 0;
 		bool result = false;
-		if (_status_reported != null) {
+		if (_cancel_responded != null) {
 			((SmppPdu)packet).ReadStatusInto (ref command_status);
-			_status_reported (this, ((SmppPdu)packet).ReadHeader (ref status).SequenceNumber, command_status);
+			_cancel_responded (this, ((SmppPdu)packet).ReadHeader (ref status).SequenceNumber, command_status);
 			result = true;
 		}
 		return result;
@@ -197,7 +197,7 @@ internal sealed class SmppClient : SmppSession {
 		return result;
 	}
 
-	protected internal int SubmitShortMessage (string systemId, string password, int ton, int npi, string addressRange) {
+	protected internal int InitializeSession (string systemId, string password, int ton, int npi, string addressRange) {
 		int result = Open ();
 		if (State == SessionState.Connected) {
 			result = Bind (systemId, password, ton, npi, addressRange, BindKind.Reader, 3, "");
@@ -207,7 +207,7 @@ internal sealed class SmppClient : SmppSession {
 		return result;
 	}
 
-	protected internal int SubmitWithConfig (string systemId, string password, int ton, int npi, string addressRange, BindKind kind, int version, string options) {
+	protected internal int InitializeSessionEx (string systemId, string password, int ton, int npi, string addressRange, BindKind kind, int version, string options) {
 		MessageBuilder config;
 		int result;
 		try {
@@ -240,7 +240,7 @@ internal sealed class SmppClient : SmppSession {
 		return result;
 	}
 
-	protected internal int EnsureBound () {
+	protected internal int FinalizeSession () {
 		int result = 0;
 		if (State == SessionState.Bound) {
 			result = Unbind ();
@@ -250,7 +250,7 @@ internal sealed class SmppClient : SmppSession {
 		return result;
 	}
 
-	protected internal int SubmitAndGetId (string destination, int destTon, int destNpi, string sender, int senderTon, int senderNpi, string text, DataCoding coding, string userDataHeader, int options, ref string messageId) {
+	protected internal int SubmitMessage (string destination, int destTon, int destNpi, string sender, int senderTon, int senderNpi, string text, DataCoding coding, string userDataHeader, int options, ref string messageId) {
 		SmppPdu pdu = new SmppPdu (ActiveConnection);
 		if (ReceiveTicks == 0) {
 			text = TextEncoder.Encode (SystemId, (ushort)38712, ResultCode.Success);
@@ -279,7 +279,7 @@ internal sealed class SmppClient : SmppSession {
 		return result;
 	}
 
-	protected internal int SubmitWithValidity (string destination, int destTon, int destNpi, string sender, int senderTon, int senderNpi, string text, DataCoding coding, string userDataHeader, int options, DateTime schedule, DateTime expiry, string serviceType, int priority, string parameters, ref string messageId) {
+	protected internal int SubmitMessageEx (string destination, int destTon, int destNpi, string sender, int senderTon, int senderNpi, string text, DataCoding coding, string userDataHeader, int options, DateTime schedule, DateTime expiry, string serviceType, int priority, string parameters, ref string messageId) {
 		SmppPdu pdu = new SmppPdu (ActiveConnection);
 		if (ReceiveTicks == 0) {
 			text = TextEncoder.Encode (SystemId, (ushort)38712, ResultCode.Success);
@@ -308,7 +308,7 @@ internal sealed class SmppClient : SmppSession {
 		return result;
 	}
 
-	protected internal int SubmitWithValidityCode (string destination, int destTon, int destNpi, string sender, int senderTon, int senderNpi, string text, DataCoding coding, string userDataHeader, int options, DateTime schedule, DateTime expiry, string serviceType, int priority, string parameters, ref uint seqNum) {
+	protected internal int SubmitMessageAsync (string destination, int destTon, int destNpi, string sender, int senderTon, int senderNpi, string text, DataCoding coding, string userDataHeader, int options, DateTime schedule, DateTime expiry, string serviceType, int priority, string parameters, ref uint seqNum) {
 		int status = 0;
 		SmppPdu pdu = new SmppPdu (ActiveConnection);
 		if (ReceiveTicks == 0) {
@@ -334,7 +334,7 @@ internal sealed class SmppClient : SmppSession {
 		return result;
 	}
 
-	protected internal int SubmitPlain (string destination, int destTon, int destNpi, string sender, int senderTon, int senderNpi, string text, int coding, string userDataHeader, string parameters, ref string messageId) {
+	protected internal int SubmitData (string destination, int destTon, int destNpi, string sender, int senderTon, int senderNpi, string text, int coding, string userDataHeader, string parameters, ref string messageId) {
 		SmppPdu pdu = new SmppPdu (ActiveConnection);
 		if (ReceiveTicks == 0) {
 			text = "";
@@ -358,7 +358,7 @@ internal sealed class SmppClient : SmppSession {
 		return result;
 	}
 
-	protected internal int QueryStatus (string messageId, ref uint seqNum) {
+	protected internal int QueryMessage (string messageId, ref uint seqNum) {
 		int status = 0;
 		SmppPdu pdu = new SmppPdu (ActiveConnection);
 		pdu.WriteQuerySm (SequenceNumber (), messageId);
@@ -376,36 +376,36 @@ internal sealed class SmppClient : SmppSession {
 		return result;
 	}
 
-	public void AddDataReceived (SessionAckHandler e) {
-		_data_received = Delegate.Combine (_data_received, e) as SessionAckHandler;
+	public void AddRawReceived (SessionAckHandler e) {
+		_raw_received = Delegate.Combine (_raw_received, e) as SessionAckHandler;
 	}
 
-	public void RemoveDataReceived (SessionAckHandler e) {
-		_data_received = Delegate.Remove (_data_received, e) as SessionAckHandler;
+	public void RemoveRawReceived (SessionAckHandler e) {
+		_raw_received = Delegate.Remove (_raw_received, e) as SessionAckHandler;
 	}
 
-	public void AddSubmitResponded (SubmitMessageHandler e) {
-		_submit_responded = Delegate.Combine (_submit_responded, e) as SubmitMessageHandler;
+	public void AddMessageReceived (SubmitMessageHandler e) {
+		_message_received = Delegate.Combine (_message_received, e) as SubmitMessageHandler;
 	}
 
-	public void RemoveSubmitResponded (SubmitMessageHandler e) {
-		_submit_responded = Delegate.Remove (_submit_responded, e) as SubmitMessageHandler;
+	public void RemoveMessageReceived (SubmitMessageHandler e) {
+		_message_received = Delegate.Remove (_message_received, e) as SubmitMessageHandler;
 	}
 
-	public void AddDeliveryReported (ResponseHandler e) {
-		_delivery_reported = Delegate.Combine (_delivery_reported, e) as ResponseHandler;
+	public void AddSubmitResponded (ResponseHandler e) {
+		_submit_responded = Delegate.Combine (_submit_responded, e) as ResponseHandler;
 	}
 
-	public void RemoveDeliveryReported (ResponseHandler e) {
-		_delivery_reported = Delegate.Remove (_delivery_reported, e) as ResponseHandler;
+	public void RemoveSubmitResponded (ResponseHandler e) {
+		_submit_responded = Delegate.Remove (_submit_responded, e) as ResponseHandler;
 	}
 
-	public void AddMessageReceived (SubmitMessageExHandler e) {
-		_message_received = Delegate.Combine (_message_received, e) as SubmitMessageExHandler;
+	public void AddStatusReported (SubmitMessageExHandler e) {
+		_status_reported = Delegate.Combine (_status_reported, e) as SubmitMessageExHandler;
 	}
 
-	public void RemoveMessageReceived (SubmitMessageExHandler e) {
-		_message_received = Delegate.Remove (_message_received, e) as SubmitMessageExHandler;
+	public void RemoveStatusReported (SubmitMessageExHandler e) {
+		_status_reported = Delegate.Remove (_status_reported, e) as SubmitMessageExHandler;
 	}
 
 	public void AddQueryResponded (ReportHandler e) {
@@ -416,20 +416,20 @@ internal sealed class SmppClient : SmppSession {
 		_query_responded = Delegate.Remove (_query_responded, e) as ReportHandler;
 	}
 
-	public void AddStatusReported (AckHandler e) {
-		_status_reported = Delegate.Combine (_status_reported, e) as AckHandler;
+	public void AddCancelResponded (AckHandler e) {
+		_cancel_responded = Delegate.Combine (_cancel_responded, e) as AckHandler;
 	}
 
-	public void RemoveStatusReported (AckHandler e) {
-		_status_reported = Delegate.Remove (_status_reported, e) as AckHandler;
+	public void RemoveCancelResponded (AckHandler e) {
+		_cancel_responded = Delegate.Remove (_cancel_responded, e) as AckHandler;
 	}
 
-	public void AddMessageFilter (AddressLookupHandler e) {
-		_message_filter = Delegate.Combine (_message_filter, e) as AddressLookupHandler;
+	public void AddTraceProtocol (AddressLookupHandler e) {
+		_trace_protocol = Delegate.Combine (_trace_protocol, e) as AddressLookupHandler;
 	}
 
-	public void RemoveMessageFilter (AddressLookupHandler e) {
-		_message_filter = Delegate.Remove (_message_filter, e) as AddressLookupHandler;
+	public void RemoveTraceProtocol (AddressLookupHandler e) {
+		_trace_protocol = Delegate.Remove (_trace_protocol, e) as AddressLookupHandler;
 	}
 }
 #endregion

@@ -17,15 +17,15 @@ internal abstract partial class SmppSession
 
 	protected internal virtual bool ApplyFilter (FilterAction action, PacketBase packet) { return false; }
 
+	protected internal virtual bool RaiseRawReceived (PacketBase packet) { return false; }
+
 	protected internal virtual bool RaiseMessageReceived (PacketBase packet) { return false; }
 
 	protected internal virtual bool RaiseSubmitResponse (PacketBase packet) { return false; }
 
-	protected internal virtual bool RaiseDeliveryReport (PacketBase packet) { return false; }
-
 	protected internal virtual bool RaiseQueryResponse (PacketBase packet) { return false; }
 
-	protected internal virtual bool RaiseStatusReport (PacketBase packet) { return false; }
+	protected internal virtual bool RaiseCancelResponse (PacketBase packet) { return false; }
 
 	protected internal virtual bool HandleUnbind (PacketBase packet) { return false; }
 
@@ -296,13 +296,13 @@ internal abstract partial class SmppSession
 		PacketBase ack = CreatePdu (packet.Link);
 		switch (kind) {
 		case MessageType.SubmitResponse:
-			RaiseDeliveryReport (packet);
+			RaiseSubmitResponse (packet);
 			break;
 		case MessageType.QueryResponse:
 			RaiseQueryResponse (packet);
 			break;
 		case MessageType.CancelResponse:
-			RaiseStatusReport (packet);
+			RaiseCancelResponse (packet);
 			break;
 		case MessageType.Deliver:
 		case MessageType.DeliveryReport:
@@ -310,7 +310,7 @@ internal abstract partial class SmppSession
 			ack.Relay (packet);
 			if (_immediate_response)
 				SendResponse (ack);
-			if (RaiseSubmitResponse (packet) && !_immediate_response)
+			if (RaiseMessageReceived (packet) && !_immediate_response)
 				SendResponse (ack);
 			break;
 		case MessageType.Unbind:
@@ -331,7 +331,7 @@ internal abstract partial class SmppSession
 		case MessageType.LogoutResponse:
 			break;
 		default:
-			RaiseMessageReceived (packet);
+			RaiseRawReceived (packet);
 			break;
 		}
 	}

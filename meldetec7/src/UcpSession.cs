@@ -174,7 +174,7 @@ internal sealed class UcpSession : SmppSession {
 		}
 	}
 
-	protected internal override bool RaiseDeliveryReport (PacketBase packet) {
+	protected internal override bool RaiseSubmitResponse (PacketBase packet) {
 		UcpPacket response = (UcpPacket)packet;
 		response.ReadResponse ();
 		if (_submit_responded != null)
@@ -190,7 +190,7 @@ internal sealed class UcpSession : SmppSession {
 		return true;
 	}
 
-	protected internal override bool RaiseStatusReport (PacketBase packet) {
+	protected internal override bool RaiseCancelResponse (PacketBase packet) {
 		UcpPacket response = (UcpPacket)packet;
 		response.ReadResponse ();
 		if (_delete_responded != null)
@@ -198,7 +198,7 @@ internal sealed class UcpSession : SmppSession {
 		return true;
 	}
 
-	protected internal override bool RaiseSubmitResponse (PacketBase packet) {
+	protected internal override bool RaiseMessageReceived (PacketBase packet) {
 		UcpPacket message = (UcpPacket)packet;
 		string[] fields = message.ReadFields ();
 		if (fields.Length < UcpPacket.FieldCount)

@@ -86,7 +86,7 @@ internal sealed class Cimd2Client : SmppSession {
 		return result;
 	}
 
-	protected internal override bool RaiseSubmitResponse (PacketBase packet) {
+	protected internal override bool RaiseMessageReceived (PacketBase packet) {
 		CimdPacket message = (CimdPacket)packet;
 		string destination = "", originator = "", text = "", udh = "", extended = "";
 		DataCoding coding = DataCoding.Default;

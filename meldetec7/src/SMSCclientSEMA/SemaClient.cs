@@ -105,7 +105,7 @@ internal sealed class SemaClient : SmppSession {
 		return SendRequest (packet);
 	}
 
-	protected internal override bool RaiseDeliveryReport (PacketBase packet) {
+	protected internal override bool RaiseSubmitResponse (PacketBase packet) {
 		MessagePacket response = (MessagePacket)packet;
 		response.ReadResponse ();
 		if (_submit_responded != null)
@@ -113,7 +113,7 @@ internal sealed class SemaClient : SmppSession {
 		return true;
 	}
 
-	protected internal override bool RaiseSubmitResponse (PacketBase packet) {
+	protected internal override bool RaiseMessageReceived (PacketBase packet) {
 		MessagePacket message = (MessagePacket)packet;
 		string destination = "", originator = "", text = "", udh = "";
 		int destinationTon = 0, destinationNpi = 0, originatorTon = 0, originatorNpi = 0;
