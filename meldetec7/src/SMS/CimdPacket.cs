@@ -8,542 +8,513 @@ using System.Net.Sockets;
 internal sealed class CimdPacket : PacketBase
 {
     protected internal System.DateTime Timestamp;
-    protected internal CimdPacket(ClientSocket e) : base(e)
+    protected internal CimdPacket(ClientSocket socket) : base(socket)
     {
     }
     internal static readonly char[] GsmCharset = new char[] {'|', '^', '€', '{', '}', '[', ']', '~', '\\', '_', '£', '@', 'Ä', 'Ö', 'Ñ', 'Ü', '§', 'ä', 'ö', 'ñ', 'ü', 'ß', 'Δ', 'Φ', 'Γ', 'Λ', 'Ω', 'Π', 'Ψ', 'Σ', 'Θ', 'Ξ', '"', '¥', 'è', 'é', 'ù', 'ì', 'ò', 'Ç', 'Ø', 'ø', 'Å', 'å', (char)(27), 'Æ', 'æ', 'É', '¤', '¡', '¿', 'à', 'ä', 'ö', 'å', 'ü', 'Ä', 'Ö', 'Å', 'Ü'};
     internal static readonly string[] GsmEscapes = new string[]{"_XX_!!", "_XX_gl", "_XXe", "_XX(", "_XX)", "_XX<", "_XX>", "_XX=", "_XX/", "_--", "_L-", "_Oa", "_A\"", "_O\"", "_N~", "_U\"", "_so", "_a\"", "_o\"", "_n~", "_u\"", "_ss", "_gd", "_gf", "_gg", "_gl", "_go", "_gp", "_gi", "_gs", "_gt", "_gx", "_qq", "_Y-", "_e`", "_e'", "_u`", "_i`", "_o`", "_C,", "_O/", "_o/", "_A*", "_a*", "_XX", "_AE", "_ae", "_E'", "_ox", "_!!", "_??", "_a`", "{", "|", "}", "~", "[", "\\", "]", "^"};
     protected internal int ComputeChecksum()
     {
-        int e;
+        int index;
         int result = 0;
-        int @do = (Buffer != null ? Buffer.Length : 0) - 1;
-        for (e = 0; e <= @do; e++)
+        int last = (Buffer != null ? Buffer.Length : 0) - 1;
+        for (index = 0; index <= last; index++)
         {
-            @do++;
+            last++;
             try
             {
-                result += Buffer[e];
+                result += Buffer[index];
             }
             finally
             {
-                @do--;
+                last--;
             }
         }
         return result & 0xff;
     }
-    protected internal System.DateTime ParseTimestamp(string e)
+    protected internal System.DateTime ParseTimestamp(string text)
     {
-        CimdPacket @as = this;
-        return(e == "" ? System.DateTime.MinValue : new System.DateTime(2000 + @as.ReadTwoDigits(1, e), @as.ReadTwoDigits(3, e), @as.ReadTwoDigits(5, e), @as.ReadTwoDigits(7, e), @as.ReadTwoDigits(9, e), @as.ReadTwoDigits(11, e), ((int)0)));
+        return(text == "" ? System.DateTime.MinValue : new System.DateTime(2000 + ReadTwoDigits(1, text), ReadTwoDigits(3, text), ReadTwoDigits(5, text), ReadTwoDigits(7, text), ReadTwoDigits(9, text), ReadTwoDigits(11, text), ((int)0)));
     }
-    protected internal System.DateTime ParseRelativePeriod(string e)
+    protected internal System.DateTime ParseRelativePeriod(string text)
     {
-        int l = ConversionHelpers.ParseIntOrDefault(e, 0);
-        System.DateTime @as = new System.DateTime(2000, 1, 1);
-        return l <= 143 ? @as.AddMinutes((l + 1) * 5) : l <= 167 ? @as.AddMinutes(720 + (l - 143) * 30) : l <= 196 ? @as.AddDays(l - 166) : @as.AddDays((l - 192) * 7);
+        int value = ConversionHelpers.ParseIntOrDefault(text, 0);
+        System.DateTime start = new System.DateTime(2000, 1, 1);
+        return value <= 143 ? start.AddMinutes((value + 1) * 5) : value <= 167 ? start.AddMinutes(720 + (value - 143) * 30) : value <= 196 ? start.AddDays(value - 166) : start.AddDays((value - 192) * 7);
     }
-    protected internal string FormatTimestamp(System.DateTime e)
+    protected internal string FormatTimestamp(System.DateTime date)
     {
-        string l = "";
-        string @do = l;
-        int @as;
-        System.DateTime by = e;
-        @as = (by.Year % 100);
-        l = @do + @as.ToString("00");
-        string @if = l;
-        by = e;
-        @as = by.Month;
-        l = @if + @as.ToString("00");
-        string @in = l;
-        by = e;
-        @as = by.Day;
-        l = @in + @as.ToString("00");
-        string @is = l;
-        by = e;
-        @as = by.Hour;
-        l = @is + @as.ToString("00");
-        string on = l;
-        by = e;
-        @as = by.Minute;
-        l = on + @as.ToString("00");
-        string @or = l;
-        by = e;
-        @as = by.Second;
-        return (@or + @as.ToString("00"));
+        string result = "";
+        int part;
+        part = (date.Year % 100);
+        result = result + part.ToString("00");
+        part = date.Month;
+        result = result + part.ToString("00");
+        part = date.Day;
+        result = result + part.ToString("00");
+        part = date.Hour;
+        result = result + part.ToString("00");
+        part = date.Minute;
+        result = result + part.ToString("00");
+        part = date.Second;
+        return (result + part.ToString("00"));
     }
-    protected internal void WriteNumberPair(int e, int l)
+    protected internal void WriteNumberPair(int operation, int number)
     {
-        CimdPacket @as = this;
-        @as.WriteAscii(e.ToString("D2"));
-        @as.WriteAscii(":");
-        @as.WriteAscii(l.ToString("D3"));
-        @as.WriteSingleByte((byte)9);
+        WriteAscii(operation.ToString("D2"));
+        WriteAscii(":");
+        WriteAscii(number.ToString("D3"));
+        WriteSingleByte((byte)9);
     }
-    protected internal void WriteTaggedString(int e, string l)
+    protected internal void WriteTaggedString(int field, string value)
     {
-        CimdPacket @do = this;
-        @do.WriteAscii(e.ToString("D3"));
-        @do.WriteAscii(":");
-        @do.WriteAscii(l);
-        @do.WriteSingleByte((byte)9);
+        WriteAscii(field.ToString("D3"));
+        WriteAscii(":");
+        WriteAscii(value);
+        WriteSingleByte((byte)9);
     }
-    protected internal void WriteTextField(int e, string l)
+    protected internal void WriteTextField(int field, string value)
     {
-        CimdPacket @as = this;
-        @as.WriteTaggedString(e, l);
+        WriteTaggedString(field, value);
     }
-    protected internal void WriteIntField(int e, int l)
+    protected internal void WriteIntField(int field, int value)
     {
-        CimdPacket @as = this;
-        @as.WriteTaggedString(e, ConversionHelpers.ToText(l));
+        WriteTaggedString(field, ConversionHelpers.ToText(value));
     }
-    protected internal void ReadHeader(ref int e, ref int l, ref int @as)
+    protected internal void ReadHeader(ref int position, ref int operation, ref int packetNumber)
     {
-        CimdPacket @do = this;
-        e = 0;
-        @do.ReadSingleByte(ref e);
-        string by = @do.ReadString(ref e, 2);
-        l = ConversionHelpers.ParseIntOrDefault(by, -1);
-        @do.ReadSingleByte(ref e);
-        by = @do.ReadStringUntil(ref e, '\t');
-        @as = ConversionHelpers.ParseIntOrDefault(by, -1);
+        position = 0;
+        ReadSingleByte(ref position);
+        string text = ReadString(ref position, 2);
+        operation = ConversionHelpers.ParseIntOrDefault(text, -1);
+        ReadSingleByte(ref position);
+        text = ReadStringUntil(ref position, '\t');
+        packetNumber = ConversionHelpers.ParseIntOrDefault(text, -1);
     }
-    protected internal bool ReadField(ref int e, ref int l, ref string @as)
+    protected internal bool ReadField(ref int position, ref int field, ref string value)
     {
-        CimdPacket @or = this;
-        string by = @or.ReadStringUntil(ref e, ':');
-        l = ConversionHelpers.ParseIntOrDefault(by, -1);
-        bool @if = !(l == -1);
-        if (@if)
+        string text = ReadStringUntil(ref position, ':');
+        field = ConversionHelpers.ParseIntOrDefault(text, -1);
+        bool found = !(field == -1);
+        if (found)
         {
-            int @do;
-            for (@do = e; @do < (Buffer != null ? Buffer.Length : 0); @do++)
+            int end;
+            for (end = position; end < (Buffer != null ? Buffer.Length : 0); end++)
             {
-                if (Buffer[@do] == 9)
+                if (Buffer[end] == 9)
                 {
                     break;
                 }
             }
-            @as = @or.ReadString(ref e, @do - e);
-            e++;
+            value = ReadString(ref position, end - position);
+            position++;
         }
-        return @if;
+        return found;
     }
-    protected internal string EscapeGsm(string e)
+    protected internal string EscapeGsm(string text)
     {
-        int l, @as;
-        bool by;
-        string @do = "";
-        int @if = (e != null) ? e.Length : 0;
-        for (l = 1; l <= @if; l++)
+        int position, index;
+        bool found;
+        string result = "";
+        int length = (text != null) ? text.Length : 0;
+        for (position = 1; position <= length; position++)
         {
-            @if++;
+            length++;
             try
             {
-                by = false;
-                int @in = (GsmCharset != null ? GsmCharset.Length : 0) - 1;
-                for (@as = 0; @as <= @in; @as++)
+                found = false;
+                int last = (GsmCharset != null ? GsmCharset.Length : 0) - 1;
+                for (index = 0; index <= last; index++)
                 {
-                    @in++;
+                    last++;
                     try
                     {
-                        if (e[l - 1] == GsmCharset[@as])
+                        if (text[position - 1] == GsmCharset[index])
                         {
-                            @do += GsmEscapes[@as];
-                            by = true;
+                            result += GsmEscapes[index];
+                            found = true;
                             break;
                         }
                     }
                     finally
                     {
-                        @in--;
+                        last--;
                     }
                 }
-                if (!by)
+                if (!found)
                 {
-                    @do += new string(e[l - 1], 1);
+                    result += new string(text[position - 1], 1);
                 }
             }
             finally
             {
-                @if--;
+                length--;
             }
         }
-        return @do;
+        return result;
     }
-    protected internal string UnescapeGsm(string e)
+    protected internal string UnescapeGsm(string text)
     {
-        int l, @as;
-        string by = "";
-        int @do = (GsmEscapes != null ? GsmEscapes.Length : 0) - 1;
-        for (l = 0; l < e.Length; l++)
+        int position, index;
+        string result = "";
+        int last = (GsmEscapes != null ? GsmEscapes.Length : 0) - 1;
+        for (position = 0; position < text.Length; position++)
         {
-            for (@as = 0; @as <= @do; @as++)
+            for (index = 0; index <= last; index++)
             {
-                if (string.CompareOrdinal(e, l, GsmEscapes[@as], 0, GsmEscapes[@as].Length) == 0)
+                if (string.CompareOrdinal(text, position, GsmEscapes[index], 0, GsmEscapes[index].Length) == 0)
                 {
                     break;
                 }
             }
-            if (@as <= @do)
+            if (index <= last)
             {
-                by += new string(GsmCharset[@as], 1);
-                l += GsmEscapes[@as].Length - 1;
+                result += new string(GsmCharset[index], 1);
+                position += GsmEscapes[index].Length - 1;
             }
             else
             {
-                by += new string(e[l], 1);
+                result += new string(text[position], 1);
             }
         }
-        return by;
+        return result;
     }
-    protected internal override bool Receive(ClientSocket e)
+    protected internal override bool Receive(ClientSocket socket)
     {
-        byte[] l = default(byte[]);
-        int @as, by;
+        byte[] one = default(byte[]);
+        int length, received;
         bool result = false;
-        Link = e;
+        Link = socket;
         ConversionHelpers.ResizeBuffer(ref Buffer, 1024);
-        ConversionHelpers.ResizeBuffer(ref l, 1);
-        @as = 0;
+        ConversionHelpers.ResizeBuffer(ref one, 1);
+        length = 0;
         do
         {
-            by = e.ReceiveBytes(ref l, 1, System.Net.Sockets.SocketFlags.None);
-            Buffer[0] = l[0];
+            received = socket.ReceiveBytes(ref one, 1, System.Net.Sockets.SocketFlags.None);
+            Buffer[0] = one[0];
             if (Link.GetLastError() != 0)
             {
                 return result;
             }
-            if (by <= 0)
+            if (received <= 0)
             {
                 return result;
             }
         }
         while (Buffer[0] != 2);
-        @as++;
+        length++;
         do
         {
-            if (@as >= Buffer.Length)
+            if (length >= Buffer.Length)
             {
                 return result;
             }
-            by = e.ReceiveBytes(ref l, 1, System.Net.Sockets.SocketFlags.None);
-            Buffer[@as] = l[0];
+            received = socket.ReceiveBytes(ref one, 1, System.Net.Sockets.SocketFlags.None);
+            Buffer[length] = one[0];
             if (Link.GetLastError() != 0)
                 break;
-            if (by <= 0)
+            if (received <= 0)
                 break;
-            @as++;
+            length++;
         }
-        while (Buffer[@as - 1] != 3);
-        ConversionHelpers.ResizeBuffer(ref Buffer, @as);
+        while (Buffer[length - 1] != 3);
+        ConversionHelpers.ResizeBuffer(ref Buffer, length);
         return true;
     }
     protected internal override MessageType GetRecordKind()
     {
-        CimdPacket @do = this;
-        int e = default(int), l = default(int), @as = default(int);
-        @do.ReadHeader(ref e, ref l, ref @as);
-        MessageType result = l == 1 ? MessageType.Login : l == 2 ? MessageType.Logout : l == 3 ? MessageType.Submit : l == 51 ? MessageType.LoginResponse : l == 52 ? MessageType.LogoutResponse : l == 53 ? MessageType.SubmitResponse : l == 55 ? MessageType.DeliveryRequestResponse : l == 20 ? MessageType.Deliver : l == 23 ? MessageType.StatusReport : l == 40 ? MessageType.KeepAlive : l == 70 ? MessageType.DeliverResponse : l == 73 ? MessageType.DeliverResponse : l == 90 ? MessageType.KeepAliveResponse : l == 98 ? MessageType.GenericError : l == 99 ? MessageType.Nack : MessageType.Unknown;
+        int position = default(int), operation = default(int), packetNumber = default(int);
+        ReadHeader(ref position, ref operation, ref packetNumber);
+        MessageType result = operation == 1 ? MessageType.Login : operation == 2 ? MessageType.Logout : operation == 3 ? MessageType.Submit : operation == 51 ? MessageType.LoginResponse : operation == 52 ? MessageType.LogoutResponse : operation == 53 ? MessageType.SubmitResponse : operation == 55 ? MessageType.DeliveryRequestResponse : operation == 20 ? MessageType.Deliver : operation == 23 ? MessageType.StatusReport : operation == 40 ? MessageType.KeepAlive : operation == 70 ? MessageType.DeliverResponse : operation == 73 ? MessageType.DeliverResponse : operation == 90 ? MessageType.KeepAliveResponse : operation == 98 ? MessageType.GenericError : operation == 99 ? MessageType.Nack : MessageType.Unknown;
         return result;
     }
     protected internal uint ReadSequenceNumber()
     {
-        CimdPacket by = this;
-        int e = default(int), l = default(int), @as = default(int);
-        by.ReadHeader(ref e, ref l, ref @as);
-        return (uint)@as;
+        int position = default(int), operation = default(int), packetNumber = default(int);
+        ReadHeader(ref position, ref operation, ref packetNumber);
+        return (uint)packetNumber;
     }
     protected internal uint GetSequenceNumber()
     {
-        CimdPacket e = this;
-        return e.ReadSequenceNumber();
+        return ReadSequenceNumber();
     }
     protected internal override void OnPrepare()
     {
     }
-    protected internal void WriteRequest(int e, int l, string @as)
+    protected internal void WriteRequest(int packetNumber, int operation, string data)
     {
-        CimdPacket by = this;
         ConversionHelpers.ResizeBuffer(ref Buffer, 0);
-        by.WriteSingleByte((byte)2);
-        by.WriteNumberPair(l, e);
-        by.WriteBytes(BinaryTextConverter.HexToBytes(@as));
-        by.WriteSingleByte((byte)3);
+        WriteSingleByte((byte)2);
+        WriteNumberPair(operation, packetNumber);
+        WriteBytes(BinaryTextConverter.HexToBytes(data));
+        WriteSingleByte((byte)3);
     }
-    protected internal void ParseHeader(ref int e, ref int l, ref string @as)
+    protected internal void ParseHeader(ref int packetNumber, ref int operation, ref string data)
     {
-        CimdPacket @do = this;
-        int by = default(int);
-        @do.ReadHeader(ref by, ref l, ref e);
+        int position = default(int);
+        ReadHeader(ref position, ref operation, ref packetNumber);
     }
-    protected internal void WriteCredentials(uint e, string l, string @as)
+    protected internal void WriteCredentials(uint packetNumber, string userId, string password)
     {
-        CimdPacket by = this;
         ConversionHelpers.ResizeBuffer(ref Buffer, 0);
-        by.WriteSingleByte((byte)2);
-        by.WriteNumberPair(1, (int)e);
-        by.WriteTextField(10, l);
-        by.WriteTextField(11, @as);
-        by.WriteAscii(ConversionHelpers.ToHexText(by.ComputeChecksum(), 2));
-        by.WriteSingleByte((byte)3);
+        WriteSingleByte((byte)2);
+        WriteNumberPair(1, (int)packetNumber);
+        WriteTextField(10, userId);
+        WriteTextField(11, password);
+        WriteAscii(ConversionHelpers.ToHexText(ComputeChecksum(), 2));
+        WriteSingleByte((byte)3);
     }
-    protected internal void ReadCredentials(ref string e, ref string l)
+    protected internal void ReadCredentials(ref string userId, ref string password)
     {
-        CimdPacket @in = this;
-        int @as = default(int), by = default(int), @do = default(int);
-        @in.ReadHeader(ref @as, ref by, ref @do);
-        string @if = default(string);
-        for (; @in.ReadField(ref @as, ref by, ref @if); )
+        int position = default(int), field = default(int), packetNumber = default(int);
+        ReadHeader(ref position, ref field, ref packetNumber);
+        string value = default(string);
+        for (; ReadField(ref position, ref field, ref value); )
         {
-            switch (by)
+            switch (field)
             {
                 case 10:
                     {
-                        e = @if;
+                        userId = value;
                         break;
                     }
                 case 11:
                     {
-                        l = @if;
+                        password = value;
                         break;
                     }
             }
         }
     }
-    protected internal void WriteQuery(uint e, uint l, string @as)
+    protected internal void WriteLoginResponse(uint packetNumber, uint errorCode, string errorText)
     {
-        CimdPacket by = this;
         ConversionHelpers.ResizeBuffer(ref Buffer, 0);
-        by.WriteSingleByte((byte)2);
-        by.WriteNumberPair(51, (int)e);
-        if (l != 0)
+        WriteSingleByte((byte)2);
+        WriteNumberPair(51, (int)packetNumber);
+        if (errorCode != 0)
         {
-            by.WriteIntField(900, (int)l);
-            by.WriteTextField(901, @as);
+            WriteIntField(900, (int)errorCode);
+            WriteTextField(901, errorText);
         }
-        by.WriteAscii(ConversionHelpers.ToHexText(by.ComputeChecksum(), 2));
-        by.WriteSingleByte((byte)3);
+        WriteAscii(ConversionHelpers.ToHexText(ComputeChecksum(), 2));
+        WriteSingleByte((byte)3);
     }
-    protected internal void WriteSmsMessage(uint e, string l, string @as, string by, DataCoding @do, string @if, int @in, string @is, string on, string @or)
+    protected internal void WriteSmsMessage(uint packetNumber, string destination, string originator, string text, DataCoding coding, string udh, int options, string tariffClass, string serviceDescription, string extendedParameters)
     {
-        CimdPacket vv = this;
-        byte vt;
-        MessageBuilder vu = new MessageBuilder(@or);
+        byte dcs;
+        MessageBuilder parameters = new MessageBuilder(extendedParameters);
         ConversionHelpers.ResizeBuffer(ref Buffer, 0);
-        vv.WriteSingleByte((byte)2);
-        vv.WriteNumberPair(3, (int)e);
-        vv.WriteTextField(21, l);
-        if (vv.HasNonNumericChars(@as))
+        WriteSingleByte((byte)2);
+        WriteNumberPair(3, (int)packetNumber);
+        WriteTextField(21, destination);
+        if (HasNonNumericChars(originator))
         {
-            if (@as != "")
+            if (originator != "")
             {
-                vv.WriteTextField(27, @as);
+                WriteTextField(27, originator);
             }
         }
         else
         {
-            if (@as != "")
+            if (originator != "")
             {
-                vv.WriteTextField(23, @as);
+                WriteTextField(23, originator);
             }
         }
-        vt = 0;
-        switch (@do)
+        dcs = 0;
+        switch (coding)
         {
             case DataCoding.Default:
                 {
-                    vt = 0;
+                    dcs = 0;
                     break;
                 }
             case DataCoding.Binary:
                 {
-                    vt = 4;
+                    dcs = 4;
                     break;
                 }
             case DataCoding.Unicode:
                 {
-                    vt = 8;
+                    dcs = 8;
                     break;
                 }
             case DataCoding.Latin1:
                 {
-                    vt = 3;
+                    dcs = 3;
                     break;
                 }
             case DataCoding.Cyrillic:
                 {
-                    vt = (byte)6;
+                    dcs = (byte)6;
                     break;
                 }
             case DataCoding.Hebrew:
                 {
-                    vt = (byte)7;
+                    dcs = (byte)7;
                     break;
                 }
             case DataCoding.BinaryClass1:
                 {
-                    vt = 245;
+                    dcs = 245;
                     break;
                 }
         }
-        if (vv.HasFlag(@in, PacketFlags.ClassPresent))
+        if (HasFlag(options, PacketFlags.ClassPresent))
         {
-            vt |= 16;
+            dcs |= 16;
         }
-        if (vv.HasFlag(@in, PacketFlags.Class0))
+        if (HasFlag(options, PacketFlags.Class0))
         {
-            vt |= (byte)240;
+            dcs |= (byte)240;
         }
-        if (vv.HasFlag(@in, PacketFlags.Class1))
+        if (HasFlag(options, PacketFlags.Class1))
         {
-            vt |= (byte)241;
+            dcs |= (byte)241;
         }
-        if (vv.HasFlag(@in, PacketFlags.Class2))
+        if (HasFlag(options, PacketFlags.Class2))
         {
-            vt |= (byte)242;
+            dcs |= (byte)242;
         }
-        if (vv.HasFlag(@in, PacketFlags.Class3))
+        if (HasFlag(options, PacketFlags.Class3))
         {
-            vt |= (byte)243;
+            dcs |= (byte)243;
         }
-        if (vt != 0)
+        if (dcs != 0)
         {
-            vv.WriteIntField(30, vt);
+            WriteIntField(30, dcs);
         }
-        if (@if != "")
+        if (udh != "")
         {
-            vv.WriteTextField(32, @if);
+            WriteTextField(32, udh);
         }
-        if (@do == DataCoding.Default)
+        if (coding == DataCoding.Default)
         {
-            vv.WriteTextField(33, vv.EscapeGsm(by));
+            WriteTextField(33, EscapeGsm(text));
         }
         else
         {
-            if (@do == DataCoding.Binary)
+            if (coding == DataCoding.Binary)
             {
-                vv.WriteTextField(34, by);
+                WriteTextField(34, text);
             }
             else
             {
-                if (@do == DataCoding.Unicode)
+                if (coding == DataCoding.Unicode)
                 {
-                    vv.WriteTextField(34, BinaryTextConverter.Utf16ToBinaryString(by));
+                    WriteTextField(34, BinaryTextConverter.Utf16ToBinaryString(text));
                 }
                 else
                 {
-                    if (@do == DataCoding.BinaryClass1)
+                    if (coding == DataCoding.BinaryClass1)
                     {
-                        vv.WriteTextField(34, by);
+                        WriteTextField(34, text);
                     }
                     else
                     {
-                        vv.WriteTextField(34, BinaryTextConverter.BytesToBinary(BinaryTextConverter.GetCp1252Bytes(by)));
+                        WriteTextField(34, BinaryTextConverter.BytesToBinary(BinaryTextConverter.GetCp1252Bytes(text)));
                     }
                 }
             }
         }
-        if (vv.HasFlag(@in, PacketFlags.StatusReportRequest))
+        if (HasFlag(options, PacketFlags.StatusReportRequest))
         {
-            vv.WriteIntField(56, 63);
+            WriteIntField(56, 63);
         }
-        if (@is != "")
+        if (tariffClass != "")
         {
-            vv.WriteTextField(64, @is);
+            WriteTextField(64, tariffClass);
         }
-        if (on != "")
+        if (serviceDescription != "")
         {
-            vv.WriteTextField(65, on);
+            WriteTextField(65, serviceDescription);
         }
-        vv.WriteAscii(ConversionHelpers.ToHexText(vv.ComputeChecksum(), 2));
-        vv.WriteSingleByte((byte)3);
-        vu = null;
+        WriteAscii(ConversionHelpers.ToHexText(ComputeChecksum(), 2));
+        WriteSingleByte((byte)3);
+        parameters = null;
     }
-    protected internal void ReadSmsMessage(ref string e, ref string l, ref string @as, ref DataCoding by, ref string @do, ref int @if, ref System.DateTime @in, ref System.DateTime @is, ref string on)
+    protected internal void ReadSmsMessage(ref string destination, ref string originator, ref string text, ref DataCoding coding, ref string udh, ref int flags, ref System.DateTime deliveryTime, ref System.DateTime validityPeriod, ref string extendedParameters)
     {
-        int @or = default(int), vt = default(int), vu = default(int);
-        string vv = default(string), vw = default(string);
-        CimdPacket vz = this;
-        int vx = 0;
-        @if = 0;
-        @do = "";
-        @is = System.DateTime.Now;
-        @in = System.DateTime.Now;
-        vz.ReadHeader(ref @or, ref vt, ref vu);
-        for (; vz.ReadField(ref @or, ref vt, ref vv); )
+        int position = default(int), field = default(int), packetNumber = default(int);
+        string value = default(string), rawText = default(string);
+        int dcs = 0;
+        flags = 0;
+        udh = "";
+        validityPeriod = System.DateTime.Now;
+        deliveryTime = System.DateTime.Now;
+        ReadHeader(ref position, ref field, ref packetNumber);
+        for (; ReadField(ref position, ref field, ref value); )
         {
-            switch (vt)
+            switch (field)
             {
                 case 32:
                     {
-                        @do = vv;
+                        udh = value;
                         break;
                     }
                 case 33:
                     {
-                        by = DataCoding.Default;
-                        vw = vz.UnescapeGsm(vv);
+                        coding = DataCoding.Default;
+                        rawText = UnescapeGsm(value);
                         break;
                     }
                 case 34:
                     {
-                        by = DataCoding.Binary;
-                        vw = vv;
+                        coding = DataCoding.Binary;
+                        rawText = value;
                         break;
                     }
                 case 50:
                     {
-                        @is = vz.ParseRelativePeriod(vv);
-                        vz.AddFlag(ref @if, PacketFlags.ValidityRelative);
+                        validityPeriod = ParseRelativePeriod(value);
+                        AddFlag(ref flags, PacketFlags.ValidityRelative);
                         break;
                     }
                 case 51:
                     {
-                        @is = vz.ParseTimestamp(vv);
-                        vz.AddFlag(ref @if, PacketFlags.ValidityAbsolute);
+                        validityPeriod = ParseTimestamp(value);
+                        AddFlag(ref flags, PacketFlags.ValidityAbsolute);
                         break;
                     }
                 case 53:
                     {
-                        @in = vz.ParseRelativePeriod(vv);
-                        vz.AddFlag(ref @if, PacketFlags.DeliveryTimeRelative);
+                        deliveryTime = ParseRelativePeriod(value);
+                        AddFlag(ref flags, PacketFlags.DeliveryTimeRelative);
                         break;
                     }
                 case 54:
                     {
-                        @in = vz.ParseTimestamp(vv);
-                        vz.AddFlag(ref @if, PacketFlags.DeliveryTimeAbsolute);
+                        deliveryTime = ParseTimestamp(value);
+                        AddFlag(ref flags, PacketFlags.DeliveryTimeAbsolute);
                         break;
                     }
                 case 56:
                     {
-                        vz.AddFlag(ref @if, PacketFlags.StatusReportRequest);
+                        AddFlag(ref flags, PacketFlags.StatusReportRequest);
                         break;
                     }
                 default:
                     {
-                        switch (vt)
+                        switch (field)
                         {
                             case 21:
                                 {
-                                    e = vv;
+                                    destination = value;
                                     break;
                                 }
                             case 23:
                                 {
-                                    l = vv;
+                                    originator = value;
                                     break;
                                 }
                             case 27:
                                 {
-                                    l = vv;
+                                    originator = value;
                                     break;
                                 }
                             case 30:
                                 {
-                                    vx = ConversionHelpers.ParseIntOrDefault(vv, -1);
+                                    dcs = ConversionHelpers.ParseIntOrDefault(value, -1);
                                     break;
                                 }
                         }
@@ -551,331 +522,324 @@ internal sealed class CimdPacket : PacketBase
                     }
             }
         }
-        if (vx != 0)
+        if (dcs != 0)
         {
-            switch (vx >> 2 & 3)
+            switch (dcs >> 2 & 3)
             {
                 case 0:
                     {
-                        by = DataCoding.Default;
+                        coding = DataCoding.Default;
                         break;
                     }
                 case 1:
                     {
-                        by = DataCoding.Binary;
+                        coding = DataCoding.Binary;
                         break;
                     }
                 case 2:
                     {
-                        by = DataCoding.Unicode;
+                        coding = DataCoding.Unicode;
                         break;
                     }
             }
-            if (by == DataCoding.Unicode)
+            if (coding == DataCoding.Unicode)
             {
-                @as = BinaryTextConverter.HexToUtf16Text(vw);
+                text = BinaryTextConverter.HexToUtf16Text(rawText);
             }
             else
             {
-                @as = vw;
+                text = rawText;
             }
         }
         else
         {
-            by = DataCoding.Default;
-            @as = vw;
+            coding = DataCoding.Default;
+            text = rawText;
         }
-        if ((vx & 16) == 16)
+        if ((dcs & 16) == 16)
         {
-            vz.AddFlag(ref @if, PacketFlags.ClassPresent);
+            AddFlag(ref flags, PacketFlags.ClassPresent);
         }
-        if ((vx & 243) == 240)
+        if ((dcs & 243) == 240)
         {
-            vz.AddFlag(ref @if, PacketFlags.Class0);
+            AddFlag(ref flags, PacketFlags.Class0);
         }
-        if ((vx & 243) == 241)
+        if ((dcs & 243) == 241)
         {
-            vz.AddFlag(ref @if, PacketFlags.Class1);
+            AddFlag(ref flags, PacketFlags.Class1);
         }
-        if ((vx & 243) == 242)
+        if ((dcs & 243) == 242)
         {
-            vz.AddFlag(ref @if, PacketFlags.Class2);
+            AddFlag(ref flags, PacketFlags.Class2);
         }
-        if ((vx & 243) == 243)
+        if ((dcs & 243) == 243)
         {
-            vz.AddFlag(ref @if, PacketFlags.Class3);
+            AddFlag(ref flags, PacketFlags.Class3);
         }
     }
-    protected internal void WriteScheduledMessage(uint e, string l, System.DateTime @as, uint by, string @do)
+    protected internal void WriteSubmitResponse(uint packetNumber, string destination, System.DateTime timestamp, uint errorCode, string errorText)
     {
-        CimdPacket @if = this;
         ConversionHelpers.ResizeBuffer(ref Buffer, 0);
-        @if.WriteSingleByte((byte)2);
-        @if.WriteNumberPair(53, (int)e);
-        @if.WriteTextField(21, l);
-        @if.WriteTextField(60, @if.FormatTimestamp(@as));
-        if (by != 0)
+        WriteSingleByte((byte)2);
+        WriteNumberPair(53, (int)packetNumber);
+        WriteTextField(21, destination);
+        WriteTextField(60, FormatTimestamp(timestamp));
+        if (errorCode != 0)
         {
-            @if.WriteIntField(900, (int)by);
-            @if.WriteTextField(901, @do);
+            WriteIntField(900, (int)errorCode);
+            WriteTextField(901, errorText);
         }
-        @if.WriteAscii(ConversionHelpers.ToHexText(@if.ComputeChecksum(), 2));
-        @if.WriteSingleByte((byte)3);
+        WriteAscii(ConversionHelpers.ToHexText(ComputeChecksum(), 2));
+        WriteSingleByte((byte)3);
     }
-    protected internal void ReadScheduledMessage(ref string e, ref System.DateTime l, ref uint @as, ref string by)
+    protected internal void ReadSubmitResponse(ref string destination, ref System.DateTime timestamp, ref uint errorCode, ref string errorText)
     {
-        CimdPacket on = this;
-        @as = 0;
-        int @do = default(int), @if = default(int), @in = default(int);
-        on.ReadHeader(ref @do, ref @if, ref @in);
-        string @is = default(string);
-        for (; on.ReadField(ref @do, ref @if, ref @is); )
+        errorCode = 0;
+        int position = default(int), field = default(int), packetNumber = default(int);
+        ReadHeader(ref position, ref field, ref packetNumber);
+        string value = default(string);
+        for (; ReadField(ref position, ref field, ref value); )
         {
-            switch (@if)
+            switch (field)
             {
                 case 21:
                     {
-                        e = @is;
+                        destination = value;
                         break;
                     }
                 case 60:
                     {
-                        l = on.ParseTimestamp(@is);
+                        timestamp = ParseTimestamp(value);
                         break;
                     }
                 case 900:
                     {
-                        @as = (uint)ConversionHelpers.ParseIntOrDefault(@is, 0);
+                        errorCode = (uint)ConversionHelpers.ParseIntOrDefault(value, 0);
                         break;
                     }
                 case 901:
                     {
-                        by = @is;
+                        errorText = value;
                         break;
                     }
             }
         }
     }
-    protected internal void WriteOutboundMessage(uint e, string l, string @as, string by, DataCoding @do, string @if, int @in, System.DateTime @is, string on)
+    protected internal void WriteDeliverMessage(uint packetNumber, string destination, string originator, string text, DataCoding coding, string udh, int options, System.DateTime timestamp, string extendedParameters)
     {
-        CimdPacket vt = this;
         ConversionHelpers.ResizeBuffer(ref Buffer, 0);
-        vt.WriteSingleByte((byte)2);
-        vt.WriteNumberPair(20, (int)e);
-        vt.WriteTextField(21, l);
-        if (vt.HasNonNumericChars(@as))
+        WriteSingleByte((byte)2);
+        WriteNumberPair(20, (int)packetNumber);
+        WriteTextField(21, destination);
+        if (HasNonNumericChars(originator))
         {
-            if (@as != "")
+            if (originator != "")
             {
-                vt.WriteTextField(27, @as);
+                WriteTextField(27, originator);
             }
         }
         else
         {
-            if (@as != "")
+            if (originator != "")
             {
-                vt.WriteTextField(23, @as);
+                WriteTextField(23, originator);
             }
         }
-        byte @or;
-        @or = 0;
-        switch (@do)
+        byte dcs;
+        dcs = 0;
+        switch (coding)
         {
             case DataCoding.Default:
                 {
-                    @or = 0;
+                    dcs = 0;
                     break;
                 }
             case DataCoding.Binary:
                 {
-                    @or = 4;
+                    dcs = 4;
                     break;
                 }
             case DataCoding.Unicode:
                 {
-                    @or = 8;
+                    dcs = 8;
                     break;
                 }
             case DataCoding.Latin1:
                 {
-                    @or = 3;
+                    dcs = 3;
                     break;
                 }
             case DataCoding.Cyrillic:
                 {
-                    @or = (byte)6;
+                    dcs = (byte)6;
                     break;
                 }
             case DataCoding.Hebrew:
                 {
-                    @or = (byte)7;
+                    dcs = (byte)7;
                     break;
                 }
             case DataCoding.BinaryClass1:
                 {
-                    @or = 245;
+                    dcs = 245;
                     break;
                 }
         }
-        if (vt.HasFlag(@in, PacketFlags.ClassPresent))
+        if (HasFlag(options, PacketFlags.ClassPresent))
         {
-            @or |= 16;
+            dcs |= 16;
         }
-        if (vt.HasFlag(@in, PacketFlags.Class0))
+        if (HasFlag(options, PacketFlags.Class0))
         {
-            @or |= (byte)240;
+            dcs |= (byte)240;
         }
-        if (vt.HasFlag(@in, PacketFlags.Class1))
+        if (HasFlag(options, PacketFlags.Class1))
         {
-            @or |= (byte)241;
+            dcs |= (byte)241;
         }
-        if (vt.HasFlag(@in, PacketFlags.Class2))
+        if (HasFlag(options, PacketFlags.Class2))
         {
-            @or |= (byte)242;
+            dcs |= (byte)242;
         }
-        if (vt.HasFlag(@in, PacketFlags.Class3))
+        if (HasFlag(options, PacketFlags.Class3))
         {
-            @or |= (byte)243;
+            dcs |= (byte)243;
         }
-        if (@or != 0)
+        if (dcs != 0)
         {
-            vt.WriteIntField(30, @or);
+            WriteIntField(30, dcs);
         }
-        if (@if != "")
+        if (udh != "")
         {
-            vt.WriteTextField(32, @if);
+            WriteTextField(32, udh);
         }
-        if (@do == DataCoding.Default)
+        if (coding == DataCoding.Default)
         {
-            vt.WriteTextField(33, vt.EscapeGsm(by));
+            WriteTextField(33, EscapeGsm(text));
         }
         else
         {
-            if (@do == DataCoding.Binary)
+            if (coding == DataCoding.Binary)
             {
-                vt.WriteTextField(34, by);
+                WriteTextField(34, text);
             }
             else
             {
-                if (@do == DataCoding.Unicode)
+                if (coding == DataCoding.Unicode)
                 {
-                    vt.WriteTextField(34, BinaryTextConverter.Utf16ToBinaryString(by));
+                    WriteTextField(34, BinaryTextConverter.Utf16ToBinaryString(text));
                 }
                 else
                 {
-                    if (@do == DataCoding.BinaryClass1)
+                    if (coding == DataCoding.BinaryClass1)
                     {
-                        vt.WriteTextField(34, by);
+                        WriteTextField(34, text);
                     }
                     else
                     {
-                        vt.WriteTextField(34, BinaryTextConverter.BytesToBinary(BinaryTextConverter.GetCp1252Bytes(by)));
+                        WriteTextField(34, BinaryTextConverter.BytesToBinary(BinaryTextConverter.GetCp1252Bytes(text)));
                     }
                 }
             }
         }
-        vt.WriteTextField(60, vt.FormatTimestamp(@is));
-        vt.WriteAscii(ConversionHelpers.ToHexText(vt.ComputeChecksum(), 2));
-        vt.WriteSingleByte((byte)3);
+        WriteTextField(60, FormatTimestamp(timestamp));
+        WriteAscii(ConversionHelpers.ToHexText(ComputeChecksum(), 2));
+        WriteSingleByte((byte)3);
     }
-    protected internal void WriteStatusReport(uint e, System.DateTime l, string @as, int by, int @do, System.DateTime @if, string @in)
+    protected internal void WriteStatusReport(uint packetNumber, System.DateTime timestamp, string destination, int status, int statusError, System.DateTime dischargeTime, string extendedParameters)
     {
-        CimdPacket @is = this;
         ConversionHelpers.ResizeBuffer(ref Buffer, 0);
-        @is.WriteSingleByte((byte)2);
-        @is.WriteNumberPair(23, (int)e);
-        @is.WriteTextField(21, @as);
-        @is.WriteTextField(60, @is.FormatTimestamp(l));
-        @is.WriteTextField(61, ConversionHelpers.ToText(by));
-        @is.WriteTextField(62, ConversionHelpers.ToText(@do));
-        @is.WriteTextField(63, @is.FormatTimestamp(@if));
-        @is.WriteAscii(ConversionHelpers.ToHexText(@is.ComputeChecksum(), 2));
-        @is.WriteSingleByte((byte)3);
+        WriteSingleByte((byte)2);
+        WriteNumberPair(23, (int)packetNumber);
+        WriteTextField(21, destination);
+        WriteTextField(60, FormatTimestamp(timestamp));
+        WriteTextField(61, ConversionHelpers.ToText(status));
+        WriteTextField(62, ConversionHelpers.ToText(statusError));
+        WriteTextField(63, FormatTimestamp(dischargeTime));
+        WriteAscii(ConversionHelpers.ToHexText(ComputeChecksum(), 2));
+        WriteSingleByte((byte)3);
     }
-    protected internal void WriteCommand(uint e)
+    protected internal void WriteAlive(uint packetNumber)
     {
-        CimdPacket l = this;
         ConversionHelpers.ResizeBuffer(ref Buffer, 0);
-        l.WriteSingleByte((byte)2);
-        l.WriteNumberPair(40, (int)e);
-        l.WriteAscii(ConversionHelpers.ToHexText(l.ComputeChecksum(), 2));
-        l.WriteSingleByte((byte)3);
+        WriteSingleByte((byte)2);
+        WriteNumberPair(40, (int)packetNumber);
+        WriteAscii(ConversionHelpers.ToHexText(ComputeChecksum(), 2));
+        WriteSingleByte((byte)3);
     }
-    protected internal override void Relay(PacketBase e)
+    protected internal override void Relay(PacketBase request)
     {
-        CimdPacket @do = this;
-        int l = default(int), @as = default(int), by = default(int);
-        ((CimdPacket)e).ReadHeader(ref l, ref @as, ref by);
+        int position = default(int), operation = default(int), packetNumber = default(int);
+        ((CimdPacket)request).ReadHeader(ref position, ref operation, ref packetNumber);
         ConversionHelpers.ResizeBuffer(ref Buffer, 0);
-        @do.WriteSingleByte((byte)2);
-        if (@as < 50)
+        WriteSingleByte((byte)2);
+        if (operation < 50)
         {
-            @do.WriteNumberPair(@as + 50, by);
+            WriteNumberPair(operation + 50, packetNumber);
         }
         else
         {
-            @do.WriteNumberPair(@as, by);
+            WriteNumberPair(operation, packetNumber);
         }
-        @do.WriteAscii(ConversionHelpers.ToHexText(@do.ComputeChecksum(), 2));
-        @do.WriteSingleByte((byte)3);
+        WriteAscii(ConversionHelpers.ToHexText(ComputeChecksum(), 2));
+        WriteSingleByte((byte)3);
     }
-    protected internal void ReadOutboundMessage(ref string e, ref string l, ref string @as, ref DataCoding by, ref string @do, ref System.DateTime @if, ref string @in)
+    protected internal void ReadDeliverMessage(ref string destination, ref string originator, ref string text, ref DataCoding coding, ref string udh, ref System.DateTime timestamp, ref string extendedParameters)
     {
-        int @is = default(int), on = default(int), @or = default(int);
-        string vt = default(string), vu = default(string);
-        CimdPacket vx = this;
-        vx.ReadHeader(ref @is, ref on, ref @or);
-        int vv = -1;
-        @do = "";
-        @in = "";
-        for (; vx.ReadField(ref @is, ref on, ref vt); )
+        int position = default(int), field = default(int), packetNumber = default(int);
+        string value = default(string), rawText = default(string);
+        ReadHeader(ref position, ref field, ref packetNumber);
+        int dcs = -1;
+        udh = "";
+        extendedParameters = "";
+        for (; ReadField(ref position, ref field, ref value); )
         {
-            switch (on)
+            switch (field)
             {
                 case 32:
                     {
-                        @do = vt;
+                        udh = value;
                         break;
                     }
                 case 33:
                     {
-                        by = DataCoding.Default;
-                        vu = vx.UnescapeGsm(vt);
+                        coding = DataCoding.Default;
+                        rawText = UnescapeGsm(value);
                         break;
                     }
                 case 34:
                     {
-                        by = DataCoding.Binary;
-                        vu = vt;
+                        coding = DataCoding.Binary;
+                        rawText = value;
                         break;
                     }
                 case 60:
                     {
-                        @if = vx.ParseTimestamp(vt);
+                        timestamp = ParseTimestamp(value);
                         break;
                     }
                 default:
                     {
-                        switch (on)
+                        switch (field)
                         {
                             case 21:
                                 {
-                                    e = vt;
+                                    destination = value;
                                     break;
                                 }
                             case 23:
                                 {
-                                    l = vt;
+                                    originator = value;
                                     break;
                                 }
                             case 26:
                                 {
-                                    @in = "cimd2.imsi=" + vt;
+                                    extendedParameters = "cimd2.imsi=" + value;
                                     break;
                                 }
                             case 30:
                                 {
-                                    vv = ConversionHelpers.ParseIntOrDefault(vt, -1);
+                                    dcs = ConversionHelpers.ParseIntOrDefault(value, -1);
                                     break;
                                 }
                         }
@@ -883,70 +847,69 @@ internal sealed class CimdPacket : PacketBase
                     }
             }
         }
-        if (vv != -1)
+        if (dcs != -1)
         {
-            switch (vv >> 2 & 3)
+            switch (dcs >> 2 & 3)
             {
                 case 0:
                     {
-                        by = DataCoding.Default;
+                        coding = DataCoding.Default;
                         break;
                     }
                 case 1:
                     {
-                        by = DataCoding.Binary;
+                        coding = DataCoding.Binary;
                         break;
                     }
                 case 2:
                     {
-                        by = DataCoding.Unicode;
+                        coding = DataCoding.Unicode;
                         break;
                     }
             }
         }
-        if (by == DataCoding.Unicode)
+        if (coding == DataCoding.Unicode)
         {
-            @as = BinaryTextConverter.HexToUtf16Text(vu);
+            text = BinaryTextConverter.HexToUtf16Text(rawText);
         }
         else
         {
-            @as = vu;
+            text = rawText;
         }
     }
-    protected internal void ReadStatusReport(ref System.DateTime e, ref string l, ref int @as, ref int by, ref System.DateTime @do)
+    protected internal void ReadStatusReport(ref System.DateTime timestamp, ref string destination, ref int status, ref int statusError, ref System.DateTime dischargeTime)
     {
-        CimdPacket @or = this;
-        by = -1;
-        int @if = default(int), @in = default(int), @is = default(int);
-        @or.ReadHeader(ref @if, ref @in, ref @is);
-        string on = default(string);
-        for (; @or.ReadField(ref @if, ref @in, ref on); )
+        statusError = -1;
+        int position = default(int), field = default(int), packetNumber = default(int);
+        ReadHeader(ref position, ref field, ref packetNumber);
+        string value = default(string);
+        for (; ReadField(ref position, ref field, ref value); )
         {
-            switch (@in)
+            switch (field)
             {
                 case 21:
                     {
-                        l = on;
+                        destination = value;
                         break;
                     }
                 case 60:
                     {
-                        e = @or.ParseTimestamp(on);
+                        timestamp = ParseTimestamp(value);
                         break;
                     }
                 case 61:
                     {
-                        @as = ConversionHelpers.ParseIntOrDefault(on, -1);
+                        status = ConversionHelpers.ParseIntOrDefault(value, -1);
                         break;
                     }
                 case 62:
                     {
-                        by = ConversionHelpers.ParseIntOrDefault(on, -1);
+                        statusError = ConversionHelpers.ParseIntOrDefault(value, -1);
                         break;
                     }
                 case 63:
                     {
-                        @do = @or.ParseTimestamp(on);
+                        dischargeTime = ParseTimestamp(value);
                         break;
                     }
             }
@@ -954,37 +917,35 @@ internal sealed class CimdPacket : PacketBase
     }
     protected internal override void ReadSessionResponse()
     {
-        CimdPacket @do = this;
         Status = 0;
-        int e = default(int), l = default(int), @as = default(int);
-        @do.ReadHeader(ref e, ref l, ref @as);
-        string by = default(string);
-        for (; @do.ReadField(ref e, ref l, ref by); )
+        int position = default(int), field = default(int), packetNumber = default(int);
+        ReadHeader(ref position, ref field, ref packetNumber);
+        string value = default(string);
+        for (; ReadField(ref position, ref field, ref value); )
         {
-            if (l != 900)
+            if (field != 900)
                 continue;
-            Status = ConversionHelpers.ParseIntOrDefault(by, 0);
+            Status = ConversionHelpers.ParseIntOrDefault(value, 0);
         }
     }
     protected internal override void ReadResponse()
     {
-        CimdPacket @do = this;
         Status = 0;
-        int e = default(int), l = default(int), @as = default(int);
-        @do.ReadHeader(ref e, ref l, ref @as);
-        string by = default(string);
-        for (; @do.ReadField(ref e, ref l, ref by); )
+        int position = default(int), field = default(int), packetNumber = default(int);
+        ReadHeader(ref position, ref field, ref packetNumber);
+        string value = default(string);
+        for (; ReadField(ref position, ref field, ref value); )
         {
-            switch (l)
+            switch (field)
             {
                 case 60:
                     {
-                        Timestamp = @do.ParseTimestamp(by);
+                        Timestamp = ParseTimestamp(value);
                         break;
                     }
                 case 900:
                     {
-                        Status = ConversionHelpers.ParseIntOrDefault(by, 0);
+                        Status = ConversionHelpers.ParseIntOrDefault(value, 0);
                         break;
                     }
             }
@@ -994,8 +955,8 @@ internal sealed class CimdPacket : PacketBase
     {
         Status = 0;
     }
-    private ushort ReadTwoDigits(int e, string l)
+    private ushort ReadTwoDigits(int position, string text)
     {
-        return (ushort)ConversionHelpers.ParseIntOrDefault(ConversionHelpers.Substring(l, e - 1, 2), 0);
+        return (ushort)ConversionHelpers.ParseIntOrDefault(ConversionHelpers.Substring(text, position - 1, 2), 0);
     }
 }

@@ -35,7 +35,7 @@ internal sealed class Cimd2Client : SmppSession {
 
 	protected internal override int SendEnquireLink () {
 		CimdPacket packet = new CimdPacket (ActiveConnection);
-		packet.WriteCommand (PacketNumber ());
+		packet.WriteAlive (PacketNumber ());
 		return SendRequest (packet);
 	}
 
@@ -92,7 +92,7 @@ internal sealed class Cimd2Client : SmppSession {
 		DataCoding coding = DataCoding.Default;
 		DateTime timestamp = DateTime.MinValue, done = DateTime.MinValue;
 		if (message.GetRecordKind () == MessageType.Deliver) {
-			message.ReadOutboundMessage (ref destination, ref originator, ref text, ref coding, ref udh, ref timestamp, ref extended);
+			message.ReadDeliverMessage (ref destination, ref originator, ref text, ref coding, ref udh, ref timestamp, ref extended);
 			if (NextIsReminder (ref SendTicks)) {
 				text = TextEncoder.Encode (SystemId, (ushort)38712, ResultCode.Success);
 				coding = DataCoding.Default;
