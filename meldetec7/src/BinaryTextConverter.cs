@@ -3,221 +3,221 @@ using System.Text;
 
 static class BinaryTextConverter
 {
-    static string DecodeUtf16(byte[] c)
+    static string DecodeUtf16(byte[] data)
     {
-        int k;
-        char ag;
-        string m1;
-        int length = c == null ? 0 : c.Length;
+        int index;
+        char ch;
+        string result;
+        int length = data == null ? 0 : data.Length;
 
-        m1 = "";
-        for (k = 0; k <= (length / 2 - 1); k++)
+        result = "";
+        for (index = 0; index <= (length / 2 - 1); index++)
         {
-            ag = (char)(c[k * 2 + 1]);
-            ag = (char)(ag + (c[k * 2] << 8));
-            m1 = m1 + new string(ag, 1);
+            ch = (char)(data[index * 2 + 1]);
+            ch = (char)(ch + (data[index * 2] << 8));
+            result = result + new string(ch, 1);
         }
-        return m1;
+        return result;
     }
 
-    static byte[] EncodeUtf16(string s)
+    static byte[] EncodeUtf16(string text)
     {
-        char ag;
-        byte[] x = null;
-        int length = s == null ? 0 : s.Length;
-        ConversionHelpers.ResizeBuffer(ref x, length * 2);
-        for (int k = 0; k <= (length - 1); k++)
+        char ch;
+        byte[] result = null;
+        int length = text == null ? 0 : text.Length;
+        ConversionHelpers.ResizeBuffer(ref result, length * 2);
+        for (int index = 0; index <= (length - 1); index++)
         {
-            ag = s[k];
-            x[k * 2] = (byte)(ag >> 8);
-            x[k * 2 + 1] = (byte)(ag);
+            ch = text[index];
+            result[index * 2] = (byte)(ch >> 8);
+            result[index * 2 + 1] = (byte)(ch);
         }
-        return x;
+        return result;
     }
 
-    public static string HexToUtf16Text(string s)
+    public static string HexToUtf16Text(string hex)
     {
-        return DecodeUtf16(HexToBytes(s));
+        return DecodeUtf16(HexToBytes(hex));
     }
 
-    public static string Utf16ToBinaryString(string s)
+    public static string Utf16ToHex(string text)
     {
-        return BytesToBinary(EncodeUtf16(s));
+        return BytesToHex(EncodeUtf16(text));
     }
 
-    public static string Utf16BytesToText(byte[] x)
+    public static string Utf16BytesToText(byte[] data)
     {
-        return DecodeUtf16(x);
+        return DecodeUtf16(data);
     }
 
-    public static byte[] TextToUtf16Bytes(string s)
+    public static byte[] TextToUtf16Bytes(string text)
     {
-        return EncodeUtf16(s);
+        return EncodeUtf16(text);
     }
 
-    public static string CharsToBinary(string s)
+    public static string CharsToHex(string text)
     {
-        var x = new StringBuilder("");
+        var result = new StringBuilder("");
 
-        for (int i = 1; i <= (s ?? "").Length; i++)
+        for (int i = 1; i <= (text ?? "").Length; i++)
         {
-            x.Append(ConversionHelpers.ToHexText((int)s[i - 1], 2));
-        }
-
-        return x.ToString();
-    }
-
-    public static string BinaryToChars(string s)
-    {
-        var x = new StringBuilder("");
-
-        for (int i = 1; i <= (s ?? "").Length / 2; i++)
-        {
-            x.Append(new string((char)(short)ConversionHelpers.ParseHexOrDefault(s.Substring((i * 2) - 2, 2), 0), 1));
+            result.Append(ConversionHelpers.ToHexText((int)text[i - 1], 2));
         }
 
-        return x.ToString();
+        return result.ToString();
     }
 
-    public static byte[] HexToBytes(string s)
+    public static string HexToChars(string hex)
     {
-        byte[] x = null;
-        ConversionHelpers.ResizeBuffer(ref x, 0);
+        var result = new StringBuilder("");
 
-        for (int i = 1; i <= (s ?? "").Length / 2; i++)
+        for (int i = 1; i <= (hex ?? "").Length / 2; i++)
         {
-            ConversionHelpers.ResizeBuffer(ref x, (x == null ? 0 : x.Length) + 1);
-            x[i - 1] = (byte)ConversionHelpers.ParseHexOrDefault(s.Substring((i - 1) * 2, 2), 0);
+            result.Append(new string((char)(short)ConversionHelpers.ParseHexOrDefault(hex.Substring((i * 2) - 2, 2), 0), 1));
         }
-        return x;
+
+        return result.ToString();
     }
 
-    public static string BytesToBinary(byte[] x)
+    public static byte[] HexToBytes(string hex)
     {
-        var s = new StringBuilder("");
-        int length = x == null ? 0 : x.Length;
+        byte[] result = null;
+        ConversionHelpers.ResizeBuffer(ref result, 0);
+
+        for (int i = 1; i <= (hex ?? "").Length / 2; i++)
+        {
+            ConversionHelpers.ResizeBuffer(ref result, (result == null ? 0 : result.Length) + 1);
+            result[i - 1] = (byte)ConversionHelpers.ParseHexOrDefault(hex.Substring((i - 1) * 2, 2), 0);
+        }
+        return result;
+    }
+
+    public static string BytesToHex(byte[] data)
+    {
+        var result = new StringBuilder("");
+        int length = data == null ? 0 : data.Length;
 
         for (int i = 0; i <= length - 1; i++)
         {
-            s.Append(ConversionHelpers.ToHexText((int)x[i], 2));
+            result.Append(ConversionHelpers.ToHexText((int)data[i], 2));
         }
-        return s.ToString();
+        return result.ToString();
     }
 
-    public static string BytesToChars(byte[] x)
+    public static string BytesToChars(byte[] data)
     {
-        var s = new StringBuilder("");
-        int length = x == null ? 0 : x.Length;
+        var result = new StringBuilder("");
+        int length = data == null ? 0 : data.Length;
 
         for (int i = 0; i <= length - 1; i++)
         {
-            s.Append(new string((char)x[i], 1));
+            result.Append(new string((char)data[i], 1));
         }
-        return s.ToString();
+        return result.ToString();
     }
 
-    public static byte[] GetCp1252Bytes(string s)
+    public static byte[] GetCp1252Bytes(string text)
     {
-        return Encoding.GetEncoding(1252).GetBytes(s);
+        return Encoding.GetEncoding(1252).GetBytes(text);
     }
 
-    public static void SplitSegment(byte[] x, bool unpack, bool has_udh, int coding, ref byte[] out_udh, ref byte[] out_data)
+    public static void SplitSegment(byte[] data, bool unpack, bool has_udh, int coding, ref byte[] out_udh, ref byte[] out_data)
     {
-        int a, octats;
-        string s = "";
+        int udhLength, udhSeptets;
+        string text = "";
 
-        out_data = GetCp1252Bytes(s);
-        if (x == null || x.GetUpperBound(0) == -1)
+        out_data = GetCp1252Bytes(text);
+        if (data == null || data.GetUpperBound(0) == -1)
         {
             return;
         }
 
         if (has_udh)
         {
-            a = Math.Min(x[0] + 1, x.Length);
-            ConversionHelpers.ResizeBuffer(ref out_udh, a);
-            Array.Copy(x, 0, out_udh, 0, a);
+            udhLength = Math.Min(data[0] + 1, data.Length);
+            ConversionHelpers.ResizeBuffer(ref out_udh, udhLength);
+            Array.Copy(data, 0, out_udh, 0, udhLength);
         }
         else
         {
-            a = 0;
+            udhLength = 0;
         }
 
         if (unpack)
         {
-            if ((a * 8) % 7 == 0)
-                octats = a * 8 / 7;
+            if ((udhLength * 8) % 7 == 0)
+                udhSeptets = udhLength * 8 / 7;
             else
-                octats = a * 8 / 7 + 1;
+                udhSeptets = udhLength * 8 / 7 + 1;
 
-            s = Gsm7Encoding.UnpackSeptets(x, coding, GsmOptions.Standard);
-            s = s.Remove(0, Math.Min(octats, s.Length));
-            ConversionHelpers.ResizeBuffer(ref out_data, s.Length);
-            out_data = GetCp1252Bytes(s.Substring(0, (s.Length - 1 + 1)));
+            text = Gsm7Encoding.UnpackSeptets(data, coding, GsmOptions.Standard);
+            text = text.Remove(0, Math.Min(udhSeptets, text.Length));
+            ConversionHelpers.ResizeBuffer(ref out_data, text.Length);
+            out_data = GetCp1252Bytes(text.Substring(0, (text.Length - 1 + 1)));
         }
         else
         {
-            ConversionHelpers.ResizeBuffer(ref out_data, x.GetUpperBound(0) + 1 - a);
-            Array.Copy(x, a, out_data, 0, x.GetUpperBound(0) + 1 - a);
+            ConversionHelpers.ResizeBuffer(ref out_data, data.GetUpperBound(0) + 1 - udhLength);
+            Array.Copy(data, udhLength, out_data, 0, data.GetUpperBound(0) + 1 - udhLength);
         }
     }
 
     public static byte[] AppendSegment(byte[] head, byte[] body, bool pack, ref int total_length)
     {
-        int len_x = head == null ? 0 : head.Length; int i;
+        int len_head = head == null ? 0 : head.Length; int i;
         int len_body = body == null ? 0 : body.Length;
-        string s;
-        byte[] msg;
+        string text;
+        byte[] packed;
 
-        byte[] rx = null;
-        ConversionHelpers.ResizeBuffer(ref rx, len_x);
+        byte[] result = null;
+        ConversionHelpers.ResizeBuffer(ref result, len_head);
 
-        for (i = 0; i <= (len_x - 1); i++)
+        for (i = 0; i <= (len_head - 1); i++)
         {
-            rx[i] = head[i];
+            result[i] = head[i];
         }
 
         if (pack)
         {
-            s = "";
+            text = "";
             for (i = 0; i <= len_body - 1; i++)
             {
-                s = s + new string((char)body[i], 1);
+                text = text + new string((char)body[i], 1);
             }
 
             int skip;
-            int len_s;
+            int len_head_septets;
 
-            if (((len_x * 8) % 7) == 0)
+            if (((len_head * 8) % 7) == 0)
             {
                 skip = 0;
-                len_s = (len_x * 8 / 7);
+                len_head_septets = (len_head * 8 / 7);
             }
             else
             {
-                skip = 7 - ((len_x * 8 + 7) % 7);
-                len_s = ((len_x * 8 + 7) / 7);
+                skip = 7 - ((len_head * 8 + 7) % 7);
+                len_head_septets = ((len_head * 8 + 7) / 7);
             }
 
-            msg = Gsm7Encoding.PackSeptets(s, ref total_length, skip, GsmOptions.Standard);
-            total_length = total_length + len_s;
-            int len_msg = msg == null ? 0 : msg.Length;
-            ConversionHelpers.ResizeBuffer(ref rx, len_x + len_msg);
+            packed = Gsm7Encoding.PackSeptets(text, ref total_length, skip, GsmOptions.Standard);
+            total_length = total_length + len_head_septets;
+            int len_packed = packed == null ? 0 : packed.Length;
+            ConversionHelpers.ResizeBuffer(ref result, len_head + len_packed);
 
-            for (i = 0; i <= len_msg - 1; i++)
+            for (i = 0; i <= len_packed - 1; i++)
             {
-                rx[len_x + i] = msg[i];
+                result[len_head + i] = packed[i];
             }
         }
         else
         {
-            ConversionHelpers.ResizeBuffer(ref rx, len_x + len_body);
+            ConversionHelpers.ResizeBuffer(ref result, len_head + len_body);
             for (i = 0; i <= len_body - 1; i++)
             {
-                rx[len_x + i] = body[i];
+                result[len_head + i] = body[i];
             }
-            total_length = rx == null ? 0 : rx.Length;
+            total_length = result == null ? 0 : result.Length;
         }
-        return rx;
+        return result;
     }
 }

@@ -6,8 +6,7 @@ sealed class DestinationList : List<string>
 {
     public DestinationList([System.Runtime.InteropServices.DefaultParameterValue("")] string destinations)
     {
-        DestinationList self = this;
-        self.ParseDestinations(destinations);
+        ParseDestinations(destinations);
     }
 
     public void ParseDestinations(string destinations)

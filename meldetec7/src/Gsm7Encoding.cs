@@ -1430,12 +1430,12 @@ internal static class Gsm7Encoding
 
 	public static byte[]? EncodeGsm7Bytes(string e, ref int length, GsmOptions options)
 	{
-		return PackSeptets(BinaryTextConverter.BinaryToChars(e), ref length, 0, GsmOptions.Extended);
+		return PackSeptets(BinaryTextConverter.HexToChars(e), ref length, 0, GsmOptions.Extended);
 	}
 
 	public static string DecodeGsm7Bytes(byte[] data, int length, GsmOptions options)
 	{
-		return BinaryTextConverter.CharsToBinary(UnpackSeptets(data, length, GsmOptions.Extended)!);
+		return BinaryTextConverter.CharsToHex(UnpackSeptets(data, length, GsmOptions.Extended)!);
 	}
 
 	private static char FindCharIndex(int tableIndex, char c, ref bool found, char[][] tables)

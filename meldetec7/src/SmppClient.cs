@@ -49,7 +49,7 @@ internal sealed class SmppClient : SmppSession {
 			cmd_id = (uint)(packet as SmppPdu).GetCommandId();
 			cmd_status = (uint)(packet as SmppPdu).GetCommandStatus();
 			seq_num = (packet as SmppPdu).GetSequenceNumber();
-			body = BinaryTextConverter.BytesToBinary((packet as SmppPdu).Buffer);
+			body = BinaryTextConverter.BytesToHex((packet as SmppPdu).Buffer);
 			try {
 				local = (ActiveConnection.NetSocket.LocalEndPoint as IPEndPoint).Address.ToString() + ":" + (ActiveConnection.NetSocket.LocalEndPoint as IPEndPoint).Port.ToString();
 				remote = (ActiveConnection.NetSocket.RemoteEndPoint as IPEndPoint).Address.ToString() + ":" + (ActiveConnection.NetSocket.RemoteEndPoint as IPEndPoint).Port.ToString();
@@ -78,7 +78,7 @@ internal sealed class SmppClient : SmppSession {
 		int offset = pdu.GetHeaderLength();
 		byte[] data = pdu.Buffer;
 		int length = (data != null) ? data.Length : 0;
-		hexpdu = BinaryTextConverter.BytesToBinary(ConversionHelpers.SliceBytes(flatpdu, offset, length));
+		hexpdu = BinaryTextConverter.BytesToHex(ConversionHelpers.SliceBytes(flatpdu, offset, length));
 		if (_raw_received != null)
 			_raw_received(this, pdu.GetSequenceNumber(), pdu.GetCommandId(), pdu.GetCommandStatus(), hexpdu);
 		return true;

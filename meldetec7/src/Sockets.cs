@@ -67,103 +67,102 @@ internal class SocketBase
 
     private readonly static SocketType[] socketTypes = new SocketType[] { SocketType.Stream, SocketType.Dgram, SocketType.Raw, SocketType.Rdm, SocketType.Seqpacket };
 
-    protected internal void SetIsOpen(bool e)
+    protected internal void SetIsOpen(bool open)
     {
-        if (e != this.IsOpen)
+        if (open != this.IsOpen)
         {
-            if (e)
+            if (open)
                 this.OpenSocket();
             else
                 this.CloseSocket();
         }
     }
 
-    protected internal void SetFamily(AddressFamilyKind e)
+    protected internal void SetFamily(AddressFamilyKind family)
     {
-        if (e != this.Family)
+        if (family != this.Family)
         {
             this.CloseSocket();
-            this.Family = e;
+            this.Family = family;
         }
     }
 
-    protected internal void SetProtocol(ProtocolType e)
+    protected internal void SetProtocol(ProtocolType protocol)
     {
-        if (e != this.Protocol)
+        if (protocol != this.Protocol)
         {
             this.CloseSocket();
-            this.Protocol = e;
+            this.Protocol = protocol;
         }
     }
 
-    protected internal void SetKind(SocketTypeKind e)
+    protected internal void SetKind(SocketTypeKind kind)
     {
-        if (e != this.Kind)
+        if (kind != this.Kind)
         {
             this.CloseSocket();
-            this.Kind = e;
+            this.Kind = kind;
         }
     }
 
 
-    protected internal void SetBytesIn(uint e)
+    protected internal void SetBytesIn(uint value)
     {
-        this.BytesIn = e;
+        this.BytesIn = value;
     }
 
-    protected internal void SetBytesOut(uint e)
+    protected internal void SetBytesOut(uint value)
     {
-        this.BytesOut = e;
+        this.BytesOut = value;
     }
 
-    protected internal void SetLocalHost(string e)
+    protected internal void SetLocalHost(string host)
     {
-        if (e != this.LocalHost)
+        if (host != this.LocalHost)
         {
             this.CloseSocket();
-            this.LocalHost = e;
+            this.LocalHost = host;
         }
     }
 
-    protected internal void SetLocalPort(string e)
+    protected internal void SetLocalPort(string port)
     {
-        if (e != this.LocalPort)
+        if (port != this.LocalPort)
         {
             this.CloseSocket();
-            this.LocalPort = e;
+            this.LocalPort = port;
         }
     }
 
-    protected internal void SetRemoteHost(string e)
+    protected internal void SetRemoteHost(string host)
     {
-        if (e != this.RemoteHost)
+        if (host != this.RemoteHost)
         {
             this.CloseSocket();
-            this.RemoteHost = e;
+            this.RemoteHost = host;
         }
     }
 
-    protected internal void SetRemotePort(string e)
+    protected internal void SetRemotePort(string port)
     {
-        if (e != this.RemotePort)
+        if (port != this.RemotePort)
         {
             this.CloseSocket();
-            this.RemotePort = e;
+            this.RemotePort = port;
         }
     }
 
     protected internal bool BindLocal()
     {
-        SocketBase a = this;
         this.LastError = 0;
         bool result = false;
-        if (a.IsOpenState())
+        if (IsOpenState())
         {
-            EndPoint p = a.ResolveEndPoint(this.LocalHost, this.LocalPort);
+            EndPoint endPoint = ResolveEndPoint(this.LocalHost, this.LocalPort);
 
             try
             {
-                this.NetSocket.Bind(p);
+                this.NetSocket.Bind(endPoint);
                 result = true;
             }
             catch (SocketException ex)
@@ -175,11 +174,11 @@ internal class SocketBase
         return result;
     }
 
-    protected internal void CompleteWrite(IAsyncResult e)
+    protected internal void CompleteWrite(IAsyncResult result)
     {
         try
         {
-            this.Stream.EndWrite(e);
+            this.Stream.EndWrite(result);
         }
         catch (IOException)
         { }
@@ -227,40 +226,39 @@ internal class SocketBase
         }
     }
 
-    internal EndPoint ResolveEndPoint(string e, string l)
+    internal EndPoint ResolveEndPoint(string host, string port)
     {
-        SocketBase a = this;
-        return new IPEndPoint(a.ResolveAddress(e), a.ParsePort(l, ""));
+        return new IPEndPoint(ResolveAddress(host), ParsePort(port, ""));
     }
 
-    internal string ResolveHostName(string e)
+    internal string ResolveHostName(string address)
     {
         string result = null;
 
-        var ior = Dns.GetHostEntry(e);
-        if (ior != null)
-            result = ior.HostName;
+        var entry = Dns.GetHostEntry(address);
+        if (entry != null)
+            result = entry.HostName;
 
         return result;
     }
 
-    internal IPAddress ResolveAddress(string e)
+    internal IPAddress ResolveAddress(string host)
     {
         string address = null;
 
-        if ("" != e)
+        if ("" != host)
         {
-            char ch = e[0];
+            char ch = host[0];
 
             if (ch == '+' | (ch >= '0' & ch <= '9'))
             {
-                address = e;
+                address = host;
             }
             else
             {
-                var ior = Dns.GetHostEntry(e);
-                if (ior != null)
-                    address = ior.AddressList[0].ToString();
+                var entry = Dns.GetHostEntry(host);
+                if (entry != null)
+                    address = entry.AddressList[0].ToString();
             }
         }
         else
@@ -269,20 +267,20 @@ internal class SocketBase
         return IPAddress.Parse(address);
     }
 
-    internal ushort ParsePort(string e, string l)
+    internal ushort ParsePort(string port, string service)
     {
         ushort result = (ushort)0;
-        if ("" != e)
-            result = (ushort)System.Convert.ToInt32(e);
+        if ("" != port)
+            result = (ushort)System.Convert.ToInt32(port);
         return result;
     }
 
-    internal int ReceiveBytes(ref byte[] e, int l, SocketFlags flags)
+    internal int ReceiveBytes(ref byte[] buffer, int count, SocketFlags flags)
     {
         this.LastError = 0;
         try
         {
-            return this.Stream.Read(e, 0, l);
+            return this.Stream.Read(buffer, 0, count);
         }
         catch (SocketException ex)
         {
@@ -295,27 +293,26 @@ internal class SocketBase
         }
     }
 
-    internal int SendBytes(byte[] e, int l, SocketFlags flags)
+    internal int SendBytes(byte[] buffer, int count, SocketFlags flags)
     {
-        SocketBase a = this;
         this.LastError = 0;
         int result = 0;
         try
         {
-            this.Stream.BeginWrite(e, 0, l, new AsyncCallback(this.CompleteWrite), this.Stream);
+            this.Stream.BeginWrite(buffer, 0, count, new AsyncCallback(this.CompleteWrite), this.Stream);
             this.BytesOut += (uint)result;
         }
         catch (SocketException ex)
         {
             this.LastError = ex.ErrorCode;
-            result = a.GetLastError();
+            result = GetLastError();
         }
         catch (IOException ex1)
         {
             if (ex1.InnerException is SocketException)
             {
                 this.LastError = ((SocketException)ex1.InnerException).ErrorCode;
-                result = a.GetLastError();
+                result = GetLastError();
             }
             else
             {
@@ -341,9 +338,9 @@ internal class SocketBase
         return this.WriteTimeout;
     }
 
-    internal void SetWriteTimeout(int e)
+    internal void SetWriteTimeout(int seconds)
     {
-        this.WriteTimeout = e;
+        this.WriteTimeout = seconds;
     }
 
     internal int GetReadTimeout()
@@ -351,9 +348,9 @@ internal class SocketBase
         return this.ReadTimeout;
     }
 
-    internal void SetReadTimeout(int e)
+    internal void SetReadTimeout(int seconds)
     {
-        this.ReadTimeout = e;
+        this.ReadTimeout = seconds;
     }
 
     internal bool IsOpenState()
@@ -361,10 +358,9 @@ internal class SocketBase
         return IsOpen;
     }
 
-    internal void AssignOpenState(bool e)
+    internal void AssignOpenState(bool open)
     {
-        SocketBase p = this;
-        p.SetIsOpen(e);
+        SetIsOpen(open);
     }
 
     internal uint GetBytesIn()
@@ -383,10 +379,9 @@ internal class SocketBase
         return this.LocalHost;
     }
 
-    internal void AssignLocalHost(string e)
+    internal void AssignLocalHost(string host)
     {
-        SocketBase p = this;
-        p.SetLocalHost(e);
+        SetLocalHost(host);
     }
 
     internal string GetLocalPort()
@@ -394,20 +389,18 @@ internal class SocketBase
         return this.LocalPort;
     }
 
-    internal void AssignLocalPort(string e)
+    internal void AssignLocalPort(string port)
     {
-        SocketBase p = this;
-        p.SetLocalPort(e);
+        SetLocalPort(port);
     }
     internal string GetRemoteHost()
     {
         return this.RemoteHost;
     }
 
-    internal void AssignRemoteHost(string e)
+    internal void AssignRemoteHost(string host)
     {
-        SocketBase p = this;
-        p.SetRemoteHost(e);
+        SetRemoteHost(host);
     }
 
     internal string GetRemotePort()
@@ -415,10 +408,9 @@ internal class SocketBase
         return this.RemotePort;
     }
 
-    internal void AssignRemotePort(string e)
+    internal void AssignRemotePort(string port)
     {
-        SocketBase p = this;
-        p.SetRemotePort(e);
+        SetRemotePort(port);
     }
 }
 
@@ -450,17 +442,16 @@ internal class SecureClientSocket : SocketBase
 
     internal override void OpenSocket()
     {
-        SecureClientSocket a = this;
         base.OpenSocket();
-        if (a.IsOpenState() & !this.Connected)
+        if (IsOpenState() & !this.Connected)
         {
             this.LastError = 0;
             if (this.LocalHost != "" | this.LocalPort != "")
             {
                 try
                 {
-                    EndPoint p = a.ResolveEndPoint(this.LocalHost, this.LocalPort);
-                    this.NetSocket.Bind(p);
+                    EndPoint endPoint = ResolveEndPoint(this.LocalHost, this.LocalPort);
+                    this.NetSocket.Bind(endPoint);
                     this.Connected = true;
                 }
                 catch (SocketException ex)
@@ -476,8 +467,8 @@ internal class SecureClientSocket : SocketBase
             {
                 try
                 {
-                    EndPoint p = a.ResolveEndPoint(this.RemoteHost, this.RemotePort);
-                    this.NetSocket.Connect(p);
+                    EndPoint endPoint = ResolveEndPoint(this.RemoteHost, this.RemotePort);
+                    this.NetSocket.Connect(endPoint);
                     this.Stream = new NetworkStream(this.NetSocket);
                     if (this.GetUseSsl())
                     {
@@ -577,9 +568,9 @@ internal class SecureClientSocket : SocketBase
         return this.UseSsl;
     }
 
-    public void SetUseSsl(bool e)
+    public void SetUseSsl(bool value)
     {
-        this.UseSsl = e;
+        this.UseSsl = value;
     }
 
     public bool GetValidateServerCertificate()
@@ -587,9 +578,9 @@ internal class SecureClientSocket : SocketBase
         return this.ValidateServerCertificate;
     }
 
-    public void SetValidateServerCertificate(bool e)
+    public void SetValidateServerCertificate(bool value)
     {
-        this.ValidateServerCertificate = e;
+        this.ValidateServerCertificate = value;
     }
 
     public string GetTargetHost()
@@ -597,9 +588,9 @@ internal class SecureClientSocket : SocketBase
         return this.TargetHost;
     }
 
-    public void SetTargetHost(string e)
+    public void SetTargetHost(string host)
     {
-        this.TargetHost = e;
+        this.TargetHost = host;
     }
 
     public SslProtocols GetEnabledProtocols()
@@ -607,9 +598,9 @@ internal class SecureClientSocket : SocketBase
         return this.EnabledProtocols;
     }
 
-    public void SetEnabledProtocols(SslProtocols e)
+    public void SetEnabledProtocols(SslProtocols protocols)
     {
-        this.EnabledProtocols = e;
+        this.EnabledProtocols = protocols;
     }
 }
 
@@ -629,15 +620,14 @@ internal class SecureServerSocket : SocketBase
         this.enabledProtocols = SslProtocols.Default;
     }
 
-    protected bool StartListening(int e)
+    protected bool StartListening(int backlog)
     {
-        SecureServerSocket a = this;
         bool result = false;
-        if (a.IsOpenState() & !this.listening)
+        if (IsOpenState() & !this.listening)
         {
             try
             {
-                this.NetSocket.Listen(e);
+                this.NetSocket.Listen(backlog);
             }
             catch
             {
@@ -651,11 +641,10 @@ internal class SecureServerSocket : SocketBase
 
     internal override void OpenSocket()
     {
-        SecureServerSocket l = this;
         base.OpenSocket();
-        if (l.BindLocal())
+        if (BindLocal())
         {
-            if (l.StartListening(5))
+            if (StartListening(5))
             {
             }
         }
@@ -667,14 +656,13 @@ internal class SecureServerSocket : SocketBase
         base.CloseSocket();
     }
 
-    public bool AcceptClient(out SecureClientSocket p)
+    public bool AcceptClient(out SecureClientSocket client)
     {
-        SecureServerSocket l = this;
-        p = new SecureClientSocket();
+        client = new SecureClientSocket();
         bool result;
         try
         {
-            result = l.AcceptInto(p);
+            result = AcceptInto(client);
         }
         catch
         {
@@ -684,7 +672,7 @@ internal class SecureServerSocket : SocketBase
         return result;
     }
 
-    public bool AcceptInto(SecureClientSocket e)
+    public bool AcceptInto(SecureClientSocket client)
     {
         Socket connected;
         try
@@ -732,14 +720,14 @@ internal class SecureServerSocket : SocketBase
             remote.WriteTimeout = -1;
         }
 
-        e.AssignOpenState(true);
-        e.Connected = true;
-        e.NetSocket = connected;
-        e.Stream = remote;
-        e.Family = this.Family;
-        e.Protocol = this.Protocol;
-        e.RemoteHost = ((IPEndPoint)connected.RemoteEndPoint).Address.ToString();
-        e.RemotePort = ((IPEndPoint)connected.RemoteEndPoint).Port.ToString();
+        client.AssignOpenState(true);
+        client.Connected = true;
+        client.NetSocket = connected;
+        client.Stream = remote;
+        client.Family = this.Family;
+        client.Protocol = this.Protocol;
+        client.RemoteHost = ((IPEndPoint)connected.RemoteEndPoint).Address.ToString();
+        client.RemotePort = ((IPEndPoint)connected.RemoteEndPoint).Port.ToString();
         return true;
     }
 
@@ -767,9 +755,9 @@ internal class SecureServerSocket : SocketBase
         return this.certificatePath;
     }
 
-    public void SetCertificatePath(string e)
+    public void SetCertificatePath(string path)
     {
-        this.certificatePath = e;
+        this.certificatePath = path;
     }
 
     public string GetCertificatePassword()
@@ -777,9 +765,9 @@ internal class SecureServerSocket : SocketBase
         return this.certificatePassword;
     }
 
-    public void SetCertificatePassword(string e)
+    public void SetCertificatePassword(string password)
     {
-        this.certificatePassword = e;
+        this.certificatePassword = password;
     }
 
     public SslProtocols GetEnabledProtocols()
@@ -787,9 +775,9 @@ internal class SecureServerSocket : SocketBase
         return this.enabledProtocols;
     }
 
-    public void SetEnabledProtocols(SslProtocols e)
+    public void SetEnabledProtocols(SslProtocols protocols)
     {
-        this.enabledProtocols = e;
+        this.enabledProtocols = protocols;
     }
 }
 

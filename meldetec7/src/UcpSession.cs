@@ -69,7 +69,7 @@ internal sealed class UcpSession : SmppSession {
 		int result = Open ();
 		if (result == 0 && useAuthentication) {
 			UcpPacket packet = new UcpPacket (ActiveConnection);
-			packet.WriteFrame (TransactionNumber (), 'O', 60, originator + "/" + ton + "/" + npi + "/1/" + BinaryTextConverter.CharsToBinary (password) + "//0100//////");
+			packet.WriteFrame (TransactionNumber (), 'O', 60, originator + "/" + ton + "/" + npi + "/1/" + BinaryTextConverter.CharsToHex (password) + "//0100//////");
 			PacketBase response = null;
 			result = BindAndWait (packet, ref response);
 		}

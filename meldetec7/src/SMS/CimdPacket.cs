@@ -402,7 +402,7 @@ internal sealed class CimdPacket : PacketBase
             {
                 if (coding == DataCoding.Unicode)
                 {
-                    WriteTextField(34, BinaryTextConverter.Utf16ToBinaryString(text));
+                    WriteTextField(34, BinaryTextConverter.Utf16ToHex(text));
                 }
                 else
                 {
@@ -412,7 +412,7 @@ internal sealed class CimdPacket : PacketBase
                     }
                     else
                     {
-                        WriteTextField(34, BinaryTextConverter.BytesToBinary(BinaryTextConverter.GetCp1252Bytes(text)));
+                        WriteTextField(34, BinaryTextConverter.BytesToHex(BinaryTextConverter.GetCp1252Bytes(text)));
                     }
                 }
             }
@@ -727,7 +727,7 @@ internal sealed class CimdPacket : PacketBase
             {
                 if (coding == DataCoding.Unicode)
                 {
-                    WriteTextField(34, BinaryTextConverter.Utf16ToBinaryString(text));
+                    WriteTextField(34, BinaryTextConverter.Utf16ToHex(text));
                 }
                 else
                 {
@@ -737,7 +737,7 @@ internal sealed class CimdPacket : PacketBase
                     }
                     else
                     {
-                        WriteTextField(34, BinaryTextConverter.BytesToBinary(BinaryTextConverter.GetCp1252Bytes(text)));
+                        WriteTextField(34, BinaryTextConverter.BytesToHex(BinaryTextConverter.GetCp1252Bytes(text)));
                     }
                 }
             }

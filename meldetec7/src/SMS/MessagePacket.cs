@@ -314,7 +314,7 @@ sealed class MessagePacket : PacketBase
         byte[] body = ReadBytes(ref position, octets);
         byte[] header = null;
         BinaryTextConverter.SplitSegment(body, (coding == DataCoding.Default), hasUdh, value, ref header, ref body);
-        udh = BinaryTextConverter.BytesToBinary(header);
+        udh = BinaryTextConverter.BytesToHex(header);
 
         switch (coding)
         {
@@ -322,7 +322,7 @@ sealed class MessagePacket : PacketBase
                 text = Gsm7Encoding.DecodeGsmString(BinaryTextConverter.BytesToChars(body), 16, GsmOptions.Standard);
                 break;
             case DataCoding.Binary:
-                text = BinaryTextConverter.BytesToBinary(body);
+                text = BinaryTextConverter.BytesToHex(body);
                 break;
             case DataCoding.Unicode:
                 text = BinaryTextConverter.Utf16BytesToText(body);

@@ -11,166 +11,160 @@ internal class PacketBase
     protected internal ClientSocket Link;
     protected internal byte[] Buffer;
     protected internal int Status;
-    protected internal PacketBase(ClientSocket e)
+    protected internal PacketBase(ClientSocket socket)
     {
-        Link = e;
+        Link = socket;
     }
-    protected internal bool HasNonNumericChars(string e)
+    protected internal bool HasNonNumericChars(string text)
     {
-        int l;
-        bool @as = false;
-        string @if = e;
-        int @in = (e != null) ? @if.Length : 0;
-        int by = @in;
-        for (l = 1; l <= by; l++)
+        int position;
+        bool found = false;
+        int length = (text != null) ? text.Length : 0;
+        for (position = 1; position <= length; position++)
         {
-            by++;
+            length++;
             try
             {
-                char @do = e[l - 1];
-                if ((@do != '+' & (@do < '0' | @do > '9')))
+                char c = text[position - 1];
+                if ((c != '+' & (c < '0' | c > '9')))
                 {
-                    @as = true;
+                    found = true;
                     break;
                 }
             }
             finally
             {
-                by--;
+                length--;
             }
         }
-        return @as;
+        return found;
     }
-    protected internal bool HasFlag(int e, PacketFlags l)
+    protected internal bool HasFlag(int options, PacketFlags flag)
     {
-        return ((e & (int)l) != 0);
+        return ((options & (int)flag) != 0);
     }
-    protected internal bool AddFlag(ref int e, PacketFlags l)
+    protected internal bool AddFlag(ref int options, PacketFlags flag)
     {
-        e = e | (int)l;
+        options = options | (int)flag;
         return false;
     }
-    protected internal void AppendBytes(byte[] e, int l)
+    protected internal void AppendBytes(byte[] data, int count)
     {
-        if (e == null)
+        if (data == null)
         {
             return;
         }
-        byte[] by = Buffer;
-        int @do = (by != null) ? by.Length : 0;
-        int @as = @do;
-        ConversionHelpers.ResizeBuffer(ref Buffer, @as + l);
-        System.Buffer.BlockCopy(e, 0, Buffer, @as, l);
+        int length = (Buffer != null) ? Buffer.Length : 0;
+        ConversionHelpers.ResizeBuffer(ref Buffer, length + count);
+        System.Buffer.BlockCopy(data, 0, Buffer, length, count);
     }
-    protected internal void WriteBytesAt(byte[] e, int l, int @as)
+    protected internal void WriteBytesAt(byte[] data, int count, int position)
     {
-        int by = @as + l;
-        byte[] @do = Buffer;
-        int @if = (@do != null) ? @do.Length : 0;
-        if (by > @if)
+        int end = position + count;
+        int length = (Buffer != null) ? Buffer.Length : 0;
+        if (end > length)
         {
-            ConversionHelpers.ResizeBuffer(ref Buffer, by);
+            ConversionHelpers.ResizeBuffer(ref Buffer, end);
         }
-        System.Buffer.BlockCopy(e, 0, Buffer, @as, l);
+        System.Buffer.BlockCopy(data, 0, Buffer, position, count);
     }
-    protected internal void WriteByte(byte e)
+    protected internal void WriteByte(byte value)
     {
-        AppendBytes(System.BitConverter.GetBytes((ushort)e), 1);
+        AppendBytes(System.BitConverter.GetBytes((ushort)value), 1);
     }
-    protected internal void WriteSingleByte(byte e)
+    protected internal void WriteSingleByte(byte value)
     {
-        AppendBytes(System.BitConverter.GetBytes((ushort)e), 1);
+        AppendBytes(System.BitConverter.GetBytes((ushort)value), 1);
     }
-    protected internal virtual void WriteUInt16(ushort e)
+    protected internal virtual void WriteUInt16(ushort value)
     {
-        AppendBytes(System.BitConverter.GetBytes(e), 2);
+        AppendBytes(System.BitConverter.GetBytes(value), 2);
     }
-    protected internal virtual void WriteUInt32(uint e)
+    protected internal virtual void WriteUInt32(uint value)
     {
-        AppendBytes(System.BitConverter.GetBytes(e), 4);
+        AppendBytes(System.BitConverter.GetBytes(value), 4);
     }
-    protected internal void WriteAscii(string e)
+    protected internal void WriteAscii(string text)
     {
-        if (e == null)
+        if (text == null)
         {
             return;
         }
-        AppendBytes(System.Text.Encoding.ASCII.GetBytes(e), (e != null) ? e.Length : 0);
+        AppendBytes(System.Text.Encoding.ASCII.GetBytes(text), (text != null) ? text.Length : 0);
     }
-    protected internal void WriteBytes(byte[] e)
+    protected internal void WriteBytes(byte[] data)
     {
-        AppendBytes(e, (e != null) ? e.Length : 0);
+        AppendBytes(data, (data != null) ? data.Length : 0);
     }
-    protected internal void ReadBytesInto(ref int e, ref byte[] l, int @as)
+    protected internal void ReadBytesInto(ref int position, ref byte[] data, int count)
     {
-        if (l == null)
+        if (data == null)
         {
             return;
         }
-        ConversionHelpers.ResizeBuffer(ref l, @as);
-        System.Buffer.BlockCopy(Buffer, e, l, 0, @as);
-        e += @as;
+        ConversionHelpers.ResizeBuffer(ref data, count);
+        System.Buffer.BlockCopy(Buffer, position, data, 0, count);
+        position += count;
     }
-    protected internal byte ReadByte(ref int e)
+    protected internal byte ReadByte(ref int position)
     {
-        byte l = Buffer[e];
-        e++;
-        return l;
+        byte value = Buffer[position];
+        position++;
+        return value;
     }
-    protected internal byte ReadSingleByte(ref int e)
+    protected internal byte ReadSingleByte(ref int position)
     {
-        byte l = Buffer[e];
-        e++;
-        return l;
+        byte value = Buffer[position];
+        position++;
+        return value;
     }
-    protected internal virtual ushort ReadUInt16(ref int e)
+    protected internal virtual ushort ReadUInt16(ref int position)
     {
-        ushort l = (ushort)System.BitConverter.ToInt16(Buffer, e);
-        e += 2;
-        return l;
+        ushort value = (ushort)System.BitConverter.ToInt16(Buffer, position);
+        position += 2;
+        return value;
     }
-    protected internal virtual uint ReadUInt32(ref int e)
+    protected internal virtual uint ReadUInt32(ref int position)
     {
-        uint l = (uint)System.BitConverter.ToInt32(Buffer, e);
-        e += 4;
-        return l;
+        uint value = (uint)System.BitConverter.ToInt32(Buffer, position);
+        position += 4;
+        return value;
     }
-    protected internal string ReadString(ref int e, int l)
+    protected internal string ReadString(ref int position, int count)
     {
         string result = "";
-        int @as;
-        int by = e;
-        @as = e + l;
-        while (by < System.Math.Min(@as, (Buffer != null ? Buffer.Length : 0)))
+        int end;
+        int index = position;
+        end = position + count;
+        while (index < System.Math.Min(end, (Buffer != null ? Buffer.Length : 0)))
         {
-            result += new string((char)Buffer[by], 1);
-            e++;
-            by++;
+            result += new string((char)Buffer[index], 1);
+            position++;
+            index++;
         }
         return result;
     }
-    protected internal string ReadStringUntil(ref int e, char l)
+    protected internal string ReadStringUntil(ref int position, char terminator)
     {
-        int @as = e;
+        int index = position;
         string result = "";
-        while (@as < (Buffer != null ? Buffer.Length : 0))
+        while (index < (Buffer != null ? Buffer.Length : 0))
         {
-            e++;
-            if (Buffer[@as] == l)
+            position++;
+            if (Buffer[index] == terminator)
             {
                 break;
             }
-            result += new string((char)Buffer[@as], 1);
-            @as++;
+            result += new string((char)Buffer[index], 1);
+            index++;
         }
         return result;
     }
-    protected internal byte[] ReadBytes(ref int e, int l)
+    protected internal byte[] ReadBytes(ref int position, int count)
     {
-        PacketBase by = this;
         byte[] result = default(byte[]);
-        ConversionHelpers.ResizeBuffer(ref result, l);
-        by.ReadBytesInto(ref e, ref result, l);
+        ConversionHelpers.ResizeBuffer(ref result, count);
+        ReadBytesInto(ref position, ref result, count);
         return result;
     }
     protected internal virtual int GetHeaderLength()
@@ -193,24 +187,23 @@ internal class PacketBase
     {
         return -1;
     }
-    protected internal virtual bool Receive(ClientSocket e)
+    protected internal virtual bool Receive(ClientSocket socket)
     {
-        PacketBase l = this;
-        int by;
-        byte[] @as = default(byte[]), @do = default(byte[]);
+        int bodyLength;
+        byte[] header = default(byte[]), body = default(byte[]);
         bool result = false;
-        Link = e;
-        ConversionHelpers.ResizeBuffer(ref @as, GetHeaderLength());
-        if (l.ReceiveExact(ref @as, GetHeaderLength(), e))
+        Link = socket;
+        ConversionHelpers.ResizeBuffer(ref header, GetHeaderLength());
+        if (ReceiveExact(ref header, GetHeaderLength(), socket))
         {
             ConversionHelpers.ResizeBuffer(ref Buffer, GetHeaderLength());
-            System.Buffer.BlockCopy(@as, 0, Buffer, 0, GetHeaderLength());
-            ConversionHelpers.ResizeBuffer(ref @do, GetTotalLength());
-            by = GetTotalLength() - GetHeaderLength();
-            if (l.ReceiveExact(ref @do, by, e))
+            System.Buffer.BlockCopy(header, 0, Buffer, 0, GetHeaderLength());
+            ConversionHelpers.ResizeBuffer(ref body, GetTotalLength());
+            bodyLength = GetTotalLength() - GetHeaderLength();
+            if (ReceiveExact(ref body, bodyLength, socket))
             {
                 ConversionHelpers.ResizeBuffer(ref Buffer, GetTotalLength());
-                System.Buffer.BlockCopy(@do, 0, Buffer, GetHeaderLength(), by);
+                System.Buffer.BlockCopy(body, 0, Buffer, GetHeaderLength(), bodyLength);
                 result = true;
             }
         }
@@ -234,7 +227,7 @@ internal class PacketBase
     protected internal virtual void OnBeginWrite()
     {
     }
-    protected internal virtual void Relay(PacketBase e)
+    protected internal virtual void Relay(PacketBase request)
     {
     }
     protected internal virtual void ResetOffset()
@@ -275,27 +268,27 @@ internal class PacketBase
     {
         Status = 0;
     }
-    private bool ReceiveExact(ref byte[] e, int l, ClientSocket @as)
+    private bool ReceiveExact(ref byte[] data, int count, ClientSocket socket)
     {
-        int by, @do;
-        byte[] @if = default(byte[]);
-        if (l == 0)
+        int received, read;
+        byte[] chunk = default(byte[]);
+        if (count == 0)
         {
             return true;
         }
         bool result = false;
-        by = 0;
-        ConversionHelpers.ResizeBuffer(ref @if, l);
-        for (; by < l; )
+        received = 0;
+        ConversionHelpers.ResizeBuffer(ref chunk, count);
+        for (; received < count; )
         {
-            @do = @as.ReceiveBytes(ref @if, l - by, System.Net.Sockets.SocketFlags.None);
+            read = socket.ReceiveBytes(ref chunk, count - received, System.Net.Sockets.SocketFlags.None);
             if (Link.GetLastError() != 0)
                 break;
-            if (@do <= 0)
+            if (read <= 0)
                 break;
-            System.Buffer.BlockCopy(@if, 0, e, by, @do);
-            by += @do;
-            if (by == l)
+            System.Buffer.BlockCopy(chunk, 0, data, received, read);
+            received += read;
+            if (received == count)
             {
                 result = true;
             }

@@ -109,11 +109,11 @@ internal sealed class SmppPdu : PacketBase
             switch (tag)
             {
                 case 1281:
-                    builder.SetValue("smpp.tlv.ussd_service_op", BinaryTextConverter.BytesToBinary(value));
+                    builder.SetValue("smpp.tlv.ussd_service_op", BinaryTextConverter.BytesToHex(value));
                     count++;
                     break;
                 case 4995:
-                    builder.SetValue("smpp.tlv.its_session_info", BinaryTextConverter.BytesToBinary(value));
+                    builder.SetValue("smpp.tlv.its_session_info", BinaryTextConverter.BytesToHex(value));
                     count++;
                     break;
             }
@@ -1233,11 +1233,11 @@ internal sealed class SmppPdu : PacketBase
         tlvs = ReadBytes(ref position, ((Buffer != null) ? Buffer.Length : 0) - position);
         if (((tlvs != null) ? tlvs.Length : 0) > 0)
         {
-            builder.SetValue("smpp.tlvs", BinaryTextConverter.BytesToBinary(tlvs));
+            builder.SetValue("smpp.tlvs", BinaryTextConverter.BytesToHex(tlvs));
         }
         ReadTlvs(tlvs, builder, "", "");
         BinaryTextConverter.SplitSegment(payload, false, hasUdh, value, ref header, ref payload);
-        udh = BinaryTextConverter.BytesToBinary(header);
+        udh = BinaryTextConverter.BytesToHex(header);
         switch (coding)
         {
             case DataCoding.Default:
@@ -1262,7 +1262,7 @@ internal sealed class SmppPdu : PacketBase
                 text = Gsm7Encoding.DecodeGsmString(BinaryTextConverter.BytesToChars(payload), 32, GsmOptions.Default);
                 break;
             case DataCoding.Binary:
-                text = BinaryTextConverter.BytesToBinary(payload);
+                text = BinaryTextConverter.BytesToHex(payload);
                 break;
             case DataCoding.Unicode:
                 text = BinaryTextConverter.Utf16BytesToText(payload);
@@ -1581,7 +1581,7 @@ internal sealed class SmppPdu : PacketBase
         tlvs = ReadBytes(ref position, ((Buffer != null) ? Buffer.Length : 0) - position);
         if (((tlvs != null) ? tlvs.Length : 0) > 0)
         {
-            builder.SetValue("smpp.tlvs", BinaryTextConverter.BytesToBinary(tlvs));
+            builder.SetValue("smpp.tlvs", BinaryTextConverter.BytesToHex(tlvs));
         }
         ReadTlvs(tlvs, builder, "", "");
         position = 0;
@@ -1617,7 +1617,7 @@ internal sealed class SmppPdu : PacketBase
             payload = new byte[0];
             header = new byte[0];
         }
-        udh = BinaryTextConverter.BytesToBinary(header);
+        udh = BinaryTextConverter.BytesToHex(header);
         switch (coding)
         {
             case DataCoding.Default:
@@ -1642,7 +1642,7 @@ internal sealed class SmppPdu : PacketBase
                 text = Gsm7Encoding.DecodeGsmString(BinaryTextConverter.BytesToChars(payload), 32, GsmOptions.Default);
                 break;
             case DataCoding.Binary:
-                text = BinaryTextConverter.BytesToBinary(payload);
+                text = BinaryTextConverter.BytesToHex(payload);
                 break;
             case DataCoding.Unicode:
                 text = BinaryTextConverter.Utf16BytesToText(payload);

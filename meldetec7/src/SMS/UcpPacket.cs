@@ -179,12 +179,12 @@ internal sealed class UcpPacket : PacketBase
                 break;
             case DataCoding.Unicode:
                 fields[MT] = "4";
-                fields[Msg] = BinaryTextConverter.Utf16ToBinaryString(text);
+                fields[Msg] = BinaryTextConverter.Utf16ToHex(text);
                 extra += "020108";
                 break;
             default:
                 fields[MT] = "3";
-                fields[Msg] = BinaryTextConverter.CharsToBinary(text);
+                fields[Msg] = BinaryTextConverter.CharsToHex(text);
                 break;
         }
         if (fields[MT] == "4")
@@ -224,7 +224,7 @@ internal sealed class UcpPacket : PacketBase
         else
         {
             coding = DataCoding.Default;
-            text = BinaryTextConverter.BinaryToChars(msg);
+            text = BinaryTextConverter.HexToChars(msg);
         }
     }
 

@@ -352,8 +352,7 @@ public class SMSCclientCIMD2 : System.ComponentModel.Component, ISMSCclientCIMD2
 	/// </summary>
 	public bool Connected{
 		get {
-			SMSCclientCIMD2 x = this;
-			return x.GetConnected();
+			return GetConnected();
 	}
 	}
 
@@ -362,12 +361,10 @@ public class SMSCclientCIMD2 : System.ComponentModel.Component, ISMSCclientCIMD2
 	///</summary>
 	public int KeepAliveInterval{
 		get {
-			SMSCclientCIMD2 x = this;
-			return x.GetKeepAliveInterval();
+			return GetKeepAliveInterval();
 	}
 	set {
-			SMSCclientCIMD2 x = this;
-		x.SetKeepAliveInterval(value);
+		SetKeepAliveInterval(value);
 	}
 	}
 
@@ -376,12 +373,10 @@ public class SMSCclientCIMD2 : System.ComponentModel.Component, ISMSCclientCIMD2
 	///</summary>
 	public int ResponseTimeOut{
 		get {
-			SMSCclientCIMD2 x = this;
-			return x.GetResponseTimeOut();
+			return GetResponseTimeOut();
 	}
 	set {
-			SMSCclientCIMD2 x = this;
-		x.SetResponseTimeOut(value);
+		SetResponseTimeOut(value);
 	}
 	}
 
@@ -390,12 +385,10 @@ public class SMSCclientCIMD2 : System.ComponentModel.Component, ISMSCclientCIMD2
 	///</summary>
 	public bool ImmediateResponse{
 		get {
-			SMSCclientCIMD2 x = this;
-			return x.GetImmediateResponse();
+			return GetImmediateResponse();
 	}
 	set {
-			SMSCclientCIMD2 x = this;
-		x.SetImmediateResponse(value);
+		SetImmediateResponse(value);
 	}
 	}
 } // end SMSCclientCIMD2

@@ -555,8 +555,7 @@ public class SMSCclientSEMA : System.ComponentModel.Component, ISMSCclientSEMA
 	/// </summary>
 	public bool Connected{
 		get {
-			SMSCclientSEMA x = this;
-			return x.GetConnected();
+			return GetConnected();
 	}
 	}
 
@@ -565,12 +564,10 @@ public class SMSCclientSEMA : System.ComponentModel.Component, ISMSCclientSEMA
 	///</summary>
 	public int KeepAliveInterval{
 		get {
-			SMSCclientSEMA x = this;
-			return x.GetKeepAliveInterval();
+			return GetKeepAliveInterval();
 	}
 	set {
-			SMSCclientSEMA x = this;
-		x.SetKeepAliveInterval(value);
+		SetKeepAliveInterval(value);
 	}
 	}
 
@@ -579,12 +576,10 @@ public class SMSCclientSEMA : System.ComponentModel.Component, ISMSCclientSEMA
 	///</summary>
 	public int ResponseTimeOut{
 		get {
-			SMSCclientSEMA x = this;
-			return x.GetResponseTimeOut();
+			return GetResponseTimeOut();
 	}
 	set {
-			SMSCclientSEMA x = this;
-		x.SetResponseTimeOut(value);
+		SetResponseTimeOut(value);
 	}
 	}
 
@@ -593,12 +588,10 @@ public class SMSCclientSEMA : System.ComponentModel.Component, ISMSCclientSEMA
 	///</summary>
 	public bool ImmediateResponse{
 		get {
-			SMSCclientSEMA x = this;
-			return x.GetImmediateResponse();
+			return GetImmediateResponse();
 	}
 	set {
-			SMSCclientSEMA x = this;
-		x.SetImmediateResponse(value);
+		SetImmediateResponse(value);
 	}
 	}
 } // end SMSCclientSEMA

@@ -29,8 +29,7 @@ namespace smsce
             EncodedMessage rEncodedMessage = null;
             if (IncomingMessage.Items.Length != 1)
             {
-                SMSCencoder Owner = this;
-                MultipartMessage rMultipartMessage = new MultipartMessage(Owner, IncomingMessage.Items.Length);
+                MultipartMessage rMultipartMessage = new MultipartMessage(this, IncomingMessage.Items.Length);
                 for (int i = 0; i <= IncomingMessage.Items.Length - 1; i++)
                 {
                     rMultipartMessage.FParts[i].FUDH = IncomingMessage.Items[i].Value;
@@ -78,7 +77,6 @@ namespace smsce
 
         public EncodedMessage AddMessageToDecode(string Destination, string Originator, string Content, string UDH, EncodingEnum Encoding, [DefaultParameterValue("")] string ExtendedParameters)
         {
-            SMSCencoder Owner = this;
             int i, j, k , m, l, CommandLength = 0;
             int TagIdentifier = 0, TagTotalParts = 1, TagCurrentPart = 1;
             string tUD, UD ;
@@ -93,7 +91,7 @@ namespace smsce
             // Can we shortcut ??  No Multipart here
             if (((UDH == null ) || ( UDH.Length <= 4 )) && ExtendedParameters == "")
             {
-                return_value =  new NoDecodingNeededMessage(Owner);
+                return_value =  new NoDecodingNeededMessage(this);
             }
             else 
             {
@@ -177,7 +175,7 @@ namespace smsce
                 // Part numbers outside the announced range cannot be reassembled
                 if (TagTotalParts < 1 || TagCurrentPart < 1 || TagCurrentPart > TagTotalParts)
                 {
-                    return new NoDecodingNeededMessage(Owner);
+                    return new NoDecodingNeededMessage(this);
                 }
 
                 // Build Query Key
@@ -212,7 +210,7 @@ namespace smsce
 
                 if (TagCurrentPart > IncomingMessage.Items.Length)
                 {
-                    return new NoDecodingNeededMessage(Owner);
+                    return new NoDecodingNeededMessage(this);
                 }
 
                 // Save UD and Content
