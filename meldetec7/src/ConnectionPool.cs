@@ -3,78 +3,78 @@ using System.Collections.Generic;
 
 internal sealed class ConnectionPool
 {
-    private Dictionary<int, Connection> Conns;
-    private Object csLock;
+    private Dictionary<int, Connection> Entries;
+    private Object entriesLock;
 
     public ConnectionPool()
     {
-        this.Conns = new Dictionary<int, Connection>();
-        this.csLock = new Object();
+        this.Entries = new Dictionary<int, Connection>();
+        this.entriesLock = new Object();
     }
 
     public void Clear()
     {
         this.ExpireAll();
-        lock (this.csLock)
+        lock (this.entriesLock)
         {
-            this.Conns.Clear();
+            this.Entries.Clear();
         }
     }
 
     public void AddEntry(int id)
     {
-        lock (this.csLock)
+        lock (this.entriesLock)
         {
-            this.Conns.Add(id, new Connection(default(PacketBase), true, false, null));
+            this.Entries.Add(id, new Connection(default(PacketBase), true, false, null));
         } 
     }
 
-    public void SetHandler(int id, PacketBase p)
+    public void SetResponse(int id, PacketBase packet)
     {
-        lock (this.csLock)
+        lock (this.entriesLock)
         {
-            if (this.Conns.ContainsKey(id))
+            if (this.Entries.ContainsKey(id))
             {
-                this.Conns[id].Packet = p;
-                this.Conns[id].Notify();
+                this.Entries[id].Packet = packet;
+                this.Entries[id].Notify();
             }
         } 
     }
 
     public void ExpireAll()
     {
-        lock (this.csLock)
+        lock (this.entriesLock)
         {
-            foreach (Connection p in this.Conns.Values)
+            foreach (Connection entry in this.Entries.Values)
             {
-                p.Notify();
+                entry.Notify();
             }
         } 
     }
 
-    public OperationResult TakeEntry(int id, int msec, ref Connection rConn)
+    public OperationResult TakeEntry(int id, int msec, ref Connection taken)
     {
-        Connection lConn;
-        lock (this.csLock)
+        Connection entry;
+        lock (this.entriesLock)
         {
-            if (!this.Conns.TryGetValue(id, out lConn))
+            if (!this.Entries.TryGetValue(id, out entry))
             {
                 return OperationResult.SessionDestroyed;
             }
         }
-        OperationResult lResult = lConn.Wait(msec);
-        lock (this.csLock)
+        OperationResult result = entry.Wait(msec);
+        lock (this.entriesLock)
         {
-            if (this.Conns.ContainsKey(id))
+            if (this.Entries.ContainsKey(id))
             {
-                rConn = this.Conns[id];
-                this.Conns.Remove(id);
+                taken = this.Entries[id];
+                this.Entries.Remove(id);
             }
             else
             {
-                lResult = OperationResult.SessionDestroyed;
+                result = OperationResult.SessionDestroyed;
             }
         }
-        return lResult;
+        return result;
     }
 }

@@ -4,65 +4,65 @@ using System.Threading;
 
 internal static class ConversionHelpers
 {
-    internal static string ToText(int v)
+    internal static string ToText(int value)
     {
-        return v.ToString();
+        return value.ToString();
     }
 
-    internal static int ParseIntOrDefault(string v, int def_val)
+    internal static int ParseIntOrDefault(string text, int defaultValue)
     {
-        int lResult = def_val;
+        int result = defaultValue;
         
         try
         {
-            lResult = int.Parse(v, System.Globalization.NumberStyles.Integer);
+            result = int.Parse(text, System.Globalization.NumberStyles.Integer);
         }
         catch
         {
-            lResult = def_val;
+            result = defaultValue;
         }
-        return lResult;
+        return result;
     }
     
-    internal static string ToHexText(int v, int d)
+    internal static string ToHexText(int value, int digits)
     {
-        string lResult = v.ToString("X" + d.ToString());
-        return lResult;
+        string result = value.ToString("X" + digits.ToString());
+        return result;
     }
 
-    internal static int ParseHexOrDefault(string v, int def_val)
+    internal static int ParseHexOrDefault(string text, int defaultValue)
     {
-        int lResult = def_val;
+        int result = defaultValue;
 
         try
         {
-            lResult = int.Parse(v, System.Globalization.NumberStyles.HexNumber);
+            result = int.Parse(text, System.Globalization.NumberStyles.HexNumber);
         }
         catch
         {
-            lResult = def_val;
+            result = defaultValue;
         }
 
-        return lResult;
+        return result;
     }
 
-    internal static void TrimToLength(ref string lpString, int nNewLength)
+    internal static void TrimToLength(ref string text, int length)
     {
-        var sb = new System.Text.StringBuilder(lpString, 0, Math.Min(lpString.Length, nNewLength), nNewLength);
-        lpString = sb.ToString();
+        var builder = new System.Text.StringBuilder(text, 0, Math.Min(text.Length, length), length);
+        text = builder.ToString();
     }
 
-    internal static void ResizeBuffer(ref byte[] p, int nNewLength)
+    internal static void ResizeBuffer(ref byte[] buffer, int length)
     {
-        if (p == default(byte[]) || p.Length != nNewLength && p != default(byte[]))
+        if (buffer == default(byte[]) || buffer.Length != length && buffer != default(byte[]))
         {
-            byte[] r = new byte[nNewLength];
-            if (p != default(byte[]) && p.Length > 0)
+            byte[] resized = new byte[length];
+            if (buffer != default(byte[]) && buffer.Length > 0)
             {
-                Array.Copy(p as Array, r as Array, Math.Min(nNewLength, p.Length));
+                Array.Copy(buffer as Array, resized as Array, Math.Min(length, buffer.Length));
             }
 
-            p = r;
+            buffer = resized;
         }
     }
 
@@ -71,78 +71,78 @@ internal static class ConversionHelpers
         return (int)(DateTime.Now.Ticks / 10000L);
     }
 
-    internal static void Delay(int n)
+    internal static void Delay(int microseconds)
     {
-        Stopwatch sw = new Stopwatch();
-        sw.Start();
-        long w = n * Stopwatch.Frequency / 1000000;
-        while (sw.ElapsedTicks < w)
+        Stopwatch stopwatch = new Stopwatch();
+        stopwatch.Start();
+        long ticks = microseconds * Stopwatch.Frequency / 1000000;
+        while (stopwatch.ElapsedTicks < ticks)
         {
             Thread.Sleep(0);
         }
-        sw.Stop();
+        stopwatch.Stop();
     }
 
-    internal static string Substring(string p, int start, int len)
+    internal static string Substring(string text, int start, int length)
     {
-        return ((Math.Min(len, p.Length - start) > 0)) ? p.Substring(start, Math.Min(len, p.Length - start)) : "";
+        return ((Math.Min(length, text.Length - start) > 0)) ? text.Substring(start, Math.Min(length, text.Length - start)) : "";
     }
 
-    internal static byte[] SliceBytes(byte[] p, int start, int len)
+    internal static byte[] SliceBytes(byte[] data, int start, int length)
     {
-        byte[] lpResult = default(byte[]);
+        byte[] result = default(byte[]);
 
-        ResizeBuffer(ref lpResult, Math.Min(len, p.Length - start));
-        Array.Copy(p as Array, start, lpResult as Array, 0, Math.Min(len, p.Length - start));
+        ResizeBuffer(ref result, Math.Min(length, data.Length - start));
+        Array.Copy(data as Array, start, result as Array, 0, Math.Min(length, data.Length - start));
         
-        return lpResult;
+        return result;
     }
 
-    internal static int IndexOfText(string SubString, string Source)
+    internal static int IndexOfText(string value, string text)
     {
-        return Source.IndexOf(SubString);
+        return text.IndexOf(value);
     }
 
-    internal static string TrimText(string p)
+    internal static string TrimText(string text)
     {
-        return p.Trim();
+        return text.Trim();
     }
 
-    internal static string ToLowerText(string p)
+    internal static string ToLowerText(string text)
     {
-        return p.ToLower();
+        return text.ToLower();
     }
-    internal static string ToUpperText(string p)
+    internal static string ToUpperText(string text)
     {
-        return p.ToUpper();
+        return text.ToUpper();
     }
 
-    internal static string EmptyIfNull(string p)
+    internal static string EmptyIfNull(string text)
     {
-        return string.IsNullOrEmpty(p) ? "" : p;
+        return string.IsNullOrEmpty(text) ? "" : text;
     }
 
     // Unsigned 16-bit reversal of bytes
-    internal static ushort SwapBytes16(ushort W)
+    internal static ushort SwapBytes16(ushort value)
     {
-        ushort Hi = Convert.ToUInt16((byte)W << 8);
-        W = Convert.ToUInt16(W >> 8);
-        return Convert.ToUInt16(Hi + (byte)W);
+        ushort high = Convert.ToUInt16((byte)value << 8);
+        value = Convert.ToUInt16(value >> 8);
+        return Convert.ToUInt16(high + (byte)value);
     }
 
     // Unsigned 32-bit reversal of bytes
-    internal static uint SwapBytes32(uint LW)
+    internal static uint SwapBytes32(uint value)
     {
-        uint Hi = Convert.ToUInt32((byte)LW);
-        Hi = Convert.ToUInt32(Hi << 8);
-        LW = Convert.ToUInt32(LW >> 8);
-        Hi = Convert.ToUInt32(Hi + (byte)LW);
-        Hi = Convert.ToUInt32(Hi << 8);
-        LW = Convert.ToUInt32(LW >> 8);
-        Hi = Convert.ToUInt32(Hi + (byte)LW);
-        Hi = Convert.ToUInt32(Hi << 8);
-        LW = Convert.ToUInt32(LW >> 8);
-        return Convert.ToUInt32(Hi + (byte)LW);
+        uint result = Convert.ToUInt32((byte)value);
+        result = Convert.ToUInt32(result << 8);
+        value = Convert.ToUInt32(value >> 8);
+        result = Convert.ToUInt32(result + (byte)value);
+        result = Convert.ToUInt32(result << 8);
+        value = Convert.ToUInt32(value >> 8);
+        result = Convert.ToUInt32(result + (byte)value);
+        result = Convert.ToUInt32(result << 8);
+        value = Convert.ToUInt32(value >> 8);
+        return Convert.ToUInt32(result + (byte)value);
     }
 
     internal static int RandomBelow(int n)

@@ -1428,9 +1428,9 @@ internal static class Gsm7Encoding
 		return result;
 	}
 
-	public static byte[]? EncodeGsm7Bytes(string e, ref int length, GsmOptions options)
+	public static byte[]? EncodeGsm7Bytes(string hex, ref int length, GsmOptions options)
 	{
-		return PackSeptets(BinaryTextConverter.HexToChars(e), ref length, 0, GsmOptions.Extended);
+		return PackSeptets(BinaryTextConverter.HexToChars(hex), ref length, 0, GsmOptions.Extended);
 	}
 
 	public static string DecodeGsm7Bytes(byte[] data, int length, GsmOptions options)

@@ -25,12 +25,11 @@ internal sealed class KeepAliveWorker : ThreadWorker {
 				if ((difference < 0 || difference / 1000 >= _session.ResponseTimeoutSeconds) 
 					|| (_session.SendEnquireLink() != 0)) 
 				{
-					SmppSession session = _session;
 					_session.RaiseError(-1);
 
-					if (session.Reader != null) {
-						session.Reader.Stop();
-						session.Reader.Join();
+					if (_session.Reader != null) {
+						_session.Reader.Stop();
+						_session.Reader.Join();
 					}
 					Stop();
 

@@ -238,17 +238,17 @@ public class SMSCclientSMPP : Component, ISMSCclientSMPP
 	public SMSCclientSMPP() : base()
 	{
 		FClient = new SmppClient(this);
-		FClient.SetTcpDisconnectedCallback(new IntegerEventHandler(EventDelegateMethod));
-		FClient.AddRawReceived(new SessionAckHandler(EventDelegateMethod));
-		FClient.AddSubmitResponded(new ResponseHandler(EventDelegateMethod));
-		FClient.AddMessageReceived(new SubmitMessageHandler(EventDelegateMethod));
-		FClient.AddStatusReported(new SubmitMessageExHandler(EventDelegateMethod));
-		FClient.AddQueryResponded(new ReportHandler(EventDelegateMethod));
-		FClient.AddCancelResponded(new AckHandler(EventDelegateMethod));
-		FClient.AddTraceProtocol(new AddressLookupHandler(EventDelegateMethod));
+		FClient.SetTcpDisconnectedCallback(new IntegerEventHandler(HandleTcpDisconnected));
+		FClient.AddRawReceived(new SessionAckHandler(HandleRawReceived));
+		FClient.AddSubmitResponded(new ResponseHandler(HandleSubmitResponseAsync));
+		FClient.AddMessageReceived(new SubmitMessageHandler(HandleMessageReceived));
+		FClient.AddStatusReported(new SubmitMessageExHandler(HandleStatusReportReceived));
+		FClient.AddQueryResponded(new ReportHandler(HandleQueryResponseReceived));
+		FClient.AddCancelResponded(new AckHandler(HandleCancelResponseReceived));
+		FClient.AddTraceProtocol(new AddressLookupHandler(HandleTraceProtocol));
 	}
 	
-	private void EventDelegateMethod(object sender, int reason)
+	private void HandleTcpDisconnected(object sender, int reason)
 	{
 		if (FTcpDisconnectedEvent == null)
 			return;
@@ -266,7 +266,7 @@ public class SMSCclientSMPP : Component, ISMSCclientSMPP
 		}
 	}
 	
-	private void EventDelegateMethod(object sender, uint sequenceNumber, int commandID, int commandStatus, string payload)
+	private void HandleRawReceived(object sender, uint sequenceNumber, int commandID, int commandStatus, string payload)
 	{
 		if (FRAWReceivedEvent == null)
 			return;
@@ -284,7 +284,7 @@ public class SMSCclientSMPP : Component, ISMSCclientSMPP
 		}
 	}
 	
-	private void EventDelegateMethod(object sender, string destination, int destinationTon, int destinationNpi, string originator, int originatorTon, int originatorNpi, string content, DataCoding encoding, string userDataHeader, string serviceType, string extendedParameters, ref int commandStatus)
+	private void HandleMessageReceived(object sender, string destination, int destinationTon, int destinationNpi, string originator, int originatorTon, int originatorNpi, string content, DataCoding encoding, string userDataHeader, string serviceType, string extendedParameters, ref int commandStatus)
 	{
 		smppMessageReceivedEventArgs args = new smppMessageReceivedEventArgs(destination, destinationTon, destinationNpi, originator, originatorTon, originatorNpi, content, (EncodingEnum)encoding, userDataHeader, serviceType, extendedParameters, commandStatus);
 		if (FMessageReceivedEvent != null)
@@ -306,7 +306,7 @@ public class SMSCclientSMPP : Component, ISMSCclientSMPP
 		commandStatus = args.CommandStatus;
 	}
 	
-	private void EventDelegateMethod(object sender, uint sequenceNumber, int status, string messageID)
+	private void HandleSubmitResponseAsync(object sender, uint sequenceNumber, int status, string messageID)
 	{
 		if (FSubmitResponseAsyncReceivedEvent == null)
 			return;
@@ -324,7 +324,7 @@ public class SMSCclientSMPP : Component, ISMSCclientSMPP
 		}
 	}
 	
-	private void EventDelegateMethod(object sender, string messageID, string destination, int destinationTon, int destinationNpi, string originator, int originatorTon, int originatorNpi, int messageState, int networkErrorCode, string content, string extendedParameters, ref int commandStatus)
+	private void HandleStatusReportReceived(object sender, string messageID, string destination, int destinationTon, int destinationNpi, string originator, int originatorTon, int originatorNpi, int messageState, int networkErrorCode, string content, string extendedParameters, ref int commandStatus)
 	{
 		smppStatusReportReceivedEventArgs args = new smppStatusReportReceivedEventArgs(messageID, destination, destinationTon, destinationNpi, originator, originatorTon, originatorNpi, messageState, networkErrorCode, content, extendedParameters, commandStatus);
 		if (FStatusReportReceivedEvent != null)
@@ -346,7 +346,7 @@ public class SMSCclientSMPP : Component, ISMSCclientSMPP
 		commandStatus = args.CommandStatus;
 	}
 	
-	private void EventDelegateMethod(object sender, uint sequenceNumber, string messageID, DateTime finalDate, int messageState, int errorCode)
+	private void HandleQueryResponseReceived(object sender, uint sequenceNumber, string messageID, DateTime finalDate, int messageState, int errorCode)
 	{
 		if (FQueryResponseReceivedEvent == null)
 			return;
@@ -364,7 +364,7 @@ public class SMSCclientSMPP : Component, ISMSCclientSMPP
 		}
 	}
 	
-	private void EventDelegateMethod(object sender, uint sequenceNumber, int status)
+	private void HandleCancelResponseReceived(object sender, uint sequenceNumber, int status)
 	{
 		if (FCancelResponseReceivedEvent == null)
 			return;
@@ -382,7 +382,7 @@ public class SMSCclientSMPP : Component, ISMSCclientSMPP
 		}
 	}
 	
-	private void EventDelegateMethod(object sender, string fromAddress, string toAddress, ref uint commandID, ref uint sequenceNumber, ref string pdu)
+	private void HandleTraceProtocol(object sender, string fromAddress, string toAddress, ref uint commandID, ref uint sequenceNumber, ref string pdu)
 	{
 		if (FTraceProtocolCallback == null)
 			return;

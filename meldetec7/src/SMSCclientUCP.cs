@@ -189,12 +189,12 @@ namespace meldetec.UCP
 		{
 			FSession = new UcpSession();
 			FSession.SetTcpDisconnectedCallback(new IntegerEventHandler(EmitOnTcpDisconnectedEvent));
-			FSession.OnUcpMessageReceived(new PushHandler(EmitOnUcpMessageReceivedEvent));
-			FSession.OnUcpSubmitResponseAsyncReceived(new DeliveryHandler(EmitOnUcpSubmitResponseAsyncReceivedEvent));
-			FSession.OnUcpStatusReportReceived(new TimestampHandler(EmitOnUcpStatusReportReceivedEvent));
-			FSession.OnUcpQueryResponseReceived (new AlertHandler (EmitOnUcpQueryResponseReceivedEvent));
-			FSession.OnUcpDeleteResponseReceived(new NotifyHandler (EmitOnUcpDeleteResponseReceivedEvent));
-			FSession.OnUcpTraceProtocol(new ParseHandler(EmitOnUcpTraceProtocolEvent));
+			FSession.SetMessageReceivedCallback(new PushHandler(EmitOnUcpMessageReceivedEvent));
+			FSession.SetSubmitResponseAsyncCallback(new DeliveryHandler(EmitOnUcpSubmitResponseAsyncReceivedEvent));
+			FSession.SetStatusReportCallback(new TimestampHandler(EmitOnUcpStatusReportReceivedEvent));
+			FSession.SetQueryResponseCallback (new AlertHandler (EmitOnUcpQueryResponseReceivedEvent));
+			FSession.SetDeleteResponseCallback(new NotifyHandler (EmitOnUcpDeleteResponseReceivedEvent));
+			FSession.SetTraceProtocolCallback(new ParseHandler(EmitOnUcpTraceProtocolEvent));
 		}
 		protected bool GetConnected() { return FSession.Connected(); }
 		protected int GetKeepAliveInterval() { return FSession.KeepAliveInterval(); }
@@ -232,15 +232,15 @@ namespace meldetec.UCP
 		{
 			if (FOnTcpDisconnected != null)
 			{
-				Delegate[] ___dl = ((Delegate)FOnTcpDisconnected).GetInvocationList();
-				if (___dl != null)
-					for (int i = 0; i < ___dl.Length; i++)
+				Delegate[] invocationList = ((Delegate)FOnTcpDisconnected).GetInvocationList();
+				if (invocationList != null)
+					for (int i = 0; i < invocationList.Length; i++)
 					{
-						Delegate d = ___dl[i];
+						Delegate d = invocationList[i];
 						try
 						{
-							ISynchronizeInvoke s = ((ISynchronizeInvoke)d.Target);
-							s.BeginInvoke(d, new object[] { this, new tcpDisconnectedEventArgs (reason) });
+							ISynchronizeInvoke invoker = ((ISynchronizeInvoke)d.Target);
+							invoker.BeginInvoke(d, new object[] { this, new tcpDisconnectedEventArgs (reason) });
 						}
 						catch
 						{
@@ -263,15 +263,15 @@ namespace meldetec.UCP
 		{
 			if (FOnUcpMessageReceived != null)
 			{
-				Delegate[] ___dl = ((Delegate)FOnUcpMessageReceived).GetInvocationList();
-				if (___dl != null)
-					for (int i = 0; i < ___dl.Length; i++)
+				Delegate[] invocationList = ((Delegate)FOnUcpMessageReceived).GetInvocationList();
+				if (invocationList != null)
+					for (int i = 0; i < invocationList.Length; i++)
 					{
-						Delegate dl = ___dl[i];
+						Delegate dl = invocationList[i];
 						try
 						{
-							ISynchronizeInvoke s = ((ISynchronizeInvoke)dl.Target);
-							s.BeginInvoke(dl, new object[] { this, new ucpMessageReceivedEventArgs(destination, originator, content, (EncodingEnum)encoding, userDataHeader, timeStamp) });
+							ISynchronizeInvoke invoker = ((ISynchronizeInvoke)dl.Target);
+							invoker.BeginInvoke(dl, new object[] { this, new ucpMessageReceivedEventArgs(destination, originator, content, (EncodingEnum)encoding, userDataHeader, timeStamp) });
 						}
 						catch
 						{
@@ -291,15 +291,15 @@ namespace meldetec.UCP
 		{
 			if (FOnUcpSubmitResponseAsyncReceived != null)
 			{
-				Delegate[] ___dl = ((Delegate)FOnUcpSubmitResponseAsyncReceived).GetInvocationList();
-				if (___dl != null)
-					for (int i = 0; i < ___dl.Length; i++)
+				Delegate[] invocationList = ((Delegate)FOnUcpSubmitResponseAsyncReceived).GetInvocationList();
+				if (invocationList != null)
+					for (int i = 0; i < invocationList.Length; i++)
 					{
-						Delegate d = ___dl[i];
+						Delegate d = invocationList[i];
 						try
 						{
-							ISynchronizeInvoke s = ((ISynchronizeInvoke)d.Target);
-							s.BeginInvoke(d, new object[] { this, new ucpSubmitResponseAsyncReceivedEventArgs(transactionNumber, status, systemMessage, timeStamp) });
+							ISynchronizeInvoke invoker = ((ISynchronizeInvoke)d.Target);
+							invoker.BeginInvoke(d, new object[] { this, new ucpSubmitResponseAsyncReceivedEventArgs(transactionNumber, status, systemMessage, timeStamp) });
 						}
 						catch
 						{
@@ -319,15 +319,15 @@ namespace meldetec.UCP
 		{
 			if (FOnUcpStatusReportReceived != null)
 			{
-				Delegate[] ___dl = ((Delegate)FOnUcpStatusReportReceived).GetInvocationList();
-				if (___dl != null)
-					for (int i = 0; i < ___dl.Length; i++)
+				Delegate[] invocationList = ((Delegate)FOnUcpStatusReportReceived).GetInvocationList();
+				if (invocationList != null)
+					for (int i = 0; i < invocationList.Length; i++)
 					{
-						Delegate d = ___dl[i];
+						Delegate d = invocationList[i];
 						try
 						{
-							ISynchronizeInvoke s = ((ISynchronizeInvoke)d.Target);
-							s.BeginInvoke(d, new object[] { this, new ucpStatusReportReceivedEventArgs(deliveryTimeStamp, destination, originator, deliveryStatus, reasonCode, content, timeStamp) });
+							ISynchronizeInvoke invoker = ((ISynchronizeInvoke)d.Target);
+							invoker.BeginInvoke(d, new object[] { this, new ucpStatusReportReceivedEventArgs(deliveryTimeStamp, destination, originator, deliveryStatus, reasonCode, content, timeStamp) });
 						}
 						catch
 						{
@@ -347,15 +347,15 @@ namespace meldetec.UCP
 		{
 			if (FOnUcpQueryResponseReceived != null)
 			{
-				Delegate[] ___dl = ((Delegate)FOnUcpQueryResponseReceived).GetInvocationList();
-				if (___dl != null)
-					for (int i = 0; i < ___dl.Length; i++)
+				Delegate[] invocationList = ((Delegate)FOnUcpQueryResponseReceived).GetInvocationList();
+				if (invocationList != null)
+					for (int i = 0; i < invocationList.Length; i++)
 					{
-						Delegate d = ___dl[i];
+						Delegate d = invocationList[i];
 						try
 						{
-							ISynchronizeInvoke s = ((ISynchronizeInvoke)d.Target);
-							s.BeginInvoke(d, new object[] { this, new ucpQueryResponseReceivedEventArgs(transactionNumber, errorCode, systemMessage) });
+							ISynchronizeInvoke invoker = ((ISynchronizeInvoke)d.Target);
+							invoker.BeginInvoke(d, new object[] { this, new ucpQueryResponseReceivedEventArgs(transactionNumber, errorCode, systemMessage) });
 						}
 						catch
 						{
@@ -375,15 +375,15 @@ namespace meldetec.UCP
 		{
 			if (FOnUcpDeleteResponseReceived != null)
 			{
-				Delegate[] ___dl = ((Delegate)FOnUcpDeleteResponseReceived).GetInvocationList();
-				if (___dl != null)
-					for (int i = 0; i < ___dl.Length; i++)
+				Delegate[] invocationList = ((Delegate)FOnUcpDeleteResponseReceived).GetInvocationList();
+				if (invocationList != null)
+					for (int i = 0; i < invocationList.Length; i++)
 					{
-						Delegate d = ___dl[i];
+						Delegate d = invocationList[i];
 						try
 						{
-							ISynchronizeInvoke s = ((ISynchronizeInvoke)d.Target);
-							s.BeginInvoke(d, new object[] { this, new ucpDeleteResponseReceivedEventArgs(transactionNumber, errorCode, systemMessage) });
+							ISynchronizeInvoke invoker = ((ISynchronizeInvoke)d.Target);
+							invoker.BeginInvoke(d, new object[] { this, new ucpDeleteResponseReceivedEventArgs(transactionNumber, errorCode, systemMessage) });
 						}
 						catch
 						{
@@ -402,12 +402,12 @@ namespace meldetec.UCP
 		{
 			if (FOnUcpTraceProtocol != null)
 			{
-				ucpTraceProtocolCallbackArgs t = new ucpTraceProtocolCallbackArgs(fromAddress, toAddress, transactionNumber, operation, operationType, pdu);
-				FOnUcpTraceProtocol(this, t);
-				transactionNumber = t.TransactionNumber;
-				operation = t.Operation;
-				operationType = t.OperationType;
-				pdu = t.PDU;
+				ucpTraceProtocolCallbackArgs args = new ucpTraceProtocolCallbackArgs(fromAddress, toAddress, transactionNumber, operation, operationType, pdu);
+				FOnUcpTraceProtocol(this, args);
+				transactionNumber = args.TransactionNumber;
+				operation = args.Operation;
+				operationType = args.OperationType;
+				pdu = args.PDU;
 			}
 		}
 		

@@ -192,7 +192,7 @@ internal sealed class SmppClient : SmppSession {
 		int status = 0;
 		SmppPdu pdu = new SmppPdu (ActiveConnection);
 		pdu.WriteRawPdu ((uint)commandId, (uint)commandStatus, seqNum, body);
-		int result = SendAndWait (pdu);
+		int result = SendRequest (pdu);
 		seqNum = pdu.ReadHeader (ref status).SequenceNumber;
 		return result;
 	}
@@ -325,7 +325,7 @@ internal sealed class SmppClient : SmppSession {
 				pdu.WriteSubmitMulti (SequenceNumber (), destination, destTon, destNpi, sender, senderTon, senderNpi, text, coding, userDataHeader, options, schedule, expiry, serviceType, _flags, priority, parameters);
 			else
 				pdu.WriteSubmitSm (SequenceNumber (), destination, destTon, destNpi, sender, senderTon, senderNpi, text, coding, userDataHeader, options, schedule, expiry, serviceType, _flags, priority, parameters);
-			result = SendAndWait (pdu);
+			result = SendRequest (pdu);
 			seqNum = pdu.ReadHeader (ref status).SequenceNumber;
 		}
 		catch (ParseException) {
@@ -362,7 +362,7 @@ internal sealed class SmppClient : SmppSession {
 		int status = 0;
 		SmppPdu pdu = new SmppPdu (ActiveConnection);
 		pdu.WriteQuerySm (SequenceNumber (), messageId);
-		int result = SendAndWait (pdu);
+		int result = SendRequest (pdu);
 		seqNum = pdu.ReadHeader (ref status).SequenceNumber;
 		return result;
 	}
@@ -371,7 +371,7 @@ internal sealed class SmppClient : SmppSession {
 		int status = 0;
 		SmppPdu pdu = new SmppPdu (ActiveConnection);
 		pdu.WriteCancelSm (SequenceNumber (), messageId);
-		int result = SendAndWait (pdu);
+		int result = SendRequest (pdu);
 		seqNum = pdu.ReadHeader (ref status).SequenceNumber;
 		return result;
 	}

@@ -211,10 +211,6 @@ internal abstract partial class SmppSession
 		return Send (packet);
 	}
 
-	protected internal int SendAndWait (PacketBase packet) {
-		return Send (packet);
-	}
-
 	private int Exchange (PacketBase packet, ref PacketBase response, bool session) {
 		uint sequence = GetSequence (packet);
 		lock (_waiting) {
@@ -289,7 +285,7 @@ internal abstract partial class SmppSession
 			lock (_waiting)
 				waited = _waiting.Remove (sequence);
 			if (waited) {
-				PendingRequests.SetHandler ((int)sequence, packet);
+				PendingRequests.SetResponse ((int)sequence, packet);
 				return;
 			}
 		}

@@ -46,17 +46,17 @@ internal sealed class UcpSession : SmppSession {
 		return SendRequest (packet);
 	}
 
-	public void OnUcpMessageReceived (PushHandler handler) { _message_received = handler; }
+	public void SetMessageReceivedCallback (PushHandler handler) { _message_received = handler; }
 
-	public void OnUcpSubmitResponseAsyncReceived (DeliveryHandler handler) { _submit_responded = handler; }
+	public void SetSubmitResponseAsyncCallback (DeliveryHandler handler) { _submit_responded = handler; }
 
-	public void OnUcpStatusReportReceived (TimestampHandler handler) { _status_reported = handler; }
+	public void SetStatusReportCallback (TimestampHandler handler) { _status_reported = handler; }
 
-	public void OnUcpQueryResponseReceived (AlertHandler handler) { _query_responded = handler; }
+	public void SetQueryResponseCallback (AlertHandler handler) { _query_responded = handler; }
 
-	public void OnUcpDeleteResponseReceived (NotifyHandler handler) { _delete_responded = handler; }
+	public void SetDeleteResponseCallback (NotifyHandler handler) { _delete_responded = handler; }
 
-	public void OnUcpTraceProtocol (ParseHandler handler) { _trace = handler; }
+	public void SetTraceProtocolCallback (ParseHandler handler) { _trace = handler; }
 
 	public int ucpInitializeSession (string originator, int ton, int npi, string password, bool useAuthentication, string extendedParameters) {
 		try {

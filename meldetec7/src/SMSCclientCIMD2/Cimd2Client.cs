@@ -39,11 +39,11 @@ internal sealed class Cimd2Client : SmppSession {
 		return SendRequest (packet);
 	}
 
-	public void Setcimd2RecdCallback (MessageReceivedHandler handler) {
+	public void SetMessageReceivedCallback (MessageReceivedHandler handler) {
 		_message_received = handler;
 	}
 
-	public void SetcimdsStatusReportCallback (SubmitResponseHandler handler) {
+	public void SetStatusReportCallback (SubmitResponseHandler handler) {
 		_status_reported = handler;
 	}
 

@@ -210,8 +210,8 @@ public class SMSCclientCIMD2 : System.ComponentModel.Component, ISMSCclientCIMD2
 	public SMSCclientCIMD2() : base()
 	{
 		client = new Cimd2Client();
-		client.Setcimd2RecdCallback(new MessageReceivedHandler(this.HandleMessageReceived));
-		client.SetcimdsStatusReportCallback(new SubmitResponseHandler(this.HandleStatusReportReceived));
+		client.SetMessageReceivedCallback(new MessageReceivedHandler(this.HandleMessageReceived));
+		client.SetStatusReportCallback(new SubmitResponseHandler(this.HandleStatusReportReceived));
 		client.SetTcpDisconnectedCallback(new IntegerEventHandler(this.HandleTcpDisconnected));
 	}
 

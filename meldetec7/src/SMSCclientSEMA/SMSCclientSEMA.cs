@@ -388,9 +388,9 @@ public class SMSCclientSEMA : System.ComponentModel.Component, ISMSCclientSEMA
 	public SMSCclientSEMA() : base()
 	{
 		client = new SemaClient();
-		client.SetsemaRecdCallback(new Cimd2MessageHandler(this.HandleMessageReceived));
-		client.SetsemaSubmitAsyncCallback(new StatusReportHandler(this.HandleSubmitResponseAsync));
-		client.SetsemaStatusReportCallback(new DeliveryReportHandler(this.HandleStatusReportReceived));
+		client.SetMessageReceivedCallback(new Cimd2MessageHandler(this.HandleMessageReceived));
+		client.SetSubmitResponseAsyncCallback(new StatusReportHandler(this.HandleSubmitResponseAsync));
+		client.SetStatusReportCallback(new DeliveryReportHandler(this.HandleStatusReportReceived));
 		client.SetTcpDisconnectedCallback(new IntegerEventHandler(this.HandleTcpDisconnected));
 	}
 

@@ -52,15 +52,15 @@ internal sealed class SemaClient : SmppSession {
 		return true;
 	}
 
-	public void SetsemaRecdCallback (Cimd2MessageHandler handler) {
+	public void SetMessageReceivedCallback (Cimd2MessageHandler handler) {
 		_message_received = handler;
 	}
 
-	public void SetsemaSubmitAsyncCallback (StatusReportHandler handler) {
+	public void SetSubmitResponseAsyncCallback (StatusReportHandler handler) {
 		_submit_responded = handler;
 	}
 
-	public void SetsemaStatusReportCallback (DeliveryReportHandler handler) {
+	public void SetStatusReportCallback (DeliveryReportHandler handler) {
 		_status_reported = handler;
 	}
 

@@ -14,34 +14,34 @@ namespace smsce.SMS
         private string FUDH;
         private EncodingEnum FEncoding;
         private bool FReference8Bit;
-        private int CIMDCoders;
+        private int FAlphabet;
 
         #region Constructor
 
         protected internal MultipartMessage(SMSCencoder Owner, SplitMethodEnum aSplitMethod, string aContent, string aUDH, EncodingEnum aEncoding, bool aReference8Bit, string ExtendedParameters )
             : base(Owner)
         {
-            MessageBuilder extparml = new MessageBuilder (ConversionHelpers.EmptyIfNull(ExtendedParameters));
-            if ( extparml.HasKey ( "smpp.smsc-encoding" )) 
+            MessageBuilder parameters = new MessageBuilder (ConversionHelpers.EmptyIfNull(ExtendedParameters));
+            if ( parameters.HasKey ( "smpp.smsc-encoding" )) 
             {
-                CIMDCoders = 0;
-                if ( ConversionHelpers.ToLowerText ( extparml.GetValue ( "smpp.smsc-encoding","" )) == "ia5" ) 
+                FAlphabet = 0;
+                if ( ConversionHelpers.ToLowerText ( parameters.GetValue ( "smpp.smsc-encoding","" )) == "ia5" ) 
                 {
-                    CIMDCoders = 16;
+                    FAlphabet = 16;
                 }
-                else if ( ConversionHelpers.ToLowerText ( extparml.GetValue ( "smpp.smsc-encoding","" ))  == "iso-8859-1" ) 
+                else if ( ConversionHelpers.ToLowerText ( parameters.GetValue ( "smpp.smsc-encoding","" ))  == "iso-8859-1" ) 
                 {
-                    CIMDCoders= 32;
+                    FAlphabet= 32;
                 }
-                else if ( ConversionHelpers.ToLowerText ( extparml.GetValue ( "smpp.smsc-encoding","" ))  == "hp-roman-8" ) 
+                else if ( ConversionHelpers.ToLowerText ( parameters.GetValue ( "smpp.smsc-encoding","" ))  == "hp-roman-8" ) 
                 {
-                    CIMDCoders= 64;
+                    FAlphabet= 64;
                 }
             } 
             else 
             {
                 // Default
-                CIMDCoders = 16;
+                FAlphabet = 16;
             }
             
             if (aContent != null)
@@ -49,7 +49,7 @@ namespace smsce.SMS
                 switch (aEncoding)
                 {
                     case EncodingEnum.et7BitText:
-                        FContent = Gsm7Encoding.EncodeGsmString(aContent, CIMDCoders, GsmOptions.DoNotCheck);
+                        FContent = Gsm7Encoding.EncodeGsmString(aContent, FAlphabet, GsmOptions.DoNotCheck);
                         break;
                     case EncodingEnum.et8BitHexadecimal:
                         FContent = aContent;
@@ -58,13 +58,13 @@ namespace smsce.SMS
                         FContent = aContent;
                         break;
                     case EncodingEnum.etISO88591:
-                        FContent = Gsm7Encoding.EncodeGsmString(aContent, CIMDCoders, GsmOptions.DoNotCheck);
+                        FContent = Gsm7Encoding.EncodeGsmString(aContent, FAlphabet, GsmOptions.DoNotCheck);
                         break;
                     case EncodingEnum.etISO88595:
-                        FContent = Gsm7Encoding.EncodeGsmString(aContent, CIMDCoders, GsmOptions.DoNotCheck);
+                        FContent = Gsm7Encoding.EncodeGsmString(aContent, FAlphabet, GsmOptions.DoNotCheck);
                         break;
                     case EncodingEnum.etISO88598:
-                        FContent = Gsm7Encoding.EncodeGsmString(aContent, CIMDCoders, GsmOptions.DoNotCheck);
+                        FContent = Gsm7Encoding.EncodeGsmString(aContent, FAlphabet, GsmOptions.DoNotCheck);
                         break;
                     case EncodingEnum.etWAPPushOrMMS:  
                         FContent = aContent;
@@ -93,7 +93,7 @@ namespace smsce.SMS
             ToParts();
 
             // get rid of the extended parameters object
-            extparml = null;
+            parameters = null;
             
 
         }
@@ -142,7 +142,7 @@ namespace smsce.SMS
             return ((LenMsg + LenUDH > 140));
         }
 
-        private string GetUDL(int Index, string UDH)
+        private string GetPartUDH(int Index, string UDH)
         {
             string[] UDHs = UDH.Split ( new Char[] {';'} );
 
@@ -165,46 +165,46 @@ namespace smsce.SMS
             return retVal;
         }
 
-        private string GetUDHFrameMethod1(int MessageID, int NoOfParts, int PartNo, bool Reference8Bit, string pUDH)
+        private string GetConcatenationUDH(int MessageID, int NoOfParts, int PartNo, bool Reference8Bit, string UDH)
         {
-            string rUDH;
+            string udh;
             if (Reference8Bit)
             {
-                rUDH = "00" + "03" + MessageID.ToString("x2") + NoOfParts.ToString("x2") + PartNo.ToString("x2");
+                udh = "00" + "03" + MessageID.ToString("x2") + NoOfParts.ToString("x2") + PartNo.ToString("x2");
             }
             else
             {
-                rUDH = "08" + "04" + MessageID.ToString("x4") + NoOfParts.ToString("x2") + PartNo.ToString("x2");
+                udh = "08" + "04" + MessageID.ToString("x4") + NoOfParts.ToString("x2") + PartNo.ToString("x2");
             }
-            string SYS_UDH = GetUDL(PartNo - 1, pUDH);
-            rUDH = rUDH + ConversionHelpers.Substring(SYS_UDH, 2, SYS_UDH.Length - 2);
-            return ((rUDH.Length / 2).ToString("x2") + rUDH);
+            string partUDH = GetPartUDH(PartNo - 1, UDH);
+            udh = udh + ConversionHelpers.Substring(partUDH, 2, partUDH.Length - 2);
+            return ((udh.Length / 2).ToString("x2") + udh);
         }
 
-        private string GetUDHFrameMethod2(int MessageID, int NoOfParts, int PartNo)
+        private string GetSarTlvs(int MessageID, int NoOfParts, int PartNo)
         {
             
-            string r = "020c" + "0002" + MessageID.ToString("x4") ;
-            r = r + "020e" + "0001" + NoOfParts.ToString("x2");
-            return r + "020f" + "0001" + PartNo.ToString("x2");
+            string tlvs = "020c" + "0002" + MessageID.ToString("x4") ;
+            tlvs = tlvs + "020e" + "0001" + NoOfParts.ToString("x2");
+            return tlvs + "020f" + "0001" + PartNo.ToString("x2");
         }
         #endregion
 
         protected internal override void ToParts()
         {
             FParts.Clear();
-            int MessageID = 0, MaxSize, NoOfParts, SplitIndex, PartSize;
+            int MessageID = 0, UdhSize, NoOfParts, SplitIndex, PartSize;
             NoOfParts = 0;
-            string rUDH, s, content, octetstream;
+            string udh, partUDH, content, extendedParameters;
             byte[] octets = null;
 
-            if (CheckSplitIsNecessary(GetUDL(0, FUDH), this.Content, this.Encoding) == true)
+            if (CheckSplitIsNecessary(GetPartUDH(0, FUDH), this.Content, this.Encoding) == true)
             {
                 switch (FSplitMethod)
                 {
                     // triple header split method
                     case SplitMethodEnum.smUDH:
-                        MaxSize = 1;
+                        UdhSize = 1;
                         if (FReference8Bit)
                         {
                             MessageID = FOwner.Get8BitMessageID();
@@ -216,22 +216,22 @@ namespace smsce.SMS
                         // calculate no. of parts 
                         NoOfParts = 0;
                         SplitIndex = 0;
-                        MaxSize = 0;
+                        UdhSize = 0;
                         do
                         {
-                            s = GetUDL(NoOfParts, FUDH);
-                            rUDH = GetUDHFrameMethod1(MessageID, 0, 1, FReference8Bit, s);
-                            MaxSize = rUDH.Length / 2;
+                            partUDH = GetPartUDH(NoOfParts, FUDH);
+                            udh = GetConcatenationUDH(MessageID, 0, 1, FReference8Bit, partUDH);
+                            UdhSize = udh.Length / 2;
                             switch (Encoding)
                             {
                                 case EncodingEnum.et8BitHexadecimal:
-                                    PartSize = 280 -  ( MaxSize * 2);
+                                    PartSize = 280 -  ( UdhSize * 2);
                                     break;
                                 case EncodingEnum.etUCS2Text:
-                                    PartSize = (140 - MaxSize) / 2;
+                                    PartSize = (140 - UdhSize) / 2;
                                     break;
                                 default:
-                                    PartSize = (140 - MaxSize) * 8 / 7 - 1;
+                                    PartSize = (140 - UdhSize) * 8 / 7 - 1;
                                     break;
                             }
                             SplitIndex = SplitIndex + PartSize;
@@ -243,68 +243,68 @@ namespace smsce.SMS
                         SplitIndex = 0;
                         for (int i = 0; i <= NoOfParts - 1; i++)
                         {
-                            s = GetUDL(i, FUDH);
-                            rUDH = GetUDHFrameMethod1(MessageID, NoOfParts, i + 1, FReference8Bit, s);
-                            MaxSize = rUDH.Length / 2;
+                            partUDH = GetPartUDH(i, FUDH);
+                            udh = GetConcatenationUDH(MessageID, NoOfParts, i + 1, FReference8Bit, partUDH);
+                            UdhSize = udh.Length / 2;
                             switch (Encoding)
                             {
                                 case EncodingEnum.et8BitHexadecimal:
-                                    PartSize =   280  - ( MaxSize * 2);
+                                    PartSize =   280  - ( UdhSize * 2);
                                     break;
                                 case EncodingEnum.etUCS2Text:
-                                    PartSize = (140 - MaxSize) / 2;
+                                    PartSize = (140 - UdhSize) / 2;
                                     break;
                                 default:
-                                    PartSize = (140 - MaxSize) * 8 / 7 - 1;
+                                    PartSize = (140 - UdhSize) * 8 / 7 - 1;
                                     break;
                             }
 
 
-                            octetstream = "";
+                            extendedParameters = "";
                             content = ConversionHelpers.Substring(FContent, SplitIndex, PartSize);
                             SplitIndex = SplitIndex + PartSize;
                             switch (FEncoding)
                             {
                                 case EncodingEnum.et7BitText:
-                                    content = Gsm7Encoding.DecodeGsmString(content, CIMDCoders, GsmOptions.DoNotCheck);
+                                    content = Gsm7Encoding.DecodeGsmString(content, FAlphabet, GsmOptions.DoNotCheck);
                                     break;
                                 case EncodingEnum.etISO88591:
-                                    content = Gsm7Encoding.DecodeGsmString(content, CIMDCoders, GsmOptions.DoNotCheck);
+                                    content = Gsm7Encoding.DecodeGsmString(content, FAlphabet, GsmOptions.DoNotCheck);
                                     break;
                                 case EncodingEnum.etISO88595:
-                                    content = Gsm7Encoding.DecodeGsmString(content, CIMDCoders, GsmOptions.DoNotCheck);
+                                    content = Gsm7Encoding.DecodeGsmString(content, FAlphabet, GsmOptions.DoNotCheck);
                                     break;
                                 case EncodingEnum.etISO88598:
-                                    content = Gsm7Encoding.DecodeGsmString(content, CIMDCoders, GsmOptions.DoNotCheck);
+                                    content = Gsm7Encoding.DecodeGsmString(content, FAlphabet, GsmOptions.DoNotCheck);
                                     break;
                             }
-                            FParts.Add(new MessagePart(rUDH, content,octetstream) );
+                            FParts.Add(new MessagePart(udh, content,extendedParameters) );
  		                }
                         break;
                     // Double header method
                     case SplitMethodEnum.smSMPPsar:
                         
                         MessageID = FOwner.Get16BitMessageID();
-                        MaxSize = 6;
+                        UdhSize = 6;
                         // calculate no. of parts 
                         NoOfParts = 0;
                         SplitIndex = 0;
-                        MaxSize = 0;
+                        UdhSize = 0;
                         do
                         {
-                            s = GetUDL(NoOfParts, FUDH);
-                            rUDH = GetUDHFrameMethod1(MessageID, 0, 1, FReference8Bit, s);
-                            MaxSize = rUDH.Length / 2;
+                            partUDH = GetPartUDH(NoOfParts, FUDH);
+                            udh = GetConcatenationUDH(MessageID, 0, 1, FReference8Bit, partUDH);
+                            UdhSize = udh.Length / 2;
                             switch (Encoding)
                             {
                                 case EncodingEnum.et8BitHexadecimal:
-                                    PartSize = 280 - ( MaxSize * 2) ;
+                                    PartSize = 280 - ( UdhSize * 2) ;
                                     break;
                                 case EncodingEnum.etUCS2Text:
-                                    PartSize = (140 - MaxSize) / 2;
+                                    PartSize = (140 - UdhSize) / 2;
                                     break;
                                 default:
-                                    PartSize = (140 - MaxSize) * 8 / 7 - 1;
+                                    PartSize = (140 - UdhSize) * 8 / 7 - 1;
                                     break;
                             }
                             SplitIndex = SplitIndex + PartSize;
@@ -316,28 +316,28 @@ namespace smsce.SMS
                         SplitIndex = 0;
                         for (int i = 0; i <= NoOfParts - 1; i++)
                         {
-                            s = GetUDL(i, FUDH);
-                            rUDH = s;
-                            MaxSize = rUDH.Length / 2;
-                            octetstream = "smpp.tlvs=" + GetUDHFrameMethod2(MessageID, NoOfParts, i + 1);
+                            partUDH = GetPartUDH(i, FUDH);
+                            udh = partUDH;
+                            UdhSize = udh.Length / 2;
+                            extendedParameters = "smpp.tlvs=" + GetSarTlvs(MessageID, NoOfParts, i + 1);
                             content = ConversionHelpers.Substring(FContent, SplitIndex, PartSize);
                             SplitIndex = SplitIndex + PartSize;
                             switch (FEncoding)
                             {
                                 case EncodingEnum.et7BitText:
-                                    content = Gsm7Encoding.DecodeGsmString(content, CIMDCoders, GsmOptions.DoNotCheck);
+                                    content = Gsm7Encoding.DecodeGsmString(content, FAlphabet, GsmOptions.DoNotCheck);
                                     break;
                                 case EncodingEnum.etISO88591:
-                                    content = Gsm7Encoding.DecodeGsmString(content, CIMDCoders, GsmOptions.DoNotCheck);
+                                    content = Gsm7Encoding.DecodeGsmString(content, FAlphabet, GsmOptions.DoNotCheck);
                                     break;
                                 case EncodingEnum.etISO88595:
-                                    content = Gsm7Encoding.DecodeGsmString(content, CIMDCoders, GsmOptions.DoNotCheck);
+                                    content = Gsm7Encoding.DecodeGsmString(content, FAlphabet, GsmOptions.DoNotCheck);
                                     break;
                                 case EncodingEnum.etISO88598:
-                                    content = Gsm7Encoding.DecodeGsmString(content, CIMDCoders, GsmOptions.DoNotCheck);
+                                    content = Gsm7Encoding.DecodeGsmString(content, FAlphabet, GsmOptions.DoNotCheck);
                                     break;
                             }
-                            FParts.Add(new MessagePart(rUDH, content,octetstream));
+                            FParts.Add(new MessagePart(udh, content,extendedParameters));
                         }
                         break;
                     case SplitMethodEnum.smSMPPpayload:
@@ -362,7 +362,7 @@ namespace smsce.SMS
                         for (int i = 0; i <= NoOfParts - 1; i++)
                         {
                             content = ConversionHelpers.Substring(FContent, i * PartSize, PartSize);
-                            octetstream = "smpp.tlvs=0424";
+                            extendedParameters = "smpp.tlvs=0424";
 
                             switch (FEncoding)
                             {
@@ -389,12 +389,12 @@ namespace smsce.SMS
                                     break;
                             }
 
-                            octetstream = octetstream + octets.Length.ToString("X4");
+                            extendedParameters = extendedParameters + octets.Length.ToString("X4");
                             for (int j = 0; j <= octets.Length - 1; j++)
                             {
-                                octetstream = octetstream + octets[j].ToString("X2");
+                                extendedParameters = extendedParameters + octets[j].ToString("X2");
                             }
-                            FParts.Add(new MessagePart(FUDH, "", octetstream));
+                            FParts.Add(new MessagePart(FUDH, "", extendedParameters));
                         }
                         break;
                 }
@@ -409,16 +409,16 @@ namespace smsce.SMS
                     // Encode output according to prefered encoding
                     // e.g. UNICODE Text has HEX content in object (FContent == Content)
                     case EncodingEnum.et7BitText:
-                        content = Gsm7Encoding.DecodeGsmString(content, CIMDCoders, GsmOptions.DoNotCheck);
+                        content = Gsm7Encoding.DecodeGsmString(content, FAlphabet, GsmOptions.DoNotCheck);
                         break;
                     case EncodingEnum.etISO88591:
-                        content = Gsm7Encoding.DecodeGsmString(content, CIMDCoders, GsmOptions.DoNotCheck);
+                        content = Gsm7Encoding.DecodeGsmString(content, FAlphabet, GsmOptions.DoNotCheck);
                         break;
                     case EncodingEnum.etISO88595:
-                        content = Gsm7Encoding.DecodeGsmString(content, CIMDCoders, GsmOptions.DoNotCheck);
+                        content = Gsm7Encoding.DecodeGsmString(content, FAlphabet, GsmOptions.DoNotCheck);
                         break;
                     case EncodingEnum.etISO88598:
-                        content = Gsm7Encoding.DecodeGsmString(content, CIMDCoders, GsmOptions.DoNotCheck);
+                        content = Gsm7Encoding.DecodeGsmString(content, FAlphabet, GsmOptions.DoNotCheck);
                         break;
                 }
                 FParts.Add(new MessagePart(FUDH, content));

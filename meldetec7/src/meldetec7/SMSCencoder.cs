@@ -77,98 +77,98 @@ namespace smsce
 
         public EncodedMessage AddMessageToDecode(string Destination, string Originator, string Content, string UDH, EncodingEnum Encoding, [DefaultParameterValue("")] string ExtendedParameters)
         {
-            int i, j, k , m, l, CommandLength = 0;
+            int i, elementId, udhLength , elementLength, tagCount, tag = 0;
             int TagIdentifier = 0, TagTotalParts = 1, TagCurrentPart = 1;
-            string tUD, UD ;
+            string key, userData ;
             PairTable IncomingMessage;
-            bool SmppTlvsIsValid, PartsComplete;
-            MessageBuilder extparml;
-            byte[] SmppTlvs, parm = null;  
-            EncodedMessage return_value = null;
-            SmppTlvsIsValid = false;
-            UD = "";
+            bool hasSegmentInfo, PartsComplete;
+            MessageBuilder parameters;
+            byte[] tlvs, value = null;  
+            EncodedMessage result = null;
+            hasSegmentInfo = false;
+            userData = "";
 
             // Can we shortcut ??  No Multipart here
             if (((UDH == null ) || ( UDH.Length <= 4 )) && ExtendedParameters == "")
             {
-                return_value =  new NoDecodingNeededMessage(this);
+                result =  new NoDecodingNeededMessage(this);
             }
             else 
             {
 
                 // check for SMPP segmentation TLVs
-                extparml = new MessageBuilder(ExtendedParameters);
-                if (extparml.HasKey("smpp.tlvs"))
+                parameters = new MessageBuilder(ExtendedParameters);
+                if (parameters.HasKey("smpp.tlvs"))
                 {
-                    SmppTlvs = BinaryTextConverter.HexToBytes(extparml.GetValue("smpp.tlvs", ""));
+                    tlvs = BinaryTextConverter.HexToBytes(parameters.GetValue("smpp.tlvs", ""));
                     i = 0;
-                    l = 0;
-                    while (SmsCommandReader(SmppTlvs, ref i, ref CommandLength, ref parm))
+                    tagCount = 0;
+                    while (TryReadTlv(tlvs, ref i, ref tag, ref value))
                     {
-                        switch (CommandLength)
+                        switch (tag)
                         {
                             case 524:
-                                if (parm != null && parm.Length >= 2)
+                                if (value != null && value.Length >= 2)
                                 {
-                                    TagIdentifier = parm[0] * 256 + parm[1];
-                                    l++;
+                                    TagIdentifier = value[0] * 256 + value[1];
+                                    tagCount++;
                                 }
                                 break;
                             case 526:
-                                if (parm != null && parm.Length >= 1)
+                                if (value != null && value.Length >= 1)
                                 {
-                                    TagTotalParts = parm[0];
-                                    l++;
+                                    TagTotalParts = value[0];
+                                    tagCount++;
                                 }
                                 break;
                             case 527:
-                                if (parm != null && parm.Length >= 1)
+                                if (value != null && value.Length >= 1)
                                 {
-                                    TagCurrentPart = parm[0];
-                                    l++;
+                                    TagCurrentPart = value[0];
+                                    tagCount++;
                                 }
                                 break;
                         }
                     }
-                    SmppTlvsIsValid = (l == 3);
+                    hasSegmentInfo = (tagCount == 3);
                 }
-                extparml = null;
+                parameters = null;
 
                 // No Multipart or complete UDH detected
-                if ((SmppTlvsIsValid == false))
+                if ((hasSegmentInfo == false))
                     {
-                    k = ConversionHelpers.ParseHexOrDefault(ConversionHelpers.Substring(UDH, 0, 2), -1);
+                    udhLength = ConversionHelpers.ParseHexOrDefault(ConversionHelpers.Substring(UDH, 0, 2), -1);
                     i = 2;
-                    l = 0;
+                    tagCount = 0;
                     while (true)
                     {
-                        if ((i >= k * 2))
+                        if ((i >= udhLength * 2))
                         {
                             break;
                         }
-                        j = ConversionHelpers.ParseHexOrDefault(ConversionHelpers.Substring(UDH, 0 + i, 2), -1);
-                        m = ConversionHelpers.ParseHexOrDefault(ConversionHelpers.Substring(UDH, 2 + i, 2), -1);
-                        if ((j == 0))
+                        elementId = ConversionHelpers.ParseHexOrDefault(ConversionHelpers.Substring(UDH, 0 + i, 2), -1);
+                        elementLength = ConversionHelpers.ParseHexOrDefault(ConversionHelpers.Substring(UDH, 2 + i, 2), -1);
+                        if ((elementId == 0))
                         {
                             TagIdentifier = ConversionHelpers.ParseHexOrDefault(ConversionHelpers.Substring(UDH, 4 + i, 2), 0);
                             TagTotalParts = ConversionHelpers.ParseHexOrDefault(ConversionHelpers.Substring(UDH, 6 + i, 2), 0);
                             TagCurrentPart = ConversionHelpers.ParseHexOrDefault(ConversionHelpers.Substring(UDH, 8 + i, 2), 0);
-                            SmppTlvsIsValid = true;
+                            hasSegmentInfo = true;
                             break;
                         } 
                         else
                         {
-                            if ((j == 8))
+                            if ((elementId == 8))
                             {
                                 TagIdentifier = ConversionHelpers.ParseHexOrDefault(ConversionHelpers.Substring(UDH, 4 + i, 4), 0);
                                 TagTotalParts = ConversionHelpers.ParseHexOrDefault(ConversionHelpers.Substring(UDH, 8 + i, 2), 0);
                                 TagCurrentPart = ConversionHelpers.ParseHexOrDefault(ConversionHelpers.Substring(UDH, 10 + i, 2), 0);
-                                SmppTlvsIsValid = true;
+                                hasSegmentInfo = true;
                                 break;
                             }
                         }
-                        UD = UD + ConversionHelpers.Substring(UDH, i, (m + 2) * 2);
-                        i = i + ((m + 2) * 2);
+                        userData = userData + ConversionHelpers.Substring(UDH, i, (elementLength + 2) * 2);
+                        i = i + ((elementLength + 2) * 2);
                     }
 			    }
 
@@ -179,33 +179,33 @@ namespace smsce
                 }
 
                 // Build Query Key
-                tUD = ConversionHelpers.ToText(TagIdentifier);
+                key = ConversionHelpers.ToText(TagIdentifier);
                 if (Destination != "")
                 {
-                    tUD = tUD + "_" + Destination;
+                    key = key + "_" + Destination;
                 }
                 if (Originator != "")
                 {
-                    tUD = tUD + "_" + Originator;
+                    key = key + "_" + Originator;
                 }
 
                 // Find or add message parts object
-                if (MultipartMessageParts.ContainsKey(tUD) == true) 
+                if (MultipartMessageParts.ContainsKey(key) == true) 
                 {
-                    if (MultipartMessageParts[tUD] is PairTable)
+                    if (MultipartMessageParts[key] is PairTable)
                     {
-                        IncomingMessage = (PairTable)MultipartMessageParts[tUD];
+                        IncomingMessage = (PairTable)MultipartMessageParts[key];
                     } 
                     else 
                     {
                         IncomingMessage = new PairTable(TagTotalParts);
-                        MultipartMessageParts[tUD] = IncomingMessage;
+                        MultipartMessageParts[key] = IncomingMessage;
                     }
                 } 
                 else 
                 {
                     IncomingMessage = new PairTable(TagTotalParts);
-                    MultipartMessageParts[tUD] = IncomingMessage;
+                    MultipartMessageParts[key] = IncomingMessage;
                 }
 
                 if (TagCurrentPart > IncomingMessage.Items.Length)
@@ -213,10 +213,10 @@ namespace smsce
                     return new NoDecodingNeededMessage(this);
                 }
 
-                // Save UD and Content
-                if (UD.Length > 0)
+                // Save userData and Content
+                if (userData.Length > 0)
                 {
-                    IncomingMessage.Items[TagCurrentPart - 1].Value = (UD.Length / 2).ToString("x2") + UD;
+                    IncomingMessage.Items[TagCurrentPart - 1].Value = (userData.Length / 2).ToString("x2") + userData;
                 } 
                 else 
                 {
@@ -235,21 +235,21 @@ namespace smsce
                     }
                 }
 
-                if ((PartsComplete == false) && (SmppTlvsIsValid == true))
+                if ((PartsComplete == false) && (hasSegmentInfo == true))
                 {
-                    return_value = null;
+                    result = null;
                 }
                 else
                 {
-                    return_value = CheckFinished(IncomingMessage);
-                    if (return_value != null)
+                    result = CheckFinished(IncomingMessage);
+                    if (result != null)
                     {
-                        MultipartMessageParts.Remove(tUD);
+                        MultipartMessageParts.Remove(key);
                     }
                 }
             }
 
-            return return_value;
+            return result;
         }
 
 
@@ -265,30 +265,29 @@ namespace smsce
         }
         #endregion
 
-        private bool SmsCommandReader(byte[] Buffer, ref int BufferOffset, ref int CommandIdentifier, ref byte[] Parameters)
+        private bool TryReadTlv(byte[] data, ref int offset, ref int tag, ref byte[] value)
         {
-            int Itmp;
-            bool returnValue = false;
-            int i = (int)BufferOffset;
-            byte[] b = (byte[])Buffer;
-            if ((b != null))
+            int length;
+            bool result = false;
+            int start = offset;
+            if ((data != null))
             {
-                if ((i >= 0) && (i + 4 <= ((System.Array)Buffer).Length))
+                if ((start >= 0) && (start + 4 <= data.Length))
                 {
-                    CommandIdentifier = ((int)Buffer[BufferOffset] * 256 + Buffer[BufferOffset + 1]);
-                    BufferOffset = BufferOffset + 2;
-                    Itmp = ((int)Buffer[BufferOffset] * 256 + Buffer[BufferOffset + 1]);
-                    BufferOffset = BufferOffset + 2;
-                    if (BufferOffset + Itmp <= ((System.Array)Buffer).Length)
+                    tag = (data[offset] * 256 + data[offset + 1]);
+                    offset = offset + 2;
+                    length = (data[offset] * 256 + data[offset + 1]);
+                    offset = offset + 2;
+                    if (offset + length <= data.Length)
                     {
-                        ConversionHelpers.ResizeBuffer(ref Parameters, Itmp);
-                        Parameters = ConversionHelpers.SliceBytes(Buffer, BufferOffset, Itmp);
-                        BufferOffset += Itmp;
-                        returnValue = true;
+                        ConversionHelpers.ResizeBuffer(ref value, length);
+                        value = ConversionHelpers.SliceBytes(data, offset, length);
+                        offset += length;
+                        result = true;
                     }
                 }
             }
-            return returnValue;
+            return result;
         }
 
 

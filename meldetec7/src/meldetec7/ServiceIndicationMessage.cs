@@ -25,16 +25,16 @@ namespace smsce
                 ToParts();
             }
 
-            private string getUserDataHeader()
+            private string GetWbxmlDocument()
             {
                 System.Text.StringBuilder sb = new System.Text.StringBuilder();
                 sb.Append("02056a0045");
-                sb.Append(get_Wapuserdataheader());
+                sb.Append(GetIndicationElement());
                 sb.Append("01");
                 return sb.ToString();
             }
 
-            private string get_Wapuserdataheader()
+            private string GetIndicationElement()
             {
                 System.Text.StringBuilder sb = new System.Text.StringBuilder();
                 sb.Append("c6");
@@ -116,7 +116,7 @@ namespace smsce
                 string udh;
                 System.Text.StringBuilder sb = new System.Text.StringBuilder();
                 sb.Append("900601ae");
-                sb.Append(getUserDataHeader());
+                sb.Append(GetWbxmlDocument());
                 System.Collections.ArrayList parts = new System.Collections.ArrayList();
                 if (sb.Length > 266)
                 {
@@ -140,8 +140,8 @@ namespace smsce
                     Int32 ID = new Random().Next(10, 99);
                     for (int i = 0; i < parts.Count; i++)
                     {
-                        string json = "0b{0}0003{1}{2}{3}";
-                        udh = string.Format(json, udhframe, ID.ToString().PadLeft(2, '0'), parts_count, (i + 1).ToString().PadLeft(2, '0'));
+                        string udhFormat = "0b{0}0003{1}{2}{3}";
+                        udh = string.Format(udhFormat, udhframe, ID.ToString().PadLeft(2, '0'), parts_count, (i + 1).ToString().PadLeft(2, '0'));
                         string content = parts[i].ToString();
                         FParts.Add (new MessagePart (udh,content) );
                     }
