@@ -25,9 +25,9 @@ internal sealed class RequestDispatcher : ThreadWorker {
 				if (!_session.InboundListener.AcceptInto((SecureClientSocket)client))
 					continue;
 				client.WriteTimeout = _session.GetSocketTimeout();
-				RequestWorker r = new RequestWorker(_session, client);
-				r.Start();
-				_session.Workers.Add (r);
+				RequestWorker worker = new RequestWorker(_session, client);
+				worker.Start();
+				_session.Workers.Add (worker);
 			}
 			finally {
 			}

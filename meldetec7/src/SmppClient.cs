@@ -90,9 +90,9 @@ internal sealed class SmppClient : SmppSession {
 		return SendRequest(pdu);
 	}
 
-	protected internal int Bind (string systemId, string password, int ton, int npi, string addressRange, BindKind kind, int version, string options) {
+	protected internal int Bind (string systemId, string password, int ton, int npi, string systemType, BindKind kind, int version, string options) {
 		SmppPdu pdu = new SmppPdu (ActiveConnection);
-		pdu.ReadBindPdu (SequenceNumber (), systemId, password, ton, npi, addressRange, kind, version, options);
+		pdu.WriteBindPdu (SequenceNumber (), systemId, password, ton, npi, systemType, kind, version, options);
 		PacketBase response = null;
 		return BindAndWait (pdu, ref response);
 	}
@@ -197,17 +197,17 @@ internal sealed class SmppClient : SmppSession {
 		return result;
 	}
 
-	protected internal int InitializeSession (string systemId, string password, int ton, int npi, string addressRange) {
+	protected internal int InitializeSession (string systemId, string password, int ton, int npi, string systemType) {
 		int result = Open ();
 		if (State == SessionState.Connected) {
-			result = Bind (systemId, password, ton, npi, addressRange, BindKind.Reader, 3, "");
+			result = Bind (systemId, password, ton, npi, systemType, BindKind.Transmitter, 3, "");
 			if (result == 0)
 				State = SessionState.Bound;
 		}
 		return result;
 	}
 
-	protected internal int InitializeSessionEx (string systemId, string password, int ton, int npi, string addressRange, BindKind kind, int version, string options) {
+	protected internal int InitializeSessionEx (string systemId, string password, int ton, int npi, string systemType, BindKind kind, int version, string options) {
 		MessageBuilder config;
 		int result;
 		try {
@@ -233,7 +233,7 @@ internal sealed class SmppClient : SmppSession {
 			_flags |= 16;
 		result = Open ();
 		if (State == SessionState.Connected) {
-			result = Bind (systemId, password, ton, npi, addressRange, kind, version, options);
+			result = Bind (systemId, password, ton, npi, systemType, kind, version, options);
 			if (result == 0)
 				State = SessionState.Bound;
 		}

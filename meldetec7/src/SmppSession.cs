@@ -3,7 +3,7 @@ using System.ComponentModel;
 using System.Collections;
 
 /// <summary>
-/// SMPP protocol ESME class.
+/// The state of a session with an SMSC, which every client derives from.
 /// </summary>
 [ToolboxItem(false), DesignTimeVisible(false)]
 internal abstract partial class SmppSession : Component

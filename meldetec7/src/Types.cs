@@ -68,7 +68,7 @@ internal enum MessageType
 
 internal enum MessageClass { Request, Response }
 
-internal enum BindKind { Transceiver = 0, Reader = 1, Receiver = 2 }
+internal enum BindKind { Transceiver = 0, Transmitter = 1, Receiver = 2 }
 
 internal enum SessionState { Closed, Connected, Bound, Unbound }
 

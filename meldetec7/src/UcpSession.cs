@@ -115,7 +115,7 @@ internal sealed class UcpSession : SmppSession {
 	public int ucpSubmitMessage (string destination, string originator, string content, DataCoding coding, string userDataHeader, int options, DateTime deliveryTime, DateTime validityPeriod, string extendedParameters, out string systemMessage, out DateTime timeStamp) {
 		PacketBase response = null;
 		int result = SubmitAndWait (WriteSubmit (destination, originator, content, coding, userDataHeader, options, deliveryTime, validityPeriod), ref response);
-		systemMessage = response != null ? ((UcpPacket)response).Text : "";
+		systemMessage = response != null ? ((UcpPacket)response).SystemMessage : "";
 		timeStamp = response != null ? ((UcpPacket)response).Timestamp : DateTime.MinValue;
 		return result;
 	}
@@ -178,7 +178,7 @@ internal sealed class UcpSession : SmppSession {
 		UcpPacket response = (UcpPacket)packet;
 		response.ReadResponse ();
 		if (_submit_responded != null)
-			_submit_responded (this, response.GetTransaction (), response.Status, response.Text, response.Timestamp);
+			_submit_responded (this, response.GetTransaction (), response.Status, response.SystemMessage, response.Timestamp);
 		return true;
 	}
 
@@ -186,7 +186,7 @@ internal sealed class UcpSession : SmppSession {
 		UcpPacket response = (UcpPacket)packet;
 		response.ReadResponse ();
 		if (_query_responded != null)
-			_query_responded (this, response.GetTransaction (), response.Status, response.Text);
+			_query_responded (this, response.GetTransaction (), response.Status, response.SystemMessage);
 		return true;
 	}
 
@@ -194,7 +194,7 @@ internal sealed class UcpSession : SmppSession {
 		UcpPacket response = (UcpPacket)packet;
 		response.ReadResponse ();
 		if (_delete_responded != null)
-			_delete_responded (this, response.GetTransaction (), response.Status, response.Text);
+			_delete_responded (this, response.GetTransaction (), response.Status, response.SystemMessage);
 		return true;
 	}
 

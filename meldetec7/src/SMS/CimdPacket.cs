@@ -431,7 +431,6 @@ internal sealed class CimdPacket : PacketBase
         }
         WriteAscii(ConversionHelpers.ToHexText(ComputeChecksum(), 2));
         WriteSingleByte((byte)3);
-        parameters = null;
     }
     protected internal void ReadSmsMessage(ref string destination, ref string originator, ref string text, ref DataCoding coding, ref string udh, ref int flags, ref System.DateTime deliveryTime, ref System.DateTime validityPeriod, ref string extendedParameters)
     {

@@ -387,7 +387,7 @@ internal sealed class SmppPdu : PacketBase
         return (int)GetSequenceNumber();
     }
 
-    protected internal void ReadBindPdu(uint sequence, string systemId, string password, int addressTon, int addressNpi, string systemType, BindKind kind, int interfaceVersion, string properties)
+    protected internal void WriteBindPdu(uint sequence, string systemId, string password, int addressTon, int addressNpi, string systemType, BindKind kind, int interfaceVersion, string properties)
     {
         MessageBuilder builder = new MessageBuilder(properties);
         uint length, commandId, status, sequenceNumber;
@@ -397,7 +397,7 @@ internal sealed class SmppPdu : PacketBase
             case BindKind.Transceiver:
                 commandId = 9U;
                 break;
-            case BindKind.Reader:
+            case BindKind.Transmitter:
                 commandId = 2U;
                 break;
             case BindKind.Receiver:
@@ -441,13 +441,13 @@ internal sealed class SmppPdu : PacketBase
                 kind = BindKind.Receiver;
                 break;
             case 2:
-                kind = BindKind.Reader;
+                kind = BindKind.Transmitter;
                 break;
             case 9:
                 kind = BindKind.Transceiver;
                 break;
             default:
-                kind = BindKind.Reader;
+                kind = BindKind.Transmitter;
                 break;
         }
         Status = (int)ReadHeader(ref position).CommandStatus;
@@ -463,7 +463,6 @@ internal sealed class SmppPdu : PacketBase
             builder.SetValue("smpp.address-range", addressRange);
         }
         properties = builder.Serialize();
-        builder = null;
     }
 
     protected internal void WriteBindResponse(uint sequence, BindKind kind, int status, string systemId)
@@ -475,7 +474,7 @@ internal sealed class SmppPdu : PacketBase
             case BindKind.Transceiver:
                 commandId = 0x80000009;
                 break;
-            case BindKind.Reader:
+            case BindKind.Transmitter:
                 commandId = 0x80000002;
                 break;
             case BindKind.Receiver:
@@ -602,7 +601,7 @@ internal sealed class SmppPdu : PacketBase
         }
         else
         {
-            WriteCString("".ToString());
+            WriteCString("");
         }
         if (HasFlag(flags, PacketFlags.ValidityAbsolute) && !validityDate.Equals(0))
         {
@@ -614,7 +613,7 @@ internal sealed class SmppPdu : PacketBase
         }
         else
         {
-            WriteCString("".ToString());
+            WriteCString("");
         }
         if (HasFlag(flags, PacketFlags.DeliveryReceipt))
         {
@@ -735,7 +734,6 @@ internal sealed class SmppPdu : PacketBase
         Buffer[1] = BitConverter.GetBytes(ConversionHelpers.SwapBytes32((uint)((Buffer != null) ? Buffer.Length : 0)))[1];
         Buffer[2] = BitConverter.GetBytes(ConversionHelpers.SwapBytes32((uint)((Buffer != null) ? Buffer.Length : 0)))[2];
         Buffer[3] = BitConverter.GetBytes(ConversionHelpers.SwapBytes32((uint)((Buffer != null) ? Buffer.Length : 0)))[3];
-        builder = null;
     }
 
     protected internal void WriteDataSm(uint sequence, string destination, int destinationTon, int destinationNpi, string source, int sourceTon, int sourceNpi, string messagePayload, int flags, string serviceType, int options, string properties)
@@ -807,7 +805,6 @@ internal sealed class SmppPdu : PacketBase
         Buffer[1] = BitConverter.GetBytes(ConversionHelpers.SwapBytes32((uint)((Buffer != null) ? Buffer.Length : 0)))[1];
         Buffer[2] = BitConverter.GetBytes(ConversionHelpers.SwapBytes32((uint)((Buffer != null) ? Buffer.Length : 0)))[2];
         Buffer[3] = BitConverter.GetBytes(ConversionHelpers.SwapBytes32((uint)((Buffer != null) ? Buffer.Length : 0)))[3];
-        builder = null;
     }
 
     protected internal void WriteSubmitMulti(uint sequence, string destination, int destinationTon, int destinationNpi, string source, int sourceTon, int sourceNpi, string text, DataCoding coding, string udh, int flags, DateTime scheduledDate, DateTime validityDate, string serviceType, int options, int protocolId, string properties)
@@ -900,7 +897,7 @@ internal sealed class SmppPdu : PacketBase
         }
         else
         {
-            WriteCString("".ToString());
+            WriteCString("");
         }
         if (HasFlag(flags, PacketFlags.ValidityAbsolute) && !validityDate.Equals(0))
         {
@@ -912,7 +909,7 @@ internal sealed class SmppPdu : PacketBase
         }
         else
         {
-            WriteCString("".ToString());
+            WriteCString("");
         }
         if (HasFlag(flags, PacketFlags.DeliveryReceipt))
         {
@@ -1033,7 +1030,6 @@ internal sealed class SmppPdu : PacketBase
         Buffer[1] = BitConverter.GetBytes(ConversionHelpers.SwapBytes32((uint)((Buffer != null) ? Buffer.Length : 0)))[1];
         Buffer[2] = BitConverter.GetBytes(ConversionHelpers.SwapBytes32((uint)((Buffer != null) ? Buffer.Length : 0)))[2];
         Buffer[3] = BitConverter.GetBytes(ConversionHelpers.SwapBytes32((uint)((Buffer != null) ? Buffer.Length : 0)))[3];
-        builder = null;
     }
 
     protected internal void ReadSubmitFields(ref string destination, ref int destinationTon, ref int destinationNpi, ref string source, ref int sourceTon, ref int sourceNpi, ref string text, ref DataCoding coding, ref int flags, ref DateTime scheduledDate, ref DateTime validityDate, int options, ref string udh, ref string properties)
@@ -1273,7 +1269,6 @@ internal sealed class SmppPdu : PacketBase
             text = BinaryTextConverter.BytesToChars(payload);
         }
         properties = builder.Serialize();
-        builder = null;
     }
 
     protected internal void WriteSubmitResponse(uint sequence, uint status, string messageId, bool multi)
@@ -1437,7 +1432,6 @@ internal sealed class SmppPdu : PacketBase
         WriteSingleByte((byte)((payload != null) ? payload.Length : 0));
         WriteBytes(payload);
         WriteBytes(BinaryTextConverter.HexToBytes(builder.GetValue("smpp.tlvs", "")));
-        builder = null;
         Buffer[0] = BitConverter.GetBytes(ConversionHelpers.SwapBytes32((uint)((Buffer != null) ? Buffer.Length : 0)))[0];
         Buffer[1] = BitConverter.GetBytes(ConversionHelpers.SwapBytes32((uint)((Buffer != null) ? Buffer.Length : 0)))[1];
         Buffer[2] = BitConverter.GetBytes(ConversionHelpers.SwapBytes32((uint)((Buffer != null) ? Buffer.Length : 0)))[2];
@@ -1758,7 +1752,6 @@ internal sealed class SmppPdu : PacketBase
             sourceNpi = swapNumber;
         }
         properties = builder.Serialize();
-        builder = null;
     }
 
     protected internal void WriteDeliveryReceipt(uint sequence, string destination, int destinationTon, int destinationNpi, string source, int sourceTon, int sourceNpi, MessageMode mode, string serviceType, string messageId, int submitted, int delivered, DateTime submitDate, DateTime doneDate, MessageState state, int error, string text, int options, string properties)
@@ -1848,7 +1841,6 @@ internal sealed class SmppPdu : PacketBase
         Buffer[1] = BitConverter.GetBytes(ConversionHelpers.SwapBytes32((uint)((Buffer != null) ? Buffer.Length : 0)))[1];
         Buffer[2] = BitConverter.GetBytes(ConversionHelpers.SwapBytes32((uint)((Buffer != null) ? Buffer.Length : 0)))[2];
         Buffer[3] = BitConverter.GetBytes(ConversionHelpers.SwapBytes32((uint)((Buffer != null) ? Buffer.Length : 0)))[3];
-        builder = null;
     }
 
     protected internal void WriteQuerySm(uint sequence, string messageId)

@@ -10,7 +10,7 @@ internal sealed class UcpPacket : PacketBase
     internal const int AdC = 0, OAdC = 1, NRq = 3, NT = 5, DD = 10, DDT = 11, VP = 12, SCTS = 14, Dst = 15, Rsn = 16, DSCTS = 17,
         MT = 18, NB = 19, Msg = 20, MCLs = 24, XSer = 30, FieldCount = 33;
 
-    protected internal string Text;
+    protected internal string SystemMessage;
     protected internal DateTime Timestamp;
 
     protected internal UcpPacket(ClientSocket socket) : base(socket)
@@ -238,15 +238,15 @@ internal sealed class UcpPacket : PacketBase
         WriteFrame(transaction, 'R', operation, "A//" + message + "/");
     }
 
-    // A response is "A/.../SM/" or "N/EC/SM/"; Status takes 0 or the error code, Text the system message.
+    // A response is "A/.../SM/" or "N/EC/SM/"; Status takes 0 or the error code, SystemMessage the system message.
     protected internal override void ReadResponse()
     {
         string[] fields = ReadFields();
         bool ack = fields.Length > 0 && fields[0] == "A";
         Status = ack ? 0 : (fields.Length > 1 ? ConversionHelpers.ParseIntOrDefault(fields[1], -1) : -1);
-        Text = fields.Length > 2 ? fields[2] : "";
-        int colon = Text.IndexOf(':');
-        Timestamp = ack && colon >= 0 ? ParseTime(Text.Substring(colon + 1)) : DateTime.MinValue;
+        SystemMessage = fields.Length > 2 ? fields[2] : "";
+        int colon = SystemMessage.IndexOf(':');
+        Timestamp = ack && colon >= 0 ? ParseTime(SystemMessage.Substring(colon + 1)) : DateTime.MinValue;
     }
 
     protected internal override void ReadSessionResponse()

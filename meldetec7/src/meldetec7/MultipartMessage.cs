@@ -91,9 +91,6 @@ namespace smsce.SMS
 
             // create parts
             ToParts();
-
-            // get rid of the extended parameters object
-            parameters = null;
             
 
         }

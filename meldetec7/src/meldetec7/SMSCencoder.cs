@@ -132,7 +132,6 @@ namespace smsce
                     }
                     hasSegmentInfo = (tagCount == 3);
                 }
-                parameters = null;
 
                 // No Multipart or complete UDH detected
                 if ((hasSegmentInfo == false))
