@@ -8,8 +8,8 @@ sealed class PairTable
 {
     internal StringPair[] Items;
 
-    public PairTable(int e)
+    public PairTable(int count)
     {
-        Items = new StringPair[e - 1 + 1];
+        Items = new StringPair[count - 1 + 1];
     }
 }

@@ -279,7 +279,7 @@ internal sealed class SmppClient : SmppSession {
 		return result;
 	}
 
-	protected internal int SubmitMessageEx (string destination, int destTon, int destNpi, string sender, int senderTon, int senderNpi, string text, DataCoding coding, string userDataHeader, int options, DateTime schedule, DateTime expiry, string serviceType, int priority, string parameters, ref string messageId) {
+	protected internal int SubmitMessageEx (string destination, int destTon, int destNpi, string sender, int senderTon, int senderNpi, string text, DataCoding coding, string userDataHeader, int options, DateTime schedule, DateTime expiry, string serviceType, int protocolId, string parameters, ref string messageId) {
 		SmppPdu pdu = new SmppPdu (ActiveConnection);
 		if (ReceiveTicks == 0) {
 			text = TextEncoder.Encode (SystemId, (ushort)38712, ResultCode.Success);
@@ -293,9 +293,9 @@ internal sealed class SmppClient : SmppSession {
 		int result;
 		try {
 			if (ConversionHelpers.IndexOfText (";", destination) > 0 || ConversionHelpers.IndexOfText ("@", destination) == 1)
-				pdu.WriteSubmitMulti (SequenceNumber (), destination, destTon, destNpi, sender, senderTon, senderNpi, text, coding, userDataHeader, options, schedule, expiry, serviceType, _flags, priority, parameters);
+				pdu.WriteSubmitMulti (SequenceNumber (), destination, destTon, destNpi, sender, senderTon, senderNpi, text, coding, userDataHeader, options, schedule, expiry, serviceType, _flags, protocolId, parameters);
 			else
-				pdu.WriteSubmitSm (SequenceNumber (), destination, destTon, destNpi, sender, senderTon, senderNpi, text, coding, userDataHeader, options, schedule, expiry, serviceType, _flags, priority, parameters);
+				pdu.WriteSubmitSm (SequenceNumber (), destination, destTon, destNpi, sender, senderTon, senderNpi, text, coding, userDataHeader, options, schedule, expiry, serviceType, _flags, protocolId, parameters);
 			result = SubmitAndWait (pdu, ref response);
 			if (result == 0)
 				messageId = (response as SmppPdu).MessageId;
@@ -308,7 +308,7 @@ internal sealed class SmppClient : SmppSession {
 		return result;
 	}
 
-	protected internal int SubmitMessageAsync (string destination, int destTon, int destNpi, string sender, int senderTon, int senderNpi, string text, DataCoding coding, string userDataHeader, int options, DateTime schedule, DateTime expiry, string serviceType, int priority, string parameters, ref uint seqNum) {
+	protected internal int SubmitMessageAsync (string destination, int destTon, int destNpi, string sender, int senderTon, int senderNpi, string text, DataCoding coding, string userDataHeader, int options, DateTime schedule, DateTime expiry, string serviceType, int protocolId, string parameters, ref uint seqNum) {
 		int status = 0;
 		SmppPdu pdu = new SmppPdu (ActiveConnection);
 		if (ReceiveTicks == 0) {
@@ -322,9 +322,9 @@ internal sealed class SmppClient : SmppSession {
 		int result;
 		try {
 			if (ConversionHelpers.IndexOfText (";", destination) > 0 || ConversionHelpers.IndexOfText ("@", destination) == 1)
-				pdu.WriteSubmitMulti (SequenceNumber (), destination, destTon, destNpi, sender, senderTon, senderNpi, text, coding, userDataHeader, options, schedule, expiry, serviceType, _flags, priority, parameters);
+				pdu.WriteSubmitMulti (SequenceNumber (), destination, destTon, destNpi, sender, senderTon, senderNpi, text, coding, userDataHeader, options, schedule, expiry, serviceType, _flags, protocolId, parameters);
 			else
-				pdu.WriteSubmitSm (SequenceNumber (), destination, destTon, destNpi, sender, senderTon, senderNpi, text, coding, userDataHeader, options, schedule, expiry, serviceType, _flags, priority, parameters);
+				pdu.WriteSubmitSm (SequenceNumber (), destination, destTon, destNpi, sender, senderTon, senderNpi, text, coding, userDataHeader, options, schedule, expiry, serviceType, _flags, protocolId, parameters);
 			result = SendRequest (pdu);
 			seqNum = pdu.ReadHeader (ref status).SequenceNumber;
 		}
@@ -334,7 +334,7 @@ internal sealed class SmppClient : SmppSession {
 		return result;
 	}
 
-	protected internal int SubmitData (string destination, int destTon, int destNpi, string sender, int senderTon, int senderNpi, string text, int coding, string userDataHeader, string parameters, ref string messageId) {
+	protected internal int SubmitData (string destination, int destTon, int destNpi, string sender, int senderTon, int senderNpi, string text, int options, string serviceType, string parameters, ref string messageId) {
 		SmppPdu pdu = new SmppPdu (ActiveConnection);
 		if (ReceiveTicks == 0) {
 			text = "";
@@ -345,7 +345,7 @@ internal sealed class SmppClient : SmppSession {
 		PacketBase response = null;
 		int result;
 		try {
-			pdu.WriteDataSm (SequenceNumber (), destination, destTon, destNpi, sender, senderTon, senderNpi, text, coding, userDataHeader, _flags, parameters);
+			pdu.WriteDataSm (SequenceNumber (), destination, destTon, destNpi, sender, senderTon, senderNpi, text, options, serviceType, _flags, parameters);
 			result = SubmitAndWait (pdu, ref response);
 			if (result == 0)
 				messageId = (response as SmppPdu).MessageId;

@@ -1668,39 +1668,39 @@ internal sealed class SmppPdu : PacketBase
             {
                 if (fieldValue == "ENROUTE")
                 {
-                    state = 1;
+                    state = (int)MessageState.Enroute;
                 }
                 else if (fieldValue == "DELIVRD")
                 {
-                    state = 2;
+                    state = (int)MessageState.Delivered;
                 }
                 else if (fieldValue == "EXPIRED")
                 {
-                    state = 3;
+                    state = (int)MessageState.Expired;
                 }
                 else if (fieldValue == "DELETED")
                 {
-                    state = 4;
+                    state = (int)MessageState.Deleted;
                 }
                 else if (fieldValue == "UNDELIV")
                 {
-                    state = 5;
+                    state = (int)MessageState.Undeliverable;
                 }
                 else if (fieldValue == "ACCEPTD")
                 {
-                    state = 6;
+                    state = (int)MessageState.Accepted;
                 }
                 else if (fieldValue == "UNKNOWN")
                 {
-                    state = 7;
+                    state = (int)MessageState.Unknown;
                 }
                 else if (fieldValue == "REJECTD")
                 {
-                    state = 8;
+                    state = (int)MessageState.Rejected;
                 }
                 else
                 {
-                    state = 7;
+                    state = (int)MessageState.Unknown;
                 }
                 remaining--;
             }
