@@ -59,7 +59,7 @@ internal static class ConversionHelpers
             byte[] resized = new byte[length];
             if (buffer != default(byte[]) && buffer.Length > 0)
             {
-                Array.Copy(buffer as Array, resized as Array, Math.Min(length, buffer.Length));
+                Array.Copy(buffer, resized, Math.Min(length, buffer.Length));
             }
 
             buffer = resized;
@@ -93,7 +93,7 @@ internal static class ConversionHelpers
         byte[] result = default(byte[]);
 
         ResizeBuffer(ref result, Math.Min(length, data.Length - start));
-        Array.Copy(data as Array, start, result as Array, 0, Math.Min(length, data.Length - start));
+        Array.Copy(data, start, result, 0, Math.Min(length, data.Length - start));
         
         return result;
     }

@@ -64,14 +64,14 @@ internal sealed class CimdPacket : PacketBase
         WriteAscii(operation.ToString("D2"));
         WriteAscii(":");
         WriteAscii(number.ToString("D3"));
-        WriteSingleByte((byte)9);
+        WriteSingleByte(9);
     }
     protected internal void WriteTaggedString(int field, string value)
     {
         WriteAscii(field.ToString("D3"));
         WriteAscii(":");
         WriteAscii(value);
-        WriteSingleByte((byte)9);
+        WriteSingleByte(9);
     }
     protected internal void WriteTextField(int field, string value)
     {
@@ -244,10 +244,10 @@ internal sealed class CimdPacket : PacketBase
     protected internal void WriteRequest(int packetNumber, int operation, string data)
     {
         ConversionHelpers.ResizeBuffer(ref Buffer, 0);
-        WriteSingleByte((byte)2);
+        WriteSingleByte(2);
         WriteNumberPair(operation, packetNumber);
         WriteBytes(BinaryTextConverter.HexToBytes(data));
-        WriteSingleByte((byte)3);
+        WriteSingleByte(3);
     }
     protected internal void ParseHeader(ref int packetNumber, ref int operation, ref string data)
     {
@@ -257,12 +257,12 @@ internal sealed class CimdPacket : PacketBase
     protected internal void WriteCredentials(uint packetNumber, string userId, string password)
     {
         ConversionHelpers.ResizeBuffer(ref Buffer, 0);
-        WriteSingleByte((byte)2);
+        WriteSingleByte(2);
         WriteNumberPair(1, (int)packetNumber);
         WriteTextField(10, userId);
         WriteTextField(11, password);
         WriteAscii(ConversionHelpers.ToHexText(ComputeChecksum(), 2));
-        WriteSingleByte((byte)3);
+        WriteSingleByte(3);
     }
     protected internal void ReadCredentials(ref string userId, ref string password)
     {
@@ -289,7 +289,7 @@ internal sealed class CimdPacket : PacketBase
     protected internal void WriteLoginResponse(uint packetNumber, uint errorCode, string errorText)
     {
         ConversionHelpers.ResizeBuffer(ref Buffer, 0);
-        WriteSingleByte((byte)2);
+        WriteSingleByte(2);
         WriteNumberPair(51, (int)packetNumber);
         if (errorCode != 0)
         {
@@ -297,14 +297,14 @@ internal sealed class CimdPacket : PacketBase
             WriteTextField(901, errorText);
         }
         WriteAscii(ConversionHelpers.ToHexText(ComputeChecksum(), 2));
-        WriteSingleByte((byte)3);
+        WriteSingleByte(3);
     }
     protected internal void WriteSmsMessage(uint packetNumber, string destination, string originator, string text, DataCoding coding, string udh, int options, string tariffClass, string serviceDescription, string extendedParameters)
     {
         byte dcs;
         MessageBuilder parameters = new MessageBuilder(extendedParameters);
         ConversionHelpers.ResizeBuffer(ref Buffer, 0);
-        WriteSingleByte((byte)2);
+        WriteSingleByte(2);
         WriteNumberPair(3, (int)packetNumber);
         WriteTextField(21, destination);
         if (HasNonNumericChars(originator))
@@ -346,12 +346,12 @@ internal sealed class CimdPacket : PacketBase
                 }
             case DataCoding.Cyrillic:
                 {
-                    dcs = (byte)6;
+                    dcs = 6;
                     break;
                 }
             case DataCoding.Hebrew:
                 {
-                    dcs = (byte)7;
+                    dcs = 7;
                     break;
                 }
             case DataCoding.BinaryClass1:
@@ -366,19 +366,19 @@ internal sealed class CimdPacket : PacketBase
         }
         if (HasFlag(options, PacketFlags.Class0))
         {
-            dcs |= (byte)240;
+            dcs |= 240;
         }
         if (HasFlag(options, PacketFlags.Class1))
         {
-            dcs |= (byte)241;
+            dcs |= 241;
         }
         if (HasFlag(options, PacketFlags.Class2))
         {
-            dcs |= (byte)242;
+            dcs |= 242;
         }
         if (HasFlag(options, PacketFlags.Class3))
         {
-            dcs |= (byte)243;
+            dcs |= 243;
         }
         if (dcs != 0)
         {
@@ -430,7 +430,7 @@ internal sealed class CimdPacket : PacketBase
             WriteTextField(65, serviceDescription);
         }
         WriteAscii(ConversionHelpers.ToHexText(ComputeChecksum(), 2));
-        WriteSingleByte((byte)3);
+        WriteSingleByte(3);
     }
     protected internal void ReadSmsMessage(ref string destination, ref string originator, ref string text, ref DataCoding coding, ref string udh, ref int flags, ref System.DateTime deliveryTime, ref System.DateTime validityPeriod, ref string extendedParameters)
     {
@@ -579,7 +579,7 @@ internal sealed class CimdPacket : PacketBase
     protected internal void WriteSubmitResponse(uint packetNumber, string destination, System.DateTime timestamp, uint errorCode, string errorText)
     {
         ConversionHelpers.ResizeBuffer(ref Buffer, 0);
-        WriteSingleByte((byte)2);
+        WriteSingleByte(2);
         WriteNumberPair(53, (int)packetNumber);
         WriteTextField(21, destination);
         WriteTextField(60, FormatTimestamp(timestamp));
@@ -589,7 +589,7 @@ internal sealed class CimdPacket : PacketBase
             WriteTextField(901, errorText);
         }
         WriteAscii(ConversionHelpers.ToHexText(ComputeChecksum(), 2));
-        WriteSingleByte((byte)3);
+        WriteSingleByte(3);
     }
     protected internal void ReadSubmitResponse(ref string destination, ref System.DateTime timestamp, ref uint errorCode, ref string errorText)
     {
@@ -627,7 +627,7 @@ internal sealed class CimdPacket : PacketBase
     protected internal void WriteDeliverMessage(uint packetNumber, string destination, string originator, string text, DataCoding coding, string udh, int options, System.DateTime timestamp, string extendedParameters)
     {
         ConversionHelpers.ResizeBuffer(ref Buffer, 0);
-        WriteSingleByte((byte)2);
+        WriteSingleByte(2);
         WriteNumberPair(20, (int)packetNumber);
         WriteTextField(21, destination);
         if (HasNonNumericChars(originator))
@@ -670,12 +670,12 @@ internal sealed class CimdPacket : PacketBase
                 }
             case DataCoding.Cyrillic:
                 {
-                    dcs = (byte)6;
+                    dcs = 6;
                     break;
                 }
             case DataCoding.Hebrew:
                 {
-                    dcs = (byte)7;
+                    dcs = 7;
                     break;
                 }
             case DataCoding.BinaryClass1:
@@ -690,19 +690,19 @@ internal sealed class CimdPacket : PacketBase
         }
         if (HasFlag(options, PacketFlags.Class0))
         {
-            dcs |= (byte)240;
+            dcs |= 240;
         }
         if (HasFlag(options, PacketFlags.Class1))
         {
-            dcs |= (byte)241;
+            dcs |= 241;
         }
         if (HasFlag(options, PacketFlags.Class2))
         {
-            dcs |= (byte)242;
+            dcs |= 242;
         }
         if (HasFlag(options, PacketFlags.Class3))
         {
-            dcs |= (byte)243;
+            dcs |= 243;
         }
         if (dcs != 0)
         {
@@ -743,12 +743,12 @@ internal sealed class CimdPacket : PacketBase
         }
         WriteTextField(60, FormatTimestamp(timestamp));
         WriteAscii(ConversionHelpers.ToHexText(ComputeChecksum(), 2));
-        WriteSingleByte((byte)3);
+        WriteSingleByte(3);
     }
     protected internal void WriteStatusReport(uint packetNumber, System.DateTime timestamp, string destination, int status, int statusError, System.DateTime dischargeTime, string extendedParameters)
     {
         ConversionHelpers.ResizeBuffer(ref Buffer, 0);
-        WriteSingleByte((byte)2);
+        WriteSingleByte(2);
         WriteNumberPair(23, (int)packetNumber);
         WriteTextField(21, destination);
         WriteTextField(60, FormatTimestamp(timestamp));
@@ -756,22 +756,22 @@ internal sealed class CimdPacket : PacketBase
         WriteTextField(62, ConversionHelpers.ToText(statusError));
         WriteTextField(63, FormatTimestamp(dischargeTime));
         WriteAscii(ConversionHelpers.ToHexText(ComputeChecksum(), 2));
-        WriteSingleByte((byte)3);
+        WriteSingleByte(3);
     }
     protected internal void WriteAlive(uint packetNumber)
     {
         ConversionHelpers.ResizeBuffer(ref Buffer, 0);
-        WriteSingleByte((byte)2);
+        WriteSingleByte(2);
         WriteNumberPair(40, (int)packetNumber);
         WriteAscii(ConversionHelpers.ToHexText(ComputeChecksum(), 2));
-        WriteSingleByte((byte)3);
+        WriteSingleByte(3);
     }
     protected internal override void Relay(PacketBase request)
     {
         int position = default(int), operation = default(int), packetNumber = default(int);
         ((CimdPacket)request).ReadHeader(ref position, ref operation, ref packetNumber);
         ConversionHelpers.ResizeBuffer(ref Buffer, 0);
-        WriteSingleByte((byte)2);
+        WriteSingleByte(2);
         if (operation < 50)
         {
             WriteNumberPair(operation + 50, packetNumber);
@@ -781,7 +781,7 @@ internal sealed class CimdPacket : PacketBase
             WriteNumberPair(operation, packetNumber);
         }
         WriteAscii(ConversionHelpers.ToHexText(ComputeChecksum(), 2));
-        WriteSingleByte((byte)3);
+        WriteSingleByte(3);
     }
     protected internal void ReadDeliverMessage(ref string destination, ref string originator, ref string text, ref DataCoding coding, ref string udh, ref System.DateTime timestamp, ref string extendedParameters)
     {

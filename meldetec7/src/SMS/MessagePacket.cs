@@ -32,7 +32,7 @@ sealed class MessagePacket : PacketBase
         WriteUInt32((uint)sequence);
         WriteSingleByte(kind);
         WriteSingleByte(command);
-        WriteUInt16((ushort)0);
+        WriteUInt16(0);
         WriteUInt16(parameter);
     }
 
@@ -136,9 +136,9 @@ sealed class MessagePacket : PacketBase
         WriteHeader((int)sequence, 0, 0, 0);
         WriteSingleByte((byte)(sender == null ? 0 : sender.Length));
         WriteAscii(sender);
-        WriteSingleByte((byte)2);
-        WriteUInt32((uint)0);
-        WriteSingleByte((byte)1);
+        WriteSingleByte(2);
+        WriteUInt32(0);
+        WriteSingleByte(1);
         WriteSingleByte((byte)((destination == null ? 0 : destination.Length) + 2));
         WriteAscii(ConversionHelpers.ToHexText(ton + 8, 1));
         WriteAscii(ConversionHelpers.ToHexText(npi, 1));
@@ -148,25 +148,25 @@ sealed class MessagePacket : PacketBase
         switch (coding)
         {
             case DataCoding.Default:
-                dcs = ((byte)0);
+                dcs = 0;
                 break;
             case DataCoding.Binary:
-                dcs = ((byte)4);
+                dcs = 4;
                 break;
             case DataCoding.Unicode:
-                dcs = ((byte)8);
+                dcs = 8;
                 break;
             case DataCoding.Latin1:
-                dcs = ((byte)3);
+                dcs = 3;
                 break;
             case DataCoding.Cyrillic:
-                dcs = ((byte)6);
+                dcs = 6;
                 break;
             case DataCoding.Hebrew:
-                dcs = ((byte)7);
+                dcs = 7;
                 break;
             case DataCoding.BinaryClass1:
-                dcs = ((byte)245);
+                dcs = 245;
                 break;
         }
 
@@ -189,19 +189,19 @@ sealed class MessagePacket : PacketBase
 
         if (HasFlag(options, PacketFlags.ValidityPeriod))
         {
-            WriteSingleByte((byte)(63));
+            WriteSingleByte(63);
         }
         else
         {
-            WriteSingleByte((byte)(0));
+            WriteSingleByte(0);
         }
 
-        WriteSingleByte((byte)(0));
+        WriteSingleByte(0);
 
         if (udh != "")
-            WriteSingleByte((byte)(2));
+            WriteSingleByte(2);
         else
-            WriteSingleByte((byte)(0));
+            WriteSingleByte(0);
 
         udhBytes = BinaryTextConverter.HexToBytes(udh);
 
@@ -242,7 +242,7 @@ sealed class MessagePacket : PacketBase
         WriteSingleByte((byte)(septets));
         WriteSingleByte((byte)(octets));
         WriteBytes(body);
-        WriteUInt16((ushort)0);
+        WriteUInt16(0);
         Buffer[8] = BitConverter.GetBytes((Buffer.GetUpperBound(0) + 1) - 10)[0];
         Buffer[9] = BitConverter.GetBytes((Buffer.GetUpperBound(0) + 1) - 10)[1];
     }

@@ -256,7 +256,7 @@ internal sealed class SmppPdu : PacketBase
     protected internal void WriteCString(string text)
     {
         WriteAscii(text);
-        WriteSingleByte((byte)0);
+        WriteSingleByte(0);
     }
 
     protected internal void WriteLengthPrefixed(int tag, byte[] data)
@@ -589,7 +589,7 @@ internal sealed class SmppPdu : PacketBase
         }
         else
         {
-            WriteSingleByte((byte)0);
+            WriteSingleByte(0);
         }
         if (HasFlag(flags, PacketFlags.ScheduleAbsolute) && !scheduledDate.Equals(0))
         {
@@ -617,19 +617,19 @@ internal sealed class SmppPdu : PacketBase
         }
         if (HasFlag(flags, PacketFlags.DeliveryReceipt))
         {
-            WriteSingleByte((byte)1);
+            WriteSingleByte(1);
         }
         else
         {
-            WriteSingleByte((byte)0);
+            WriteSingleByte(0);
         }
         if (builder.HasKey("smpp.replace_if_present") && builder.GetValue("smpp.replace_if_present", "") == "1")
         {
-            WriteSingleByte((byte)1);
+            WriteSingleByte(1);
         }
         else
         {
-            WriteSingleByte((byte)0);
+            WriteSingleByte(0);
         }
         dataCoding = 0;
         switch (coding)
@@ -685,7 +685,7 @@ internal sealed class SmppPdu : PacketBase
             dataCoding = ConversionHelpers.ParseHexOrDefault(builder.GetValue("smpp.dcs", ""), dataCoding);
         }
         WriteSingleByte((byte)dataCoding);
-        WriteSingleByte((byte)0);
+        WriteSingleByte(0);
         header = BinaryTextConverter.HexToBytes(udh);
         switch (coding)
         {
@@ -760,14 +760,14 @@ internal sealed class SmppPdu : PacketBase
         WriteSingleByte((byte)destinationTon);
         WriteSingleByte((byte)destinationNpi);
         WriteCString(destination);
-        WriteSingleByte((byte)0);
+        WriteSingleByte(0);
         if (HasFlag(flags, PacketFlags.DeliveryReceipt))
         {
-            WriteSingleByte((byte)1);
+            WriteSingleByte(1);
         }
         else
         {
-            WriteSingleByte((byte)0);
+            WriteSingleByte(0);
         }
         dataCoding = 0;
         if (HasFlag(flags, PacketFlags.Flash))
@@ -846,7 +846,7 @@ internal sealed class SmppPdu : PacketBase
             destinations.ParseDestination(destinations[index], ref address, ref addressTon, ref addressNpi);
             if (address[0] != '@')
             {
-                WriteSingleByte((byte)1);
+                WriteSingleByte(1);
                 if (addressTon != -1)
                 {
                     WriteSingleByte((byte)addressTon);
@@ -867,7 +867,7 @@ internal sealed class SmppPdu : PacketBase
             }
             else
             {
-                WriteSingleByte((byte)2);
+                WriteSingleByte(2);
                 address = ConversionHelpers.Substring(address, 1, ((address != null) ? address.Length : 0) - 1);
                 WriteCString(address);
             }
@@ -886,7 +886,7 @@ internal sealed class SmppPdu : PacketBase
         }
         WriteSingleByte((byte)esmClass);
         WriteSingleByte((byte)protocolId);
-        WriteSingleByte((byte)0);
+        WriteSingleByte(0);
         if (HasFlag(flags, PacketFlags.ScheduleAbsolute) && !scheduledDate.Equals(0))
         {
             WriteCString(FormatAbsoluteDate(scheduledDate));
@@ -913,19 +913,19 @@ internal sealed class SmppPdu : PacketBase
         }
         if (HasFlag(flags, PacketFlags.DeliveryReceipt))
         {
-            WriteSingleByte((byte)1);
+            WriteSingleByte(1);
         }
         else
         {
-            WriteSingleByte((byte)0);
+            WriteSingleByte(0);
         }
         if (builder.HasKey("smpp.replace_if_present") && builder.GetValue("smpp.replace_if_present", "") == "1")
         {
-            WriteSingleByte((byte)1);
+            WriteSingleByte(1);
         }
         else
         {
-            WriteSingleByte((byte)0);
+            WriteSingleByte(0);
         }
         dataCoding = 0;
         switch (coding)
@@ -981,7 +981,7 @@ internal sealed class SmppPdu : PacketBase
             dataCoding = ConversionHelpers.ParseHexOrDefault(builder.GetValue("smpp.dcs", ""), dataCoding);
         }
         WriteSingleByte((byte)dataCoding);
-        WriteSingleByte((byte)0);
+        WriteSingleByte(0);
         header = BinaryTextConverter.HexToBytes(udh);
         switch (coding)
         {
@@ -1326,25 +1326,25 @@ internal sealed class SmppPdu : PacketBase
         WriteCString(destination);
         if (udh != "")
         {
-            WriteSingleByte((byte)0x40);
+            WriteSingleByte(0x40);
         }
         else
         {
-            WriteSingleByte((byte)0);
+            WriteSingleByte(0);
         }
-        WriteSingleByte((byte)0);
-        WriteSingleByte((byte)0);
+        WriteSingleByte(0);
+        WriteSingleByte(0);
         WriteCString("");
         WriteCString("");
         if (HasFlag(flags, PacketFlags.DeliveryReceipt))
         {
-            WriteSingleByte((byte)1);
+            WriteSingleByte(1);
         }
         else
         {
-            WriteSingleByte((byte)0);
+            WriteSingleByte(0);
         }
-        WriteSingleByte((byte)0);
+        WriteSingleByte(0);
         dataCoding = 0;
         switch (coding)
         {
@@ -1392,7 +1392,7 @@ internal sealed class SmppPdu : PacketBase
             dataCoding = ConversionHelpers.ParseHexOrDefault(builder.GetValue("smpp.dcs", ""), dataCoding);
         }
         WriteSingleByte((byte)dataCoding);
-        WriteSingleByte((byte)0);
+        WriteSingleByte(0);
         header = BinaryTextConverter.HexToBytes(udh);
         switch (coding)
         {
@@ -1804,14 +1804,14 @@ internal sealed class SmppPdu : PacketBase
                 break;
         }
         WriteSingleByte((byte)esmClass);
-        WriteSingleByte((byte)0);
-        WriteSingleByte((byte)0);
+        WriteSingleByte(0);
+        WriteSingleByte(0);
         WriteCString("");
         WriteCString("");
-        WriteSingleByte((byte)1);
-        WriteSingleByte((byte)0);
-        WriteSingleByte((byte)0);
-        WriteSingleByte((byte)0);
+        WriteSingleByte(1);
+        WriteSingleByte(0);
+        WriteSingleByte(0);
+        WriteSingleByte(0);
         receipt = "";
         receipt = receipt + "id:" + messageId + " ";
         receipt = receipt + "sub:" + string.Format("{0:000}", submitted) + " ";
@@ -1849,8 +1849,8 @@ internal sealed class SmppPdu : PacketBase
         ConversionHelpers.ResizeBuffer(ref Buffer, 0);
         WriteHeaderFields(length, commandId, status, sequenceNumber);
         WriteCString(messageId);
-        WriteSingleByte((byte)0);
-        WriteSingleByte((byte)0);
+        WriteSingleByte(0);
+        WriteSingleByte(0);
         WriteCString("");
         Buffer[0] = BitConverter.GetBytes(ConversionHelpers.SwapBytes32((uint)((Buffer != null) ? Buffer.Length : 0)))[0];
         Buffer[1] = BitConverter.GetBytes(ConversionHelpers.SwapBytes32((uint)((Buffer != null) ? Buffer.Length : 0)))[1];
@@ -1890,11 +1890,11 @@ internal sealed class SmppPdu : PacketBase
         WriteHeaderFields(length, commandId, status, sequenceNumber);
         WriteCString("");
         WriteCString(messageId);
-        WriteSingleByte((byte)0);
-        WriteSingleByte((byte)0);
+        WriteSingleByte(0);
+        WriteSingleByte(0);
         WriteCString("");
-        WriteSingleByte((byte)0);
-        WriteSingleByte((byte)0);
+        WriteSingleByte(0);
+        WriteSingleByte(0);
         WriteCString("");
         Buffer[0] = BitConverter.GetBytes(ConversionHelpers.SwapBytes32((uint)((Buffer != null) ? Buffer.Length : 0)))[0];
         Buffer[1] = BitConverter.GetBytes(ConversionHelpers.SwapBytes32((uint)((Buffer != null) ? Buffer.Length : 0)))[1];
