@@ -4,11 +4,11 @@ internal class ThreadWorker {
 	private Thread _thread;
 	private volatile bool _stop;
 
-	public ThreadWorker (bool start) {
+	public ThreadWorker (bool createSuspended) {
 		_thread = new Thread (new ThreadStart (Execute));
 		_thread.IsBackground = true;
 		_stop = false;
-		if (!start)
+		if (!createSuspended)
 			_thread.Start();
 	}
 
