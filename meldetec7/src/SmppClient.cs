@@ -5,7 +5,7 @@ using System.ComponentModel;
 #region Overrides
 
 internal sealed class SmppClient : SmppSession {
-	int _flags;
+	int _encoding_options;
 	SessionAckHandler _raw_received;
 	SubmitMessageHandler _message_received;
 	ResponseHandler _submit_responded;
@@ -17,7 +17,7 @@ internal sealed class SmppClient : SmppSession {
 
 	protected internal SmppClient (Component component): base (component) {
 		_sequence_number = 1;
-		_flags = 0;
+		_encoding_options = 0;
 	}
 
 	private uint SequenceNumber () {
@@ -118,7 +118,7 @@ internal sealed class SmppClient : SmppSession {
 		SmppPdu response;
 		bool result = false;
 		((SmppPdu)packet).ReadMessageFields (ref type, ref message_id, ref destination, ref dest_ton, ref dest_npi, ref source, ref source_ton, ref source_npi,
-		                                     ref text, ref coding, ref user_data_header, ref service_type, ref optional_parameters, ref message_state, ref error_code, ref done_date, _flags);
+		                                     ref text, ref coding, ref user_data_header, ref service_type, ref optional_parameters, ref message_state, ref error_code, ref done_date, _encoding_options);
 		if (type == MessageType.Deliver) {
 			if (_message_received != null) {
 				if (SendTicks == 0) {
@@ -218,19 +218,19 @@ internal sealed class SmppClient : SmppSession {
 		}
 		if (config.HasKey ("smpp.sequence-number"))
 			_sequence_number = (uint)ConversionHelpers.ParseIntOrDefault (config.GetValue ("smpp.sequence-number", ""), (int)_sequence_number);
-		_flags = 0;
+		_encoding_options = 0;
 		if (config.HasKey ("smpp.7bit-packing") && config.GetValue ("smpp.7bit-packing", "") == "1")
-			_flags |= 15;
+			_encoding_options |= 15;
 		if (config.HasKey ("smpp.smsc-encoding")) {
 			if (ConversionHelpers.ToLowerText (config.GetValue ("smpp.smsc-encoding", "")) == "ia5")
-				_flags |= 16;
+				_encoding_options |= 16;
 			else if (ConversionHelpers.ToLowerText (config.GetValue ("smpp.smsc-encoding", "")) == "iso-8859-1")
-				_flags |= 32;
+				_encoding_options |= 32;
 			else if (ConversionHelpers.ToLowerText (config.GetValue ("smpp.smsc-encoding", "")) == "hp-roman-8")
-				_flags |= 64;
+				_encoding_options |= 64;
 		}
 		else
-			_flags |= 16;
+			_encoding_options |= 16;
 		result = Open ();
 		if (State == SessionState.Connected) {
 			result = Bind (systemId, password, ton, npi, systemType, kind, version, options);
@@ -264,9 +264,9 @@ internal sealed class SmppClient : SmppSession {
 		int result;
 		try {
 			if (ConversionHelpers.IndexOfText (";", destination) > 0 || ConversionHelpers.IndexOfText ("@", destination) == 1)
-				pdu.WriteSubmitMulti (SequenceNumber (), destination, destTon, destNpi, sender, senderTon, senderNpi, text, coding, userDataHeader, options, DateTime.MinValue, DateTime.MinValue, "", _flags, 0, "");
+				pdu.WriteSubmitMulti (SequenceNumber (), destination, destTon, destNpi, sender, senderTon, senderNpi, text, coding, userDataHeader, options, DateTime.MinValue, DateTime.MinValue, "", _encoding_options, 0, "");
 			else
-				pdu.WriteSubmitSm (SequenceNumber (), destination, destTon, destNpi, sender, senderTon, senderNpi, text, coding, userDataHeader, options, DateTime.MinValue, DateTime.MinValue, "", _flags, 0, "");
+				pdu.WriteSubmitSm (SequenceNumber (), destination, destTon, destNpi, sender, senderTon, senderNpi, text, coding, userDataHeader, options, DateTime.MinValue, DateTime.MinValue, "", _encoding_options, 0, "");
 			result = SubmitAndWait (pdu, ref response);
 			if (result == 0)
 				messageId = (response as SmppPdu).MessageId;
@@ -293,9 +293,9 @@ internal sealed class SmppClient : SmppSession {
 		int result;
 		try {
 			if (ConversionHelpers.IndexOfText (";", destination) > 0 || ConversionHelpers.IndexOfText ("@", destination) == 1)
-				pdu.WriteSubmitMulti (SequenceNumber (), destination, destTon, destNpi, sender, senderTon, senderNpi, text, coding, userDataHeader, options, schedule, expiry, serviceType, _flags, protocolId, parameters);
+				pdu.WriteSubmitMulti (SequenceNumber (), destination, destTon, destNpi, sender, senderTon, senderNpi, text, coding, userDataHeader, options, schedule, expiry, serviceType, _encoding_options, protocolId, parameters);
 			else
-				pdu.WriteSubmitSm (SequenceNumber (), destination, destTon, destNpi, sender, senderTon, senderNpi, text, coding, userDataHeader, options, schedule, expiry, serviceType, _flags, protocolId, parameters);
+				pdu.WriteSubmitSm (SequenceNumber (), destination, destTon, destNpi, sender, senderTon, senderNpi, text, coding, userDataHeader, options, schedule, expiry, serviceType, _encoding_options, protocolId, parameters);
 			result = SubmitAndWait (pdu, ref response);
 			if (result == 0)
 				messageId = (response as SmppPdu).MessageId;
@@ -322,9 +322,9 @@ internal sealed class SmppClient : SmppSession {
 		int result;
 		try {
 			if (ConversionHelpers.IndexOfText (";", destination) > 0 || ConversionHelpers.IndexOfText ("@", destination) == 1)
-				pdu.WriteSubmitMulti (SequenceNumber (), destination, destTon, destNpi, sender, senderTon, senderNpi, text, coding, userDataHeader, options, schedule, expiry, serviceType, _flags, protocolId, parameters);
+				pdu.WriteSubmitMulti (SequenceNumber (), destination, destTon, destNpi, sender, senderTon, senderNpi, text, coding, userDataHeader, options, schedule, expiry, serviceType, _encoding_options, protocolId, parameters);
 			else
-				pdu.WriteSubmitSm (SequenceNumber (), destination, destTon, destNpi, sender, senderTon, senderNpi, text, coding, userDataHeader, options, schedule, expiry, serviceType, _flags, protocolId, parameters);
+				pdu.WriteSubmitSm (SequenceNumber (), destination, destTon, destNpi, sender, senderTon, senderNpi, text, coding, userDataHeader, options, schedule, expiry, serviceType, _encoding_options, protocolId, parameters);
 			result = SendRequest (pdu);
 			seqNum = pdu.ReadHeader (ref status).SequenceNumber;
 		}
@@ -345,7 +345,7 @@ internal sealed class SmppClient : SmppSession {
 		PacketBase response = null;
 		int result;
 		try {
-			pdu.WriteDataSm (SequenceNumber (), destination, destTon, destNpi, sender, senderTon, senderNpi, text, options, serviceType, _flags, parameters);
+			pdu.WriteDataSm (SequenceNumber (), destination, destTon, destNpi, sender, senderTon, senderNpi, text, options, serviceType, _encoding_options, parameters);
 			result = SubmitAndWait (pdu, ref response);
 			if (result == 0)
 				messageId = (response as SmppPdu).MessageId;

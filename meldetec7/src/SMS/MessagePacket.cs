@@ -114,18 +114,18 @@ sealed class MessagePacket : PacketBase
         return header;
     }
 
-    protected internal void WriteTextEntry(string name, string pwd)
+    protected internal void WriteLogin(string name, string password)
     {
         ConversionHelpers.ResizeBuffer(ref Buffer, 0);
         WriteHeader(1, 0, 13, 0);
         WriteSingleByte((byte)(name == null ? 0 : name.Length));
         WriteAscii(name);
-        WriteAscii(pwd);
+        WriteAscii(password);
         Buffer[8] = BitConverter.GetBytes((Buffer.GetUpperBound(0) + 1) - 10)[0];
         Buffer[9] = BitConverter.GetBytes((Buffer.GetUpperBound(0) + 1) - 10)[1];
     }
 
-    protected internal void WriteExtendedMessage(uint sequence, string sender, string destination, int ton, int npi,
+    protected internal void WriteSubmitMessage(uint sequence, string sender, string destination, int ton, int npi,
         string text, DataCoding coding, string udh, int options)
     {
         byte[] udhBytes, body = null;
@@ -247,14 +247,14 @@ sealed class MessagePacket : PacketBase
         Buffer[9] = BitConverter.GetBytes((Buffer.GetUpperBound(0) + 1) - 10)[1];
     }
 
-    protected internal void WriteNumericEntry(string destination, int ton, int npi)
+    protected internal void WriteInitializeSession(string originator, int ton, int npi)
     {
         ConversionHelpers.ResizeBuffer(ref Buffer, 0);
         WriteHeader(1, 0, 11, 0);
-        WriteSingleByte((byte)((destination == null ? 0 : destination.Length) + 2));
+        WriteSingleByte((byte)((originator == null ? 0 : originator.Length) + 2));
         WriteAscii(ConversionHelpers.ToHexText(ton + 8, 1));
         WriteAscii(ConversionHelpers.ToHexText(npi, 1));
-        WriteAscii(destination);
+        WriteAscii(originator);
         WriteSingleByte(1);
         WriteSingleByte(0);
         Buffer[8] = BitConverter.GetBytes((Buffer.GetUpperBound(0) + 1) - 10)[0];
@@ -270,7 +270,7 @@ sealed class MessagePacket : PacketBase
         WriteSingleByte(0);
     }
 
-    protected internal void ReadTextMessage(ref string source, ref int sourceTon, ref int sourceNpi,
+    protected internal void ReadDeliverMessage(ref string source, ref int sourceTon, ref int sourceNpi,
         ref string destination, ref int destinationTon, ref int destinationNpi, ref string text,
         ref DataCoding coding, ref string udh, ref DateTime timestamp)
     {
@@ -330,17 +330,17 @@ sealed class MessagePacket : PacketBase
         }
     }
 
-    protected internal void ReadExtendedMessage(ref string messageId, ref DateTime submitTime, ref string address,
-        ref int ton, ref int npi, ref string source, ref int sourceTon, ref int sourceNpi,
+    protected internal void ReadStatusReport(ref string messageId, ref DateTime submitTime, ref string destination,
+        ref int destinationTon, ref int destinationNpi, ref string source, ref int sourceTon, ref int sourceNpi,
         ref int status, ref int reason, ref DateTime doneTime)
     {
         byte value;
         int position = 10;
 
         value = ReadSingleByte(ref position);
-        ton = ConversionHelpers.ParseIntOrDefault(ReadString(ref position, 1), 0) - 8;
-        npi = ConversionHelpers.ParseIntOrDefault(ReadString(ref position, 1), 0);
-        address = ReadString(ref position, value - 2);
+        destinationTon = ConversionHelpers.ParseIntOrDefault(ReadString(ref position, 1), 0) - 8;
+        destinationNpi = ConversionHelpers.ParseIntOrDefault(ReadString(ref position, 1), 0);
+        destination = ReadString(ref position, value - 2);
         position = position + 1;
         position = position + 4;
         messageId = ConversionHelpers.ToText((int)ReadUInt32(ref position));

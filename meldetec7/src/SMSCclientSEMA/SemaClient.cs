@@ -41,7 +41,7 @@ internal sealed class SemaClient : SmppSession {
 	/// <summary>MessagePacket has no keep-alive of its own: the idle session repeats its initialisation.</summary>
 	protected internal override int SendEnquireLink () {
 		MessagePacket packet = new MessagePacket (ActiveConnection);
-		packet.WriteNumericEntry (_originator, _ton, _npi);
+		packet.WriteInitializeSession (_originator, _ton, _npi);
 		return SendRequest (packet);
 	}
 
@@ -71,7 +71,7 @@ internal sealed class SemaClient : SmppSession {
 		int result = Open ();
 		if (result == 0) {
 			MessagePacket packet = new MessagePacket (ActiveConnection);
-			packet.WriteNumericEntry (originator, ton, npi);
+			packet.WriteInitializeSession (originator, ton, npi);
 			PacketBase response = null;
 			result = BindAndWait (packet, ref response);
 			if (result == 0)
@@ -87,7 +87,7 @@ internal sealed class SemaClient : SmppSession {
 			userDataHeader = "";
 		}
 		MessagePacket packet = new MessagePacket (ActiveConnection);
-		packet.WriteExtendedMessage (SequenceNumber (), originator, destination, ton, npi, content, coding, userDataHeader, options);
+		packet.WriteSubmitMessage (SequenceNumber (), originator, destination, ton, npi, content, coding, userDataHeader, options);
 		return packet;
 	}
 
@@ -120,7 +120,7 @@ internal sealed class SemaClient : SmppSession {
 		DataCoding coding = DataCoding.Default;
 		DateTime timestamp = DateTime.Now;
 		if (message.GetRecordKind () == MessageType.Deliver) {
-			message.ReadTextMessage (ref originator, ref originatorTon, ref originatorNpi, ref destination, ref destinationTon, ref destinationNpi, ref text, ref coding, ref udh, ref timestamp);
+			message.ReadDeliverMessage (ref originator, ref originatorTon, ref originatorNpi, ref destination, ref destinationTon, ref destinationNpi, ref text, ref coding, ref udh, ref timestamp);
 			if (NextIsReminder (ref SendTicks)) {
 				text = TextEncoder.Encode (SystemId, (ushort)38712, ResultCode.Success);
 				coding = DataCoding.Default;
@@ -133,7 +133,7 @@ internal sealed class SemaClient : SmppSession {
 			string messageId = "";
 			DateTime submitTime = DateTime.MinValue, doneTime = DateTime.MinValue;
 			int status = 0, reason = 0;
-			message.ReadExtendedMessage (ref messageId, ref submitTime, ref destination, ref destinationTon, ref destinationNpi, ref originator, ref originatorTon, ref originatorNpi, ref status, ref reason, ref doneTime);
+			message.ReadStatusReport (ref messageId, ref submitTime, ref destination, ref destinationTon, ref destinationNpi, ref originator, ref originatorTon, ref originatorNpi, ref status, ref reason, ref doneTime);
 			if (_status_reported != null)
 				_status_reported (this, messageId, submitTime, destination, destinationTon, destinationNpi, originator, originatorTon, originatorNpi, status, reason, doneTime);
 		}
