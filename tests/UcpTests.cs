@@ -68,8 +68,9 @@ public class UcpTests : IDisposable
         Assert.StartsWith("2000:", message);
         Assert.True((DateTime.Now - stamp).Duration() < TimeSpan.FromMinutes(1));
         var when = new DateTime(2030, 5, 6, 7, 8, 0);
-        Assert.Equal(0, client.ucpSubmitMessageEx("2001", "1000", "0A0B", EncodingEnum.et8BitHexadecimal, "", (int)(SubmitOptionEnum.soRequestStatusReport |
-            SubmitOptionEnum.soDeliveryTimeAbsolute | SubmitOptionEnum.soValidityPeriodAbsolute), when, when.AddDays(1), "", out string _, out DateTime _));
+        for (int i = 0; i < 2; i++)
+            Assert.Equal(0, client.ucpSubmitMessageEx("2001", "1000", "0A0B", EncodingEnum.et8BitHexadecimal, "", (int)(SubmitOptionEnum.soRequestStatusReport |
+                SubmitOptionEnum.soDeliveryTimeAbsolute | SubmitOptionEnum.soValidityPeriodAbsolute), when, when.AddDays(1), "", out string _, out DateTime _));
         smsc.WaitFor("/O/51/2001/1000/", "/1//3/", "/1/0605300708/0705300708/", "/4/16/0A0B/");
         Assert.Equal(0, client.ucpSubmitMessageAsync("2000", "1000", "later", EncodingEnum.et7BitText, "", 0, DateTime.MinValue, DateTime.MinValue, "", out int transaction));
         Wait.Until(() => responses.Count == 1);
