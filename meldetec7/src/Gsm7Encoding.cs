@@ -1396,6 +1396,7 @@ internal static class Gsm7Encoding
 		{
 			return null;
 		}
+		data = (byte[])data.Clone();
 		do
 		{
 			int backShift = 8 - bitShift;
