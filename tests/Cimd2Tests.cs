@@ -1,5 +1,8 @@
 using System;
 using System.Collections.Concurrent;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using meldetec;
 using meldetec.CIMD2;
 using Xunit;
@@ -77,6 +80,22 @@ public class Cimd2Tests : IDisposable
         Assert.Equal(4, report.StatusCode);
         smsc.WaitFor("in 70:002");
         smsc.WaitFor("in 73:004");
+    }
+
+    [Fact]
+    public void MessageCutOffByAClosedConnectionIsNotRaised()
+    {
+        var messages = new ConcurrentQueue<cimd2MessageReceivedEventArgs>();
+        client.OnCimd2MessageReceived += (s, e) => messages.Enqueue(e);
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        Assert.Equal(0, client.tcpConnect("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port));
+        byte[] cut = Encoding.ASCII.GetBytes("\u000220:002\t021:1000\t023:2000\t033:cut");
+        using (var peer = listener.AcceptTcpClient())
+            peer.GetStream().Write(cut, 0, cut.Length);
+        listener.Stop();
+        Wait.Until(() => !client.Connected);
+        Assert.Empty(messages);
     }
 
     [Fact]

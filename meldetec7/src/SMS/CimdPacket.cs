@@ -212,9 +212,9 @@ internal sealed class CimdPacket : PacketBase
             received = socket.ReceiveBytes(ref one, 1, System.Net.Sockets.SocketFlags.None);
             Buffer[length] = one[0];
             if (Link.GetLastError() != 0)
-                break;
+                return result;
             if (received <= 0)
-                break;
+                return result;
             length++;
         }
         while (Buffer[length - 1] != 3);
