@@ -30,6 +30,10 @@ public class SemaTests : IDisposable
         Assert.Equal(3, client.semaInitializeSession("", 1, 1));
         client.tcpDisconnect();
         Assert.False(client.Connected);
+        // Disposing the component, as its container does, closes the connection.
+        Assert.Equal(0, client.tcpConnect("127.0.0.1", smsc.Port));
+        client.Dispose();
+        Assert.False(client.Connected);
     }
 
     [Fact]

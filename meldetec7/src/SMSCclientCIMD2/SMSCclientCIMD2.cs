@@ -219,7 +219,7 @@ public class SMSCclientCIMD2 : System.ComponentModel.Component, ISMSCclientCIMD2
 	{
 		if(OnTcpDisconnected != null)
 		{
-			System.Delegate [] invocationList = OnTcpDisconnected.GetInvocationList();
+			System.Delegate [] invocationList = OnTcpDisconnected?.GetInvocationList();
 			if(invocationList != null)
 			{
 				for(int i = 0; i < invocationList.Length; i++)
@@ -243,7 +243,7 @@ public class SMSCclientCIMD2 : System.ComponentModel.Component, ISMSCclientCIMD2
 	{
 		if(OnCimd2MessageReceived != null)
 		{
-			System.Delegate [] invocationList = OnCimd2MessageReceived.GetInvocationList();
+			System.Delegate [] invocationList = OnCimd2MessageReceived?.GetInvocationList();
 			if(invocationList != null)
 			{
 				for(int i = 0; i < invocationList.Length; i++)
@@ -267,7 +267,7 @@ public class SMSCclientCIMD2 : System.ComponentModel.Component, ISMSCclientCIMD2
 	{
 		if(OnCimd2StatusReportReceived != null)
 		{
-			System.Delegate [] invocationList = OnCimd2StatusReportReceived.GetInvocationList();
+			System.Delegate [] invocationList = OnCimd2StatusReportReceived?.GetInvocationList();
 			if(invocationList != null)
 			{
 				for(int i = 0; i < invocationList.Length; i++)
@@ -330,6 +330,13 @@ public class SMSCclientCIMD2 : System.ComponentModel.Component, ISMSCclientCIMD2
 	public void tcpDisconnect()
 	{
 		client.tcpDisconnect();
+	}
+
+	protected override void Dispose(bool disposing)
+	{
+		if (disposing)
+			tcpDisconnect();
+		base.Dispose(disposing);
 	}
 
 	public int cimd2InitializeSession(string UserID, string Password)

@@ -398,7 +398,7 @@ public class SMSCclientSEMA : System.ComponentModel.Component, ISMSCclientSEMA
 	{
 		if(OnTcpDisconnected != null)
 		{
-			System.Delegate [] invocationList = OnTcpDisconnected.GetInvocationList();
+			System.Delegate [] invocationList = OnTcpDisconnected?.GetInvocationList();
 			if(invocationList != null)
 			{
 				for(int i = 0; i < invocationList.Length; i++)
@@ -422,7 +422,7 @@ public class SMSCclientSEMA : System.ComponentModel.Component, ISMSCclientSEMA
 	{
 		if(OnSemaMessageReceived != null)
 		{
-			System.Delegate [] invocationList = OnSemaMessageReceived.GetInvocationList();
+			System.Delegate [] invocationList = OnSemaMessageReceived?.GetInvocationList();
 			if(invocationList != null)
 			{
 				for(int i = 0; i < invocationList.Length; i++)
@@ -446,7 +446,7 @@ public class SMSCclientSEMA : System.ComponentModel.Component, ISMSCclientSEMA
 	{
 		if(OnSemaSubmitResponseAsyncReceived != null)
 		{
-			System.Delegate [] invocationList = OnSemaSubmitResponseAsyncReceived.GetInvocationList();
+			System.Delegate [] invocationList = OnSemaSubmitResponseAsyncReceived?.GetInvocationList();
 			if(invocationList != null)
 			{
 				for(int i = 0; i < invocationList.Length; i++)
@@ -470,7 +470,7 @@ public class SMSCclientSEMA : System.ComponentModel.Component, ISMSCclientSEMA
 	{
 		if(OnSemaStatusReportReceived != null)
 		{
-			System.Delegate [] invocationList = OnSemaStatusReportReceived.GetInvocationList();
+			System.Delegate [] invocationList = OnSemaStatusReportReceived?.GetInvocationList();
 			if(invocationList != null)
 			{
 				for(int i = 0; i < invocationList.Length; i++)
@@ -533,6 +533,13 @@ public class SMSCclientSEMA : System.ComponentModel.Component, ISMSCclientSEMA
 	public void tcpDisconnect()
 	{
 		client.tcpDisconnect();
+	}
+
+	protected override void Dispose(bool disposing)
+	{
+		if (disposing)
+			tcpDisconnect();
+		base.Dispose(disposing);
 	}
 
 	public int semaInitializeSession(string Originator, int TON, int NPI)

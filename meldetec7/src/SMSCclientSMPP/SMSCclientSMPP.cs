@@ -253,7 +253,7 @@ public class SMSCclientSMPP : Component, ISMSCclientSMPP
 		if (FTcpDisconnectedEvent == null)
 			return;
 		
-		foreach (tcpDisconnectedEvent del in FTcpDisconnectedEvent.GetInvocationList())
+		foreach (tcpDisconnectedEvent del in FTcpDisconnectedEvent?.GetInvocationList() ?? new Delegate[0])
 		{
 			try
 			{
@@ -271,7 +271,7 @@ public class SMSCclientSMPP : Component, ISMSCclientSMPP
 		if (FRAWReceivedEvent == null)
 			return;
 		
-		foreach (smppRAWReceivedEvent del in FRAWReceivedEvent.GetInvocationList())
+		foreach (smppRAWReceivedEvent del in FRAWReceivedEvent?.GetInvocationList() ?? new Delegate[0])
 		{
 			try
 			{
@@ -289,15 +289,17 @@ public class SMSCclientSMPP : Component, ISMSCclientSMPP
 		smppMessageReceivedEventArgs args = new smppMessageReceivedEventArgs(destination, destinationTon, destinationNpi, originator, originatorTon, originatorNpi, content, (EncodingEnum)encoding, userDataHeader, serviceType, extendedParameters, commandStatus);
 		if (FMessageReceivedEvent != null)
 		{
-			foreach (smppMessageReceivedEvent del in FMessageReceivedEvent.GetInvocationList())
+			foreach (smppMessageReceivedEvent del in FMessageReceivedEvent?.GetInvocationList() ?? new Delegate[0])
 			{
+				bool invoked = false;
 				try
 				{
 					System.ComponentModel.ISynchronizeInvoke invoker = (System.ComponentModel.ISynchronizeInvoke)del.Target;
 					IAsyncResult invokeResult = invoker.BeginInvoke(del, new object[]{this, args});
+					invoked = true;
 					invoker.EndInvoke(invokeResult);
 				}
-				catch
+				catch when (!invoked)
 				{
 					del.DynamicInvoke(new object[]{this, args});
 				}
@@ -311,7 +313,7 @@ public class SMSCclientSMPP : Component, ISMSCclientSMPP
 		if (FSubmitResponseAsyncReceivedEvent == null)
 			return;
 		
-		foreach (smppSubmitResponseAsyncReceivedEvent del in FSubmitResponseAsyncReceivedEvent.GetInvocationList())
+		foreach (smppSubmitResponseAsyncReceivedEvent del in FSubmitResponseAsyncReceivedEvent?.GetInvocationList() ?? new Delegate[0])
 		{
 			try
 			{
@@ -329,15 +331,17 @@ public class SMSCclientSMPP : Component, ISMSCclientSMPP
 		smppStatusReportReceivedEventArgs args = new smppStatusReportReceivedEventArgs(messageID, destination, destinationTon, destinationNpi, originator, originatorTon, originatorNpi, messageState, networkErrorCode, content, extendedParameters, commandStatus);
 		if (FStatusReportReceivedEvent != null)
 		{
-			foreach (smppStatusReportReceivedEvent del in FStatusReportReceivedEvent.GetInvocationList())
+			foreach (smppStatusReportReceivedEvent del in FStatusReportReceivedEvent?.GetInvocationList() ?? new Delegate[0])
 			{
+				bool invoked = false;
 				try
 				{
 					System.ComponentModel.ISynchronizeInvoke invoker = (System.ComponentModel.ISynchronizeInvoke)del.Target;
 					IAsyncResult invokeResult = invoker.BeginInvoke(del, new object[]{this, args});
+					invoked = true;
 					invoker.EndInvoke(invokeResult);
 				}
-				catch
+				catch when (!invoked)
 				{
 					del.DynamicInvoke(new object[]{this, args});
 				}
@@ -351,7 +355,7 @@ public class SMSCclientSMPP : Component, ISMSCclientSMPP
 		if (FQueryResponseReceivedEvent == null)
 			return;
 		
-		foreach (smppQueryResponseReceivedEvent del in FQueryResponseReceivedEvent.GetInvocationList())
+		foreach (smppQueryResponseReceivedEvent del in FQueryResponseReceivedEvent?.GetInvocationList() ?? new Delegate[0])
 		{
 			try
 			{
@@ -369,7 +373,7 @@ public class SMSCclientSMPP : Component, ISMSCclientSMPP
 		if (FCancelResponseReceivedEvent == null)
 			return;
 		
-		foreach (smppCancelResponseReceivedEvent del in FCancelResponseReceivedEvent.GetInvocationList())
+		foreach (smppCancelResponseReceivedEvent del in FCancelResponseReceivedEvent?.GetInvocationList() ?? new Delegate[0])
 		{
 			try
 			{
@@ -447,6 +451,13 @@ public class SMSCclientSMPP : Component, ISMSCclientSMPP
 	public void tcpDisconnect()
 	{
 		FClient.tcpDisconnect();
+	}
+
+	protected override void Dispose(bool disposing)
+	{
+		if (disposing)
+			tcpDisconnect();
+		base.Dispose(disposing);
 	}
 	
 	public int smppSendRAW(int CommandID, int CommandStatus, string Payload, ref uint SequenceNumber)

@@ -211,6 +211,7 @@ namespace meldetec.UCP
 		
 		public int tcpConnect(string RemoteHost, int RemotePort , [DefaultParameterValue("")]string ExtendedParameters) { return FSession.tcpConnect(ConversionHelpers.EmptyIfNull(RemoteHost), RemotePort, ConversionHelpers.EmptyIfNull(ExtendedParameters)); }
 		public void tcpDisconnect() { FSession.tcpDisconnect(); }
+		protected override void Dispose(bool disposing) { if (disposing) { tcpDisconnect(); ucpFinalizeInbound(); } base.Dispose(disposing); }
 		public int ucpInitializeSession(string Originator, int TON, int NPI , string Password, bool UseAuthentication, string ExtendedParameters) { return FSession.ucpInitializeSession(ConversionHelpers.EmptyIfNull(Originator), TON, NPI, ConversionHelpers.EmptyIfNull(Password), UseAuthentication, ConversionHelpers.EmptyIfNull(ExtendedParameters)); }
 		public int ucpInitializeInbound(string LocalHost, int LocalPort) { return FSession.ucpInitializeInbound(ConversionHelpers.EmptyIfNull(LocalHost), LocalPort); }
 		public void ucpFinalizeInbound() { FSession.ucpFinalizeInbound(); }
@@ -232,7 +233,7 @@ namespace meldetec.UCP
 		{
 			if (FOnTcpDisconnected != null)
 			{
-				Delegate[] invocationList = ((Delegate)FOnTcpDisconnected).GetInvocationList();
+				Delegate[] invocationList = ((Delegate)FOnTcpDisconnected)?.GetInvocationList();
 				if (invocationList != null)
 					for (int i = 0; i < invocationList.Length; i++)
 					{
@@ -263,7 +264,7 @@ namespace meldetec.UCP
 		{
 			if (FOnUcpMessageReceived != null)
 			{
-				Delegate[] invocationList = ((Delegate)FOnUcpMessageReceived).GetInvocationList();
+				Delegate[] invocationList = ((Delegate)FOnUcpMessageReceived)?.GetInvocationList();
 				if (invocationList != null)
 					for (int i = 0; i < invocationList.Length; i++)
 					{
@@ -291,7 +292,7 @@ namespace meldetec.UCP
 		{
 			if (FOnUcpSubmitResponseAsyncReceived != null)
 			{
-				Delegate[] invocationList = ((Delegate)FOnUcpSubmitResponseAsyncReceived).GetInvocationList();
+				Delegate[] invocationList = ((Delegate)FOnUcpSubmitResponseAsyncReceived)?.GetInvocationList();
 				if (invocationList != null)
 					for (int i = 0; i < invocationList.Length; i++)
 					{
@@ -319,7 +320,7 @@ namespace meldetec.UCP
 		{
 			if (FOnUcpStatusReportReceived != null)
 			{
-				Delegate[] invocationList = ((Delegate)FOnUcpStatusReportReceived).GetInvocationList();
+				Delegate[] invocationList = ((Delegate)FOnUcpStatusReportReceived)?.GetInvocationList();
 				if (invocationList != null)
 					for (int i = 0; i < invocationList.Length; i++)
 					{
@@ -347,7 +348,7 @@ namespace meldetec.UCP
 		{
 			if (FOnUcpQueryResponseReceived != null)
 			{
-				Delegate[] invocationList = ((Delegate)FOnUcpQueryResponseReceived).GetInvocationList();
+				Delegate[] invocationList = ((Delegate)FOnUcpQueryResponseReceived)?.GetInvocationList();
 				if (invocationList != null)
 					for (int i = 0; i < invocationList.Length; i++)
 					{
@@ -375,7 +376,7 @@ namespace meldetec.UCP
 		{
 			if (FOnUcpDeleteResponseReceived != null)
 			{
-				Delegate[] invocationList = ((Delegate)FOnUcpDeleteResponseReceived).GetInvocationList();
+				Delegate[] invocationList = ((Delegate)FOnUcpDeleteResponseReceived)?.GetInvocationList();
 				if (invocationList != null)
 					for (int i = 0; i < invocationList.Length; i++)
 					{
