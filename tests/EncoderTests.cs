@@ -50,6 +50,8 @@ public class EncoderTests
         var parts = encoder.EncodeMultipartMessage(SplitMethodEnum.smUDH, ucs2, "", EncodingEnum.etUCS2Text, "").Parts;
         Assert.Equal(2, parts.Length);
         Assert.Equal(ucs2, Joined(parts));
+        // Two full parts of 66 characters each make no third, empty part.
+        Assert.Equal(2, encoder.EncodeMultipartMessage(SplitMethodEnum.smUDH, new string('\u0416', 132), "", EncodingEnum.etUCS2Text, "").Parts.Length);
         string hex = string.Concat(Enumerable.Repeat("0A", 200));
         parts = encoder.EncodeMultipartMessage(SplitMethodEnum.smUDH, hex, "", EncodingEnum.et8BitHexadecimal, "").Parts;
         Assert.Equal(2, parts.Length);
@@ -63,6 +65,8 @@ public class EncoderTests
         var parts = sender.EncodeMultipartMessage(SplitMethodEnum.smUDH, LongText, "", EncodingEnum.et7BitText, "").Parts;
         var receiver = new SMSCencoder();
         Assert.Null(receiver.AddMessageToDecode("111", "222", parts[1].Content, parts[1].UDH, EncodingEnum.et7BitText, ""));
+        // A push without concatenation element, from the same sender, leaves the pending parts alone.
+        Assert.IsType<NoDecodingNeededMessage>(receiver.AddMessageToDecode("111", "222", "push", "0605040B8423F0", EncodingEnum.et7BitText, ""));
         var whole = Assert.IsType<MultipartMessage>(receiver.AddMessageToDecode("111", "222", parts[0].Content, parts[0].UDH, EncodingEnum.et7BitText, ""));
         Assert.Equal(LongText, whole.Content);
         Assert.IsType<NoDecodingNeededMessage>(receiver.AddMessageToDecode("111", "222", "plain", "", EncodingEnum.et7BitText, ""));
@@ -94,6 +98,10 @@ public class EncoderTests
         // 233 characters of link and title make a body of exactly two 128-octet parts.
         var twoParts = encoder.EncodeServiceIndicationMessage("http://example.com/" + new string('a', 121), new string('T', 100), "1");
         Assert.Equal(2, twoParts.Parts.Length);
+        // Part count and number are hex octets of the UDH.
+        var tenParts = encoder.EncodeServiceIndicationMessage("http://example.com/a", new string('T', 1200), "1");
+        Assert.Equal(10, tenParts.Parts.Length);
+        Assert.EndsWith("0a0a", tenParts.Parts[9].UDH);
     }
 
     static string Hex(string text) => string.Concat(text.Select(c => ((int)c).ToString("x2")));

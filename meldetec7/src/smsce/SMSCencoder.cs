@@ -171,8 +171,8 @@ namespace smsce
                     }
 			    }
 
-                // Part numbers outside the announced range cannot be reassembled
-                if (TagTotalParts < 1 || TagCurrentPart < 1 || TagCurrentPart > TagTotalParts)
+                // A message without segment information, or with part numbers outside the announced range, cannot be reassembled
+                if (!hasSegmentInfo || TagTotalParts < 1 || TagCurrentPart < 1 || TagCurrentPart > TagTotalParts)
                 {
                     return new NoDecodingNeededMessage(this);
                 }

@@ -234,7 +234,7 @@ namespace smsce.SMS
                             SplitIndex = SplitIndex + PartSize;
                             NoOfParts = NoOfParts + 1;
                         }
-                        while ( SplitIndex <= FContent.Length );
+                        while ( SplitIndex < FContent.Length );
 
                         // create message parts
                         SplitIndex = 0;
@@ -307,7 +307,7 @@ namespace smsce.SMS
                             SplitIndex = SplitIndex + PartSize;
                             NoOfParts = NoOfParts + 1;
                         }
-                        while (SplitIndex <= FContent.Length);
+                        while (SplitIndex < FContent.Length);
 
                         // create message parts
                         SplitIndex = 0;

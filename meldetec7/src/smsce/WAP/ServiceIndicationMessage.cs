@@ -136,12 +136,12 @@ namespace smsce
                     {
                         throw new Exception("meldetec: Rsulting message too big.");
                     }
-                    string parts_count = parts.Count.ToString().PadLeft(2, '0');
+                    string parts_count = parts.Count.ToString("x2");
                     Int32 ID = new Random().Next(10, 99);
                     for (int i = 0; i < parts.Count; i++)
                     {
                         string udhFormat = "0b{0}0003{1}{2}{3}";
-                        udh = string.Format(udhFormat, udhframe, ID.ToString().PadLeft(2, '0'), parts_count, (i + 1).ToString().PadLeft(2, '0'));
+                        udh = string.Format(udhFormat, udhframe, ID.ToString().PadLeft(2, '0'), parts_count, (i + 1).ToString("x2"));
                         string content = parts[i].ToString();
                         FParts.Add (new MessagePart (udh,content) );
                     }
