@@ -1820,7 +1820,7 @@ internal sealed class SmppPdu : PacketBase
         receipt = receipt + "done date:" + doneDate.ToString("yyMMddHHmm") + " ";
         receipt = receipt + "stat:" + stateNames[(int)state - 1] + " ";
         receipt = receipt + "err:" + string.Format("{0:000}", error) + " ";
-        receipt = receipt + "text:" + ConversionHelpers.Substring(text, 1, 20);
+        receipt = receipt + "text:" + ConversionHelpers.Substring(text, 0, 20);
         payload = BinaryTextConverter.GetCp1252Bytes(Gsm7Encoding.EncodeGsmString(receipt, 16, GsmOptions.Default));
         byte[] header = new byte[0];
         payload = BinaryTextConverter.AppendSegment(header, payload, false, ref segment);
