@@ -258,7 +258,7 @@ internal class SocketBase
             {
                 var entry = Dns.GetHostEntry(host);
                 if (entry != null)
-                    address = entry.AddressList[0].ToString();
+                    address = Array.Find(entry.AddressList, a => a.AddressFamily == addressFamilies[(int)Family]).ToString();
             }
         }
         else
@@ -285,7 +285,7 @@ internal class SocketBase
         catch (SocketException ex)
         {
             this.LastError = ex.ErrorCode;
-            return this.GetLastError();
+            return -1;
         }
         catch (Exception e2)
         {
@@ -300,7 +300,7 @@ internal class SocketBase
         try
         {
             this.Stream.BeginWrite(buffer, 0, count, new AsyncCallback(this.CompleteWrite), this.Stream);
-            this.BytesOut += (uint)result;
+            this.BytesOut += (uint)count;
         }
         catch (SocketException ex)
         {
@@ -698,6 +698,7 @@ internal class SecureServerSocket : SocketBase
             }
             catch
             {
+                connected.Close();
                 return false;
             }
         }
@@ -720,7 +721,7 @@ internal class SecureServerSocket : SocketBase
             remote.WriteTimeout = -1;
         }
 
-        client.AssignOpenState(true);
+        client.IsOpen = true;
         client.Connected = true;
         client.NetSocket = connected;
         client.Stream = remote;
