@@ -69,6 +69,7 @@ internal sealed class ConnectionPool
             {
                 taken = this.Entries[id];
                 this.Entries.Remove(id);
+                taken.Close();
             }
             else
             {

@@ -190,6 +190,11 @@ internal sealed class Connection
     {
         return handle.WaitOne(msec) ? OperationResult.Signaled : OperationResult.Timeout;
     }
+
+    public void Close()
+    {
+        handle.Close();
+    }
 }
 
 namespace smsce
